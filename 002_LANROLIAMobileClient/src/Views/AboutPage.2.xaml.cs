@@ -1,0 +1,280 @@
+using MasterDetails.Helpers;
+using Serilog;
+using System;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+using LANROLIA.MobileClient.Helpers;
+using LANROLIA.MobileClient.Resources;
+using Xamarin.Forms.Xaml;
+
+namespace LANROLIA.MobileClient.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class AboutPage : ContentPage
+    {
+        private ToolbarItem Close;
+
+        public AboutPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Bound labels use this page as their binding context, so their paths resolve against this
+        /// page's properties; an unresolved path leaves the label empty.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Resources = new ResourceDictionary();
+            Resources.MergedDictionaries.Add(new ValueDefinitions());
+            Resources.MergedDictionaries.Add(new ColorDefinitions());
+            Resources.MergedDictionaries.Add(new ColorDefinitionsComplex());
+
+            this.Title = Translate("About_Title");
+
+            Close = new ToolbarItem { Icon = "close_small.png" };
+            Close.Clicked += OnClose;
+            this.ToolbarItems.Add(Close);
+
+            var stackLayout = new StackLayout
+            {
+                BackgroundColor = (Color)StaticResource("Color_BG_White"),
+                Padding = (Thickness)StaticResource("Margin_Default"),
+                Spacing = (double)StaticResource("Spacing_Linklist")
+            };
+
+            var labelColor = (Color)StaticResource("Color_Label_OnWhite");
+            var textColor = (Color)StaticResource("Color_Text_OnWhite");
+            var linkColor = (Color)StaticResource("Color_Text_URLLink");
+            var textSize = (double)StaticResource("Textsize_Normal");
+
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_Version"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 0);
+            var versionLabel = new Label()
+            {
+                TextColor = textColor,
+                FontSize = textSize,
+                BindingContext = this,
+            };
+            versionLabel.SetBinding(Label.TextProperty, "Version");
+            grid.Children.Add(versionLabel, 1, 0);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_AppURL"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 1);
+            var appUrlLabel = new Label()
+            {
+                TextColor = linkColor,
+                FontSize = textSize,
+                BindingContext = this,
+            };
+            appUrlLabel.SetBinding(Label.TextProperty, "AppInfo.AppURL");
+            var linklistener = new UnderlineEffect();
+            var tappedGesture = new TapGestureRecognizer();
+            tappedGesture.Tapped+= OnAppURLTapped;
+            appUrlLabel.Effects.Add(linklistener);
+            appUrlLabel.GestureRecognizers.Add(tappedGesture);
+            grid.Children.Add(appUrlLabel, 1, 1);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_Company"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 2);
+            var companyLabel = new Label()
+            {
+                TextColor = textColor,
+                FontSize = textSize,
+                BindingContext = this
+            };
+            companyLabel.SetBinding(Label.TextProperty, "AppInfo.Company");
+            grid.Children.Add(companyLabel, 1, 2);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_URL"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 3);
+            var companyUrlLabel = new Label()
+            {
+                TextColor = linkColor,
+                FontSize = textSize,
+                BindingContext = this,
+
+            };
+            companyUrlLabel.SetBinding(Label.TextProperty, "AppInfo.CompanyURL");
+            var linklistener2 = new UnderlineEffect();
+            var tappedGesture2 = new TapGestureRecognizer();
+            tappedGesture2.Tapped+= OnCompanyURLTapped;
+            companyUrlLabel.Effects.Add(linklistener2);
+            companyUrlLabel.GestureRecognizers.Add(tappedGesture2);
+            grid.Children.Add(companyUrlLabel, 1, 3);
+
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_SupportedLabel"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 4);
+            var supportedUrlLabel = new Label()
+            {
+                Text = Translate("About_SupportedURL"),
+                TextColor = linkColor,
+                FontSize = textSize
+            };
+
+            var linklistener3 = new UnderlineEffect();
+            var tappedGesture3 = new TapGestureRecognizer();
+            tappedGesture3.Tapped+= OnSupportedURLTapped;
+            supportedUrlLabel.Effects.Add(linklistener3);
+            supportedUrlLabel.GestureRecognizers.Add(tappedGesture3);
+            grid.Children.Add(supportedUrlLabel, 1, 4);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_ManagementSiteLabel"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 5);
+            var managementUrlLabel = new Label()
+            {
+                Text = Translate("About_ManagementSiteURL"),
+                TextColor = linkColor,
+                FontSize = textSize
+            };
+            var linklistener5 = new UnderlineEffect();
+            var tappedGesture5 = new TapGestureRecognizer();
+            tappedGesture5.Tapped+= OnManagementURLTapped;
+            managementUrlLabel.Effects.Add(linklistener5);
+            managementUrlLabel.GestureRecognizers.Add(tappedGesture5);
+            grid.Children.Add(managementUrlLabel, 1, 5);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_LastSyncLabel"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 6);
+            var lastSyncLabel = new Label()
+            {
+                TextColor = textColor,
+                FontSize = textSize,
+                BindingContext = this
+            };
+            lastSyncLabel.SetBinding(Label.TextProperty, "LastSync");
+            grid.Children.Add(lastSyncLabel, 1, 6);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_NoOfAreasLabel"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 7);
+            var noOfAreasLabel = new Label()
+            {
+                TextColor = textColor,
+                FontSize = textSize,
+                BindingContext = this
+            };
+            noOfAreasLabel.SetBinding(Label.TextProperty, "SyncManager.NoOfAvailableAreas");
+            grid.Children.Add(noOfAreasLabel, 1, 7);
+
+            grid.Children.Add(new Label()
+            {
+                Text = Translate("About_NoOfDefibrillatorsLabel"),
+                TextColor = labelColor,
+                FontSize = textSize
+            }, 0, 8);
+
+            var noOfDefibrillatorsLabel = new Label()
+            {
+                TextColor = textColor,
+                FontSize = textSize,
+                BindingContext = this
+
+            };
+            noOfDefibrillatorsLabel.SetBinding(Label.TextProperty, "SyncManager.NoOfAvailableDefibrillators");
+            grid.Children.Add(noOfDefibrillatorsLabel, 1, 8);
+
+            stackLayout.Children.Add(grid);
+            this.Content = stackLayout;
+        }
+
+        string Translate(string key)
+        {
+            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        }
+
+        /// <summary>
+        /// Page-level merged dictionaries win over application resources; a key missing from both
+        /// makes the application dictionary indexer throw.
+        /// </summary>
+        object StaticResource(string key)
+        {
+            if (Resources.TryGetValue(key, out var value))
+            {
+                return value;
+            }
+            return Application.Current.Resources[key];
+        }
+
+        async void OnAppURLTapped(object sender, EventArgs e)
+        {
+            // A null or relative AppURL makes new Uri throw before the launcher runs.
+            await Launcher.TryOpenAsync(new Uri(App.AppInfo.AppURL));
+        }
+
+        async void OnCompanyURLTapped(object sender, EventArgs e)
+        {
+            await Launcher.TryOpenAsync(new Uri(App.AppInfo.CompanyURL));
+        }
+
+        async void OnSupportedURLTapped(object sender, EventArgs e)
+        {
+            // The supported link is resolved against CompanyURL, so a relative resource value
+            // becomes a path under the company site, while an absolute one ignores the base.
+            await Launcher.TryOpenAsync(new Uri(new Uri(App.AppInfo.CompanyURL),Resources.StringResources.About_SupportedURL));
+        }
+
+        async void OnManagementURLTapped(object sender, EventArgs e)
+        {
+            await Launcher.TryOpenAsync(new Uri(Resources.StringResources.About_ManagementSiteURL));
+        }
+
+        void OnClose(object sender, EventArgs e)
+        {
+            try
+            {
+                Navigation.PopModalAsync(false);
+            }
+            catch (Exception ex)
+            {
+                Log.Logger.Error(ex, "Error while opening Start Page");
+            }
+        }
+    }
+}

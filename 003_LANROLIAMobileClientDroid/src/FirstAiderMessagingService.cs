@@ -1,0 +1,155 @@
+using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.Helpers;
+using LANROLIA.MobileClient.ServerCommunication;
+using LANROLIA.MobileClient.Views;
+using Android.App;
+using Android.Content;
+using Android.Media;
+using Android.OS;
+using Android.Util;
+using Firebase.Iid;
+using Firebase.Messaging;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace LANROLIA.MobileClient.Droid
+{
+    [Service]
+    [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
+	public class FirstAiderMessagingService : FirebaseMessagingService
+	{
+		const string m_cTag = "FirstAiderMessagingService";
+
+		// The token refresh is reported to the server on a background task, so this callback does
+		// not block.
+		public override void OnNewToken(string token)
+		{
+			base.OnNewToken(token);
+			Log.Info(m_cTag, "Refreshed token");
+			Task.Factory.StartNew(() => ServerCommunicationManager.Instance.NotificationTokenChanged());
+		}
+
+		public override async void OnMessageReceived(RemoteMessage msg)
+		{
+			try
+			{
+				// This runs in a service that may start without the app UI, so crash handling is
+				// set up here on every message.
+				App.InitCrashHandling();
+				Log.Info(m_cTag, "Received message from server->parse it");
+
+				// Each check below drops the message and returns early. Only a logged-in, active
+				// user who is willing to help and has no pending alarm goes on to parsing.
+				var mins = ConfigurationManager.ConfigurationManager.LoadMinimumSettings();
+
+				if (!mins.m_lastTimeUserWasLoggedIn)
+				{
+					var clstring = "Received message but user was not logged in last time -> discard message";
+					LogMessage(clstring);
+					Log.Info(m_cTag, clstring);
+					return;
+				}
+
+				if (!mins.IsUserActive)
+				{
+					var cl2string = "Received message but user is not active -> discard message";
+					LogMessage(cl2string);
+					Log.Info(m_cTag, cl2string);
+					return;
+				}
+
+				if (!mins.DoHelpAsFirstAider)
+				{
+					var cl3string = "Received message but user does not want to act as first aider -> discard message";
+					LogMessage(cl3string);
+					Log.Info(m_cTag, cl3string);
+					return;
+				}
+
+				if (mins.FirstAiderState != ConfigurationManager.ConfigurationManager.EFirstAiderState.None)
+				{
+					var cl4string = "Received message but first aider is dealing with a pending alarm-> discard message";
+					LogMessage(cl4string);
+					Log.Info(m_cTag, cl4string);
+					return;
+				}
+
+				var payload = GetPayloadFromMessage(msg);
+
+				var ok = await AppControl.FirstAiderManager.ShouldHandleAlarmPayload(payload);
+				if (!ok)
+				{
+					var clNot = "Received message parsed successfully but should not handle this alarm";
+					LogMessage(clNot);
+					Log.Info(m_cTag, clNot);
+					return;
+				}
+
+				byte[] binData = ModelHelpers.SerializableObjectToByteArray(payload);
+
+				var clstring76 = "Received message parsed successfully->pass it to the application as intent extra data";
+				LogMessage(clstring76);
+				Log.Info(m_cTag, clstring76);
+
+				// In the foreground the app gets the payload directly through an intent. Otherwise
+				// a lock-screen alarm notification carries the same data.
+				if (ConfigurationManager.ConfigurationManager.Instance.ApplicationIsInForeground)
+				{
+					var context = Application.Context;
+					var intent = new Intent(context, typeof(MainActivity));
+					intent.AddCategory(Intent.CategoryLauncher);
+					intent.SetAction(Intent.ActionMain);
+					intent.AddFlags(ActivityFlags.NewTask);
+					intent.PutExtra(CrossNotificationsImpl.AlarmMessageIdent, binData);
+					context.StartActivity(intent);
+				}
+				else
+				{
+					CrossNotificationsImpl.ShowDeviceDependent(payload, binData);
+				}
+
+			} catch (System.Exception e)
+            {
+				// Exceptions are logged and the message is handed to the base handler instead of
+				// crashing the service.
+				Log.Info(m_cTag, "Exception during message retrieval: " + e);
+				base.OnMessageReceived(msg);
+			}
+		}
+
+		private void LogMessage(string message)
+		{
+		}
+
+		// A payload that fails to parse is still returned, possibly only partly filled in. The
+		// filtering in ShouldHandleAlarmPayload decides whether it is used.
+		private AppControl.FirstAiderPayload GetPayloadFromMessage(RemoteMessage msg)
+		{
+			var data = msg.Data;
+			var m = new Dictionary<string, string>();
+			foreach (var item in data)
+			{
+				try
+				{
+					// Add throws on a duplicate key. That entry is logged and skipped, and the
+					// first value is kept.
+					m.Add(item.Key, item.Value);
+					Log.Debug(m_cTag, $"Received message property: Key={item.Key} value={item.Value}");
+				}
+				catch (System.Exception e)
+				{
+					Log.Debug(m_cTag, $"Exception during parsing properties: {e}");
+				}
+			}
+
+			var payload = new AppControl.FirstAiderPayload();
+			if (!ModelHelpers.FromMessage(payload, m))
+			{
+				Log.Error(m_cTag, "Received message could not being parsed->discard the message");
+				return payload;
+			}
+
+			return payload;
+		}
+	}
+}
