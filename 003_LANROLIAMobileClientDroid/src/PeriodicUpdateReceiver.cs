@@ -100,7 +100,7 @@ namespace LANROLIA.MobileClient.Droid {
       }
 
       RegisterAlarmToNewRegion(settings, countryCode);
-      Log.Info(TagStatic, "Registered alarm to new region '" + Instance.CellularISOCountryCode + "'.");
+      Log.Info(TagStatic, "Registered alarm to new region '" + countryCode + "'.");
     }
   }
 }

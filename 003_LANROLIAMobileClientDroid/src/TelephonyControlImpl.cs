@@ -236,10 +236,10 @@ namespace LANROLIA.MobileClient.Droid
                             TelephonyControl.Instance.CallState = TelephonyControl.ECallState.Idle;
                             break;
                         case Android.Telephony.CallState.Offhook:
-                            TelephonyControl.Instance.CallState = TelephonyControl.ECallState.LineBusy;
+                            TelephonyControl.Instance.CallState = TelephonyControl.ECallState.OffHook;
                             break;
                         case Android.Telephony.CallState.Ringing:
-                            TelephonyControl.Instance.CallState = TelephonyControl.ECallState.Ring;
+                            TelephonyControl.Instance.CallState = TelephonyControl.ECallState.Ringing;
                             break;
                     }
 

@@ -118,7 +118,7 @@ namespace LANROLIA.MobileClient.AppControl
                 return;
             }
 
-            if (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.LoggedOut)
+            if (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut)
             {
                 ClassLog.Error("This user was helping someone else at last app usage but now the user is marked as not logging in->" +
                     "Inconsistency detected->Correct state");
@@ -144,7 +144,7 @@ namespace LANROLIA.MobileClient.AppControl
                     alarmInfo!=null,
                     alarmInfo ?.Status);
 
-                if (alarmInfo == null || alarmInfo.Status!=AlarmStatus.Pending)
+                if (alarmInfo == null || alarmInfo.Status!=AlarmStatus.Active)
                 {
                     ClassLog.Information("CheckIfHelpStillIsNeeded: Our help is not needed anymore");
 
@@ -177,6 +177,7 @@ namespace LANROLIA.MobileClient.AppControl
                 };
                 // Polling must only start after m_updateProxy is set, because position and tool
                 // updates send it to the server.
+                m_currentPosition.Location.PropertyChanged += OnCurrentLocationChanged;
                 m_alarmPending = true;
                 DoUpdateAlarmInfo();
             });
@@ -208,7 +209,7 @@ namespace LANROLIA.MobileClient.AppControl
                 EngagedByDirectMessage = configMgr.PendingAlarmFromDirectMessage,
 
                 NickName = configMgr.UserInfo.Nickname,
-                TransportationType = Info.HelpByFeet ? TransportationType.ByFoot : TransportationType.ByCar,
+                TransportationType = Info.HelpByFeet ? TransportationType.ByFoot : TransportationType.Car,
                 Position = new PositionProxy
                 {
                     Latitude = m_currentPosition.Location.Latitude,
@@ -523,8 +524,8 @@ namespace LANROLIA.MobileClient.AppControl
                 return;
             }
 
-            if (propertyChangedEventArgs.PropertyName == nameof(Location.Latitude) ||
-                propertyChangedEventArgs.PropertyName == nameof(Location.Longitude))
+            if (propertyChangedEventArgs.PropertyName == nameof(LocationPoint.Latitude) ||
+                propertyChangedEventArgs.PropertyName == nameof(LocationPoint.Longitude))
             {
                 Info.CalculateSiteDistance();
 
@@ -634,7 +635,7 @@ namespace LANROLIA.MobileClient.AppControl
                     // applied on every poll.
                     AppControl.Instance.ChangeAlarmType(alarmInfo.Type.GetClientAlarmType());
 
-                    if (alarmInfo.Status != AlarmStatus.Pending)
+                    if (alarmInfo.Status != AlarmStatus.Active)
                     {
                         AppControl.Instance.HelpNotNeededAnymore();
                         m_alarmPending = false;

@@ -20,7 +20,7 @@ namespace LANROLIA.MobileClient.Database
     /// </summary>
     public class DBDefibrillatorInfos
     {
-        protected ILogger ClassLog { get; private set; } = Log.ForContext<DBEventInformation>();
+        protected ILogger ClassLog { get; private set; } = Serilog.Log.ForContext<DBDefibrillatorInfos>();
 
         private SQLiteAsyncConnection m_db = null;
         private SQLiteConnection m_syncDb = null;
@@ -159,6 +159,17 @@ namespace LANROLIA.MobileClient.Database
         public void DeleteDefibrillatorPositionDescriptionsByTransaction(int defiId)
         {
             m_syncDb.Table<DBDefibrillatorPositionDescriptionEntry>().Delete(e => e.DefibrillatorId == defiId);
+        }
+        /// <summary>
+        /// Removes a defibrillator (by its server DefibrillatorId) with its notes and location
+        /// descriptions, e.g. when the server reports it deleted. Returns the number of removed
+        /// defibrillator rows.
+        /// </summary>
+        public int DeleteDefibrillatorByTransaction(int defiId)
+        {
+            DeleteDefibrillatorNotesByTransaction(defiId);
+            DeleteDefibrillatorPositionDescriptionsByTransaction(defiId);
+            return m_syncDb.Table<DBDefibrillatorEntry>().Delete(e => e.DefibrillatorId == defiId);
         }
         public void CommitTransaction()
         {

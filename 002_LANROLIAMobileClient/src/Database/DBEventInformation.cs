@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SQLite;
 using LANROLIA.Common.Framework.AEDDB;
 using LANROLIA.MobileClient.Generated;
-using Microsoft.AppCenter.Analytics;
 using Serilog;
 using LANROLIA.Common.PositionUtils;
 

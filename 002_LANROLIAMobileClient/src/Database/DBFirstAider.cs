@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using SQLite;
 using LANROLIA.MobileClient.Models;
-using Acr.UserDialogs;
 using Serilog;
 
 namespace LANROLIA.MobileClient.Database
@@ -23,7 +22,7 @@ namespace LANROLIA.MobileClient.Database
             try
             {
                 string dbPath = System.IO.Path.Combine(
-                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
+                    System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create),
                     "FirstAider.db3");
                 ClassLog.Information("Creating database at path {DBPath}", dbPath);
 

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using LANROLIA.MobileClient.Abstractions;
 using System.Text;
 namespace LANROLIA.MobileClient.Generated
 {

@@ -4,7 +4,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using LANROLIA.MobileClient.Abstractions;
 namespace LANROLIA.MobileClient.Generated
 {
 	public class TestGroupProxyService 

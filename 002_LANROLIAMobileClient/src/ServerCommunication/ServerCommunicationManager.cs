@@ -1,6 +1,4 @@
 using LANROLIA.MobileClient.ConfigurationManager;
-using LANROLIA.MobileClient.Customization;
-using LANROLIA.MobileClient.ExtensionMethodes;
 using LANROLIA.MobileClient.Generated;
 using LANROLIA.MobileClient.TelephonyManagement;
 using Serilog;

@@ -9,16 +9,9 @@ using Xamarin.Forms.Xaml;
 
 namespace LANROLIA.MobileClient.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
     public partial class AboutPage : ContentPage
     {
         private ToolbarItem Close;
-
-        public AboutPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Bound labels use this page as their binding context, so their paths resolve against this
@@ -240,41 +233,6 @@ namespace LANROLIA.MobileClient.Views
                 return value;
             }
             return Application.Current.Resources[key];
-        }
-
-        async void OnAppURLTapped(object sender, EventArgs e)
-        {
-            // A null or relative AppURL makes new Uri throw before the launcher runs.
-            await Launcher.TryOpenAsync(new Uri(App.AppInfo.AppURL));
-        }
-
-        async void OnCompanyURLTapped(object sender, EventArgs e)
-        {
-            await Launcher.TryOpenAsync(new Uri(App.AppInfo.CompanyURL));
-        }
-
-        async void OnSupportedURLTapped(object sender, EventArgs e)
-        {
-            // The supported link is resolved against CompanyURL, so a relative resource value
-            // becomes a path under the company site, while an absolute one ignores the base.
-            await Launcher.TryOpenAsync(new Uri(new Uri(App.AppInfo.CompanyURL),Resources.StringResources.About_SupportedURL));
-        }
-
-        async void OnManagementURLTapped(object sender, EventArgs e)
-        {
-            await Launcher.TryOpenAsync(new Uri(Resources.StringResources.About_ManagementSiteURL));
-        }
-
-        void OnClose(object sender, EventArgs e)
-        {
-            try
-            {
-                Navigation.PopModalAsync(false);
-            }
-            catch (Exception ex)
-            {
-                Log.Logger.Error(ex, "Error while opening Start Page");
-            }
         }
     }
 }

@@ -86,9 +86,8 @@ namespace LANROLIA.MobileClient.Views
         {
             OnBack();
 
-            // Returning false lets the platform handle Back as well; OnBack also pops the modal
-            // itself.
-            return false;
+            // OnBack pops the modal itself, so the platform must not handle Back as well.
+            return true;
         }
 
         private async void OnBack()

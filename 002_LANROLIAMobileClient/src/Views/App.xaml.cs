@@ -93,14 +93,17 @@ namespace LANROLIA.MobileClient.Views
         protected override void OnStart()
         {
             InitCrashHandling();
+            AppControl.AppControl.Instance.Startup();
         }
 
         protected override void OnSleep()
         {
+            ConfigurationManager.ConfigurationManager.Instance.ApplicationIsInForeground = false;
         }
 
         protected override void OnResume()
         {
+            ConfigurationManager.ConfigurationManager.Instance.ApplicationIsInForeground = true;
         }
 
         public static LoggingLevelSwitch AppLoggingLevelSwitch { get; private set; }

@@ -1,9 +1,6 @@
 using LANROLIA.MobileClient.Controls;
 using LANROLIA.MobileClient.Helpers;
 using LANROLIA.MobileClient.Resources;
-using LANROLIA.MobileClient.Services;
-using LANROLIA.MobileClient.Services.Contracts;
-using LANROLIA.MobileClient.ViewModels;
 
 using MasterDetails.Controls;
 
@@ -17,10 +14,7 @@ namespace LANROLIA.MobileClient.Views
 {
     public partial class DetailPageCallHelp : ContentPage
     {
-        public DetailPageCallHelp()
-        {
-            InitializeComponent();
-        }
+        private Button BtnOptionLock;
 
         private void InitializeComponent()
         {

@@ -273,7 +273,7 @@ namespace LANROLIA.MobileClient.Views
 			{
 				EventName = position.ActiveEventAtCurrentPosition.EventName;
 				EventPhoneNumber = position.ActiveEventAtCurrentPosition.PhoneNumber;
-				EventType = position.ActiveEventAtCurrentPosition.AreaType == Models.EventType.Organization
+				EventType = position.ActiveEventAtCurrentPosition.AreaType == Generated.AreaType.Event
 					? AppResources.CallHelp_AreaType_Event
 					: AppResources.CallHelp_AreaType_Facility;
 				IsWithinEvent = true;

@@ -293,11 +293,11 @@ namespace LANROLIA.MobileClient.Views
                     // off again.
                     NewPWD = string.Empty;
                     ClassLog.Debug("New password stored");
-                    UserDialogs.Instance.Toast(Resources.AppResources.PersonalInfoEdit_SaveSucceeded, TimeSpan.FromSeconds(3));
+                    UserDialogs.Instance.Toast(AppResources.PersonalInfoEdit_SaveSucceeded, TimeSpan.FromSeconds(3));
                 }
                 else
                 {
-                    UserDialogs.Instance.Toast(Resources.AppResources.PersonalInfoEdit_SaveFailed, TimeSpan.FromSeconds(3));
+                    UserDialogs.Instance.Toast(AppResources.PersonalInfoEdit_SaveFailed, TimeSpan.FromSeconds(3));
                 }
             }
             if (NewNickname != UserInfo.Nickname)

@@ -3,7 +3,6 @@ using LANROLIA.Common.PositionUtils;
 using LANROLIA.Common.ViewHelpers;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Resources;
-using LANROLIA.MobileClient.ViewModels;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -89,7 +88,7 @@ namespace LANROLIA.MobileClient.Views
                 m_page = page;
                 m_cancelSource = new CancellationTokenSource();
                 m_cancelToken = m_cancelSource.Token;
-                m_task = Task.Factory.StartNew(() => UpdateFirstAiderInfo(), m_cancelToken);
+                m_task = Task.Factory.StartNew(() => UpdateFirstAiderInfo());
             }
             
             public void Dispose()

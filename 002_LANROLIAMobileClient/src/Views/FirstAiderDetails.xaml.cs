@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using LANROLIA.Common;
 using Newtonsoft.Json;
-using Plugin.Settings;
 using Serilog;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -31,7 +30,7 @@ namespace LANROLIA.MobileClient.Views
 			this.BindingContext = this;
 		}
 
-		public AppControl.AppControl AppControl => AppControl.AppControl.Instance;
+		public AppControl.AppControl AppControl => global::LANROLIA.MobileClient.AppControl.AppControl.Instance;
 
 		public const string NumberOfFirstAidersPropertyName = "NumberOfFirstAiders";
 		string m_numberOfFirstAiders;

@@ -7,14 +7,8 @@ using LANROLIA.MobileClient.Resources;
 
 namespace LANROLIA.MobileClient.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FirstAiderDoHelp : ContentPage
 	{		
-		public FirstAiderDoHelp ()
-		{
-			InitializeComponent ();
-        }
-
 		/// <summary>
 		/// Resources must be assigned before any GetStaticResource call, since lookups read this
 		/// dictionary first.

@@ -263,7 +263,7 @@ namespace LANROLIA.MobileClient.Views
                 m_page = page;
                 m_cancelSource = new CancellationTokenSource();
                 m_cancelToken = m_cancelSource.Token;
-                m_task = Task.Factory.StartNew(UpdateNextFirstAiderInfo, m_cancelToken);
+                m_task = Task.Factory.StartNew(UpdateNextFirstAiderInfo);
             }
 
             /// <summary>

@@ -57,7 +57,7 @@ namespace LANROLIA.MobileClient.Views
 			if( m_testGroup == null )
 			{
 				ClassLog.Information("Failed to load test group");
-				UserDialogs.Instance.Toast(Resources.AppResources.TestSettingsGroupMembers_Toast_FailedToLoad, TimeSpan.FromSeconds(3));
+				UserDialogs.Instance.Toast(MobileClient.Resources.AppResources.TestSettingsGroupMembers_Toast_FailedToLoad, TimeSpan.FromSeconds(3));
 			}
 			else
 			{
@@ -91,7 +91,7 @@ namespace LANROLIA.MobileClient.Views
 				{
 					ClassLog.Information("Failed to delete subscriber '{Subscription}'",_selectedItem.Subscription.SubscriberEmail);
 					UserDialogs.Instance.Toast(
-						string.Format(Resources.AppResources.TestSettingsGroupMembers_Toast_FailedToDelete, _selectedItem.Subscription.SubscriberEmail),
+						string.Format(MobileClient.Resources.AppResources.TestSettingsGroupMembers_Toast_FailedToDelete, _selectedItem.Subscription.SubscriberEmail),
 						TimeSpan.FromSeconds(2));
 					// Return inside the using still disposes the loading dialog; the list is only
 					// reloaded after a successful delete.

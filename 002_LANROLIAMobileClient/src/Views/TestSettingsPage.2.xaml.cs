@@ -7,9 +7,10 @@ using Xamarin.Forms.Xaml;
 
 namespace LANROLIA.MobileClient.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TestSettingsPage : ContentPage
 	{
+		private Label EmailInvalid;
+
 		private void InitializeComponent()
 		{
 			var resources = new ResourceDictionary();

@@ -1,4 +1,3 @@
-using LANROLIA.MobileClient.DataProvider;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,47 @@
+using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.Resources;
+using LANROLIA.MobileClient.Views;
+using LANROLIA.Tests.Screens;
+using PhoneStandIn;
+using Xunit;
+using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
+
+namespace LANROLIA.Tests.Core
+{
+    [Collection("Server")]
+    public class FirstRunWizardTests
+    {
+        private readonly ServerFixture m_server;
+
+        public FirstRunWizardTests(ServerFixture server)
+        {
+            m_server = server;
+        }
+
+        [Fact]
+        public void TheWizardTakesAValidPhoneNumberOffersLoginAndMarksTheAppSetUp()
+        {
+            Screen.StartApp(m_server);
+            var config = Config.Instance;
+            config.SetupWizardCompleted = false;
+            config.DoHelpAsFirstAider = false;
+
+            AppControl.Instance.ShowFirstRunWizard();
+            Assert.IsType<WizardPage>(PhoneScreen.TopPage);
+            Assert.Equal(AppResources.WizardEnterPhoneNumber_Title, PhoneScreen.TopPage.Title);
+
+            Screen.Type(AppResources.WizardEnterPhoneNumber_PhoneNumberPlaceholder, "12");
+            Assert.False(Screen.Shows(AppResources.WizardPage_Next));
+            Screen.Type(AppResources.WizardEnterPhoneNumber_PhoneNumberPlaceholder, "+41791234567");
+            Screen.Tap(AppResources.WizardPage_Next);
+
+            // Logged out: login or registration is offered; first-aider steps need a login.
+            Assert.True(Screen.Shows(AppResources.PersonalInfoLoginRegister_Login));
+            Screen.Tap(AppResources.WizardPage_Finished);
+
+            Assert.True(config.SetupWizardCompleted);
+            Assert.Equal("+41791234567", config.DevicePhoneNumber);
+            Assert.IsNotType<WizardPage>(PhoneScreen.TopPage);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.Database;
+using LANROLIA.MobileClient.Generated;
+using LANROLIA.MobileClient.ServerCommunication;
+using Newtonsoft.Json;
+using Xunit;
+using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
+
+namespace LANROLIA.Tests.Database
+{
+    [Collection("Database")]
+    public class DBSynchronisationTests
+    {
+        private readonly ServerFixture m_server;
+
+        public DBSynchronisationTests(ServerFixture server)
+        {
+            m_server = server;
+            Config.Instance.ServerBaseAddress = server.BaseAddress;
+            ServerCommunicationManager.Instance.Startup();
+        }
+
+        [Fact]
+        public async Task SyncFillsTheDatabaseThenFetchesOnlyTheChanges()
+        {
+            var db = FreshDatabase.Create();
+            var sync = new DBSynchronisationManager { Database = db };
+
+            await sync.DoSync();
+
+            // The seeded areas that have not ended; the organisation unit is left out.
+            Assert.Equal(new[] { "Freibad Tuebingen", "Stadtfest Tuebingen" }, await AreaNames(db));
+            Assert.Equal(2, sync.NoOfAvailableAreas);
+            var defis = await db.DefibrillatorInformation.GetAllDefibrillators().ToListAsync();
+            Assert.Equal(defis.Count, sync.NoOfAvailableDefibrillators);
+            DBDefibrillatorEntry withNotes = null;
+            foreach (var defi in defis)
+            {
+                if (withNotes == null && (await db.DefibrillatorInformation.GetDefibrillatorNotes(defi)).Count > 0)
+                {
+                    withNotes = defi;
+                }
+            }
+            Assert.NotNull(withNotes);
+            await WaitForStoredSyncTime(db);
+
+            // The server drops an area and a defibrillator and gets a new one.
+            using (var admin = await m_server.LoginClientAsync("admin@server.example", "admin-secret"))
+            {
+                var freibad = (await db.EventInformation.GetAllEventInformation().ToListAsync()).Single(a => a.EventName == "Freibad Tuebingen");
+                (await admin.DeleteAsync($"api/areas/{freibad.ServerId}")).EnsureSuccessStatusCode();
+                (await admin.DeleteAsync($"api/defibrillators/{withNotes.DefibrillatorId}")).EnsureSuccessStatusCode();
+                var added = new DefibrillatorProxy { Name = "Neckarbruecke", City = "Tuebingen", Position = new PositionProxy { Latitude = 48.5190, Longitude = 9.0580 } };
+                (await admin.PostAsync("api/defibrillators", new StringContent(JsonConvert.SerializeObject(added), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            }
+
+            await sync.DoSync();
+
+            Assert.Equal(new[] { "Stadtfest Tuebingen" }, await AreaNames(db));
+            var names = (await db.DefibrillatorInformation.GetAllDefibrillators().ToListAsync()).Select(d => d.Name).ToList();
+            Assert.Contains("Neckarbruecke", names);
+            Assert.DoesNotContain(withNotes.Name, names);
+            Assert.Equal(defis.Count, sync.NoOfAvailableDefibrillators);
+            Assert.Empty(await db.DefibrillatorInformation.GetDefibrillatorNotes(withNotes));
+        }
+
+        private static async Task<string[]> AreaNames(DBFirstAider db)
+        {
+            return (await db.EventInformation.GetAllEventInformation().ToListAsync()).Select(a => a.EventName).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>
+        /// SetSyncProviderInfo writes without being awaited; the next sync starts from that time.
+        /// </summary>
+        private static async Task WaitForStoredSyncTime(DBFirstAider db)
+        {
+            for (var i = 0; i < 100 && await db.GetSyncProviderInfo(DBSynchronisationManager.DefibrillatorsSyncProvider) == null; i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.NotNull(await db.GetSyncProviderInfo(DBSynchronisationManager.DefibrillatorsSyncProvider));
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Firebase.Messaging;
+using LANROLIA.MobileClient.Droid;
+using LANROLIA.MobileClient.Views;
+using PhoneStandIn;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
+
+namespace LANROLIA.Tests.Droid
+{
+    /// <summary>
+    /// The Android head on the phone stand-in: the start from the launcher, and alarms pushed to
+    /// FirstAiderMessagingService.
+    /// </summary>
+    [Collection("Server")]
+    public class PhoneTests : IDisposable
+    {
+        private const double c_siteLatitude = 47.0502;
+        private const double c_siteLongitude = 8.3093;
+
+        private readonly AndroidPhone m_phone;
+        private readonly IPlatformServices m_headlessPlatform;
+
+        public PhoneTests(ServerFixture server)
+        {
+            Forms.Init();
+            m_headlessPlatform = Device.PlatformServices;
+            PhoneState.Reset();
+            m_phone = AndroidPhone.Boot(typeof(MainActivity).Assembly);
+            m_phone.CloseApp();
+
+            var config = Config.Instance;
+            config.ServerBaseAddress = server.BaseAddress;
+            config.SetupWizardCompleted = true;
+            config.FirstAiderState = Config.EFirstAiderState.None;
+        }
+
+        public void Dispose()
+        {
+            m_phone.CloseApp();
+            // The other tests run the headless platform as it is (main-thread work at once).
+            Device.PlatformServices = m_headlessPlatform;
+        }
+
+        [Fact]
+        public void LauncherStartsSplashThenMainActivityShowingTheAppsFirstPage()
+        {
+            m_phone.LaunchApp();
+
+            // The splash has no history: only MainActivity stays.
+            Assert.IsType<MainActivity>(Assert.Single(m_phone.Activities));
+            Assert.True(WaitFor(() => PhoneScreen.VisiblePage is DetailPageCallHelp));
+            Assert.True(Config.Instance.ApplicationIsInForeground);
+            Assert.Contains(m_phone.Alarms.Alarms, a => a.Target == nameof(PeriodicUpdateReceiver));
+        }
+
+        [Fact]
+        public void AlarmPushedToAFirstAiderOnDutyShowsTheAskPage()
+        {
+            StartAsFirstAider(onDuty: true);
+
+            m_phone.DeliverPush(AlarmMessage()).Wait();
+
+            Assert.True(WaitFor(() => PhoneScreen.TopPage is AskForHelpPage));
+            Assert.Equal(Config.EFirstAiderState.OfferingHelp, Config.Instance.FirstAiderState);
+            Assert.Equal(4711, Config.Instance.PendingAlarmID);
+        }
+
+        [Fact]
+        public void AlarmPushedToAFirstAiderOffDutyIsDropped()
+        {
+            StartAsFirstAider(onDuty: false);
+
+            m_phone.DeliverPush(AlarmMessage()).Wait();
+
+            Assert.False(WaitFor(() => PhoneScreen.TopPage is AskForHelpPage, TimeSpan.FromSeconds(3)));
+            Assert.Equal(Config.EFirstAiderState.None, Config.Instance.FirstAiderState);
+        }
+
+        private void StartAsFirstAider(bool onDuty)
+        {
+            var config = Config.Instance;
+            config.LastTimeUserWasLoggedIn = true;
+            config.LoginAtStartup = false;
+            config.SetInactivity(0);
+            config.DoHelpAsFirstAider = onDuty;
+            PhoneState.SetGpsPosition(c_siteLatitude + 0.002, c_siteLongitude);
+            m_phone.LaunchApp();
+            Assert.True(WaitFor(() => PhoneScreen.VisiblePage is DetailPageCallHelp));
+        }
+
+        /// <summary>A real (no test) emergency 220 m away, within the 1000 m the server asks for.</summary>
+        private static RemoteMessage AlarmMessage()
+        {
+            return new RemoteMessage(new Dictionary<string, string>
+            {
+                ["Id"] = "4711",
+                ["Type"] = "3",
+                ["IsTestAlarm"] = "False",
+                ["IsDirectMessage"] = "False",
+                ["Latitude"] = c_siteLatitude.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                ["Longitude"] = c_siteLongitude.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                ["MaxSiteDistance"] = "1000",
+                ["SiteAddress"] = "Kapellplatz 1, 6004 Luzern",
+            });
+        }
+
+        /// <summary>Waits (the app works on the phone's main thread and in the background) until the condition holds.</summary>
+        private bool WaitFor(Func<bool> condition, TimeSpan? timeout = null)
+        {
+            var deadline = DateTime.UtcNow + (timeout ?? TimeSpan.FromSeconds(15));
+            while (DateTime.UtcNow < deadline)
+            {
+                if (m_phone.MainLooper.Invoke(condition)) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LANROLIA.MobileClient.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LANROLIA.Tests.Screens
+{
+    [Collection("Server")]
+    public class MenuTests
+    {
+        private readonly ServerFixture m_server;
+
+        public MenuTests(ServerFixture server)
+        {
+            m_server = server;
+        }
+
+        [Fact]
+        public void EveryMenuEntryOpensItsPageAsTheDetailPage()
+        {
+            Screen.StartApp(m_server);
+            var expected = new Dictionary<App.EDetailNavigationPage, Type>
+            {
+                [App.EDetailNavigationPage.eMapPage] = typeof(DetailPageCallHelp),
+                [App.EDetailNavigationPage.eFirstAiderStatus] = typeof(DetailPageFAStatus),
+                [App.EDetailNavigationPage.ePersonalInfo] = typeof(DetailPagePersonalInfo),
+                [App.EDetailNavigationPage.eSettings] = typeof(DetailPageSettings),
+                [App.EDetailNavigationPage.eHelp] = typeof(DetailPageHelp),
+                [App.EDetailNavigationPage.eTutorial] = typeof(WizardPage),
+                [App.EDetailNavigationPage.eDonate] = typeof(DetailPageDonate),
+                [App.EDetailNavigationPage.eTermsAndConditions] = typeof(HTMLDisplayPage),
+                [App.EDetailNavigationPage.ePrivacyPolicy] = typeof(HTMLDisplayPage),
+            };
+            var menu = App.MenuPage;
+            Assert.Equal(expected.Count, menu.MenuList.Count);
+
+            foreach (var entry in menu.MenuList.ToList())
+            {
+                App.FlyoutPage.IsPresented = true;
+                var list = Screen.Find<ListView>();
+                list.NotifyRowTapped(menu.MenuList.IndexOf(entry));
+
+                Assert.False(App.FlyoutPage.IsPresented);
+                Assert.IsType(expected[entry.Id], Screen.Visible);
+                Assert.Equal(entry, menu.MenuList.Single(e => e.IsSelected));
+            }
+
+            // The legal pages show their asset pages.
+            menu.SelectDetailPage((int)App.EDetailNavigationPage.eTermsAndConditions);
+            Assert.Contains("<h1>Terms and conditions</h1>", ((HtmlWebViewSource)Screen.Find<WebView>().Source).Html);
+
+            // Back on a detail page returns home.
+            Assert.True(PhoneStandIn.PhoneScreen.PressBack());
+            Assert.IsType<DetailPageCallHelp>(Screen.Visible);
+            Assert.True(menu.MenuList[MasterDetailPageMenuItem.HOME].IsSelected);
+        }
+    }
+}
