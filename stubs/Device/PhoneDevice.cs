@@ -47,6 +47,10 @@ namespace LANROLIA.PhoneDevice
         private readonly TextWriter m_out;
         private readonly Uri m_pushAddress;
         private readonly object m_writeLock = new object();
+        private string m_lastEvent;
+        private int m_eventRepeats;
+        private int m_executing;
+        private int m_screenChanged;
         private AndroidPhone m_phone;
         private PushReceiver m_push;
         private Timer m_clock;
@@ -60,7 +64,8 @@ namespace LANROLIA.PhoneDevice
         /// <summary>Boots the phone with the app and starts it as the launcher would.</summary>
         public void Start(Assembly app)
         {
-            PhoneState.Requested += request => Write(request.ToString());
+            PhoneState.Requested += request => WriteEvent(request.ToString());
+            PhoneScreen.Changed += () => Interlocked.Exchange(ref m_screenChanged, 1);
             Android.OS.Looper.UncaughtException += e => Write("[phone] app: crashed: " + e.GetBaseException().Message + " (see 'log')");
 
             m_phone = AndroidPhone.Boot(app);
@@ -76,8 +81,8 @@ namespace LANROLIA.PhoneDevice
                 Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main " + e);
             }
 
-            // The phone's clock: alarms the app set go off when due.
-            m_clock = new Timer(_ => FireDueAlarms(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+            // The phone's clock: alarms the app set go off when due; a screen the app changed by itself is shown.
+            m_clock = new Timer(_ => OnClockTick(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
             if (m_pushAddress != null)
             {
                 m_push = new PushReceiver(m_pushAddress);
@@ -88,6 +93,19 @@ namespace LANROLIA.PhoneDevice
 
         /// <summary>Carries out one command; false when the user quits.</summary>
         public bool Execute(string line)
+        {
+            Interlocked.Exchange(ref m_executing, 1);
+            try
+            {
+                return DoExecute(line);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref m_executing, 0);
+            }
+        }
+
+        private bool DoExecute(string line)
         {
             line = line.Trim();
             var space = line.IndexOf(' ');
@@ -180,9 +198,11 @@ namespace LANROLIA.PhoneDevice
         public void PrintScreen()
         {
             m_phone.MainLooper.WaitForIdle(s_quiet, s_maxSettle);
+            Interlocked.Exchange(ref m_screenChanged, 0);
             var screen = OnMain(() => Screen.Read(m_phone));
             lock (m_writeLock)
             {
+                FlushRepeatsLocked();
                 foreach (var line in screen.Lines) m_out.WriteLine(line);
                 m_out.WriteLine();
                 m_out.Flush();
@@ -193,8 +213,55 @@ namespace LANROLIA.PhoneDevice
         {
             lock (m_writeLock)
             {
+                FlushRepeatsLocked();
                 m_out.WriteLine(line);
                 m_out.Flush();
+            }
+        }
+
+        /// <summary>An event line; the same line again and again (a vibration every second) is counted, not repeated.</summary>
+        private void WriteEvent(string line)
+        {
+            lock (m_writeLock)
+            {
+                if (line == m_lastEvent)
+                {
+                    m_eventRepeats++;
+                    return;
+                }
+                FlushRepeatsLocked();
+                m_out.WriteLine(line);
+                m_out.Flush();
+                m_lastEvent = line;
+            }
+        }
+
+        private void FlushRepeatsLocked()
+        {
+            if (m_eventRepeats > 0) m_out.WriteLine($"{m_lastEvent} (and {m_eventRepeats} times more)");
+            m_eventRepeats = 0;
+            m_lastEvent = null;
+        }
+
+        private void OnClockTick()
+        {
+            FireDueAlarms();
+            // A page the app put up by itself (an alarm, help not needed any more) is shown without a command.
+            if (Volatile.Read(ref m_screenChanged) == 1 && Volatile.Read(ref m_executing) == 0)
+            {
+                Interlocked.Exchange(ref m_executing, 1);
+                try
+                {
+                    PrintScreen();
+                }
+                catch (Exception e)
+                {
+                    Write("# " + e.GetBaseException().Message);
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref m_executing, 0);
+                }
             }
         }
 

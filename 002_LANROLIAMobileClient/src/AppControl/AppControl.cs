@@ -81,7 +81,9 @@ namespace LANROLIA.MobileClient.AppControl
         /// </summary>
         private bool m_helpOfferedInThisRun;
         /// <summary>
-        /// Help was requested in this run, so a requester state found at startup is not left over.
+        /// Help was requested in this run, or the request of the last run was found still
+        /// running: a further call is a repeated one. A requester state found at startup without
+        /// either is left over.
         /// </summary>
         private bool m_rescueCalledInThisRun;
 
@@ -157,6 +159,7 @@ namespace LANROLIA.MobileClient.AppControl
 
                     if (await m_rescueManager.RestorePendingAlarm())
                     {
+                        m_rescueCalledInThisRun = true;
                         RunOnMainThread(() => ShowAlarmPage(new HelpRequestedPage()));
                     }
                     else if (IsRequesterState(configMgr.FirstAiderState) && !m_rescueCalledInThisRun)
@@ -311,7 +314,7 @@ namespace LANROLIA.MobileClient.AppControl
         public void CallRescue(EAlarmType alarmType, EFirstAiderState state)
         {
             var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-            var alreadyRequested = IsRequesterState(configMgr.FirstAiderState);
+            var alreadyRequested = IsRequesterState(configMgr.FirstAiderState) && m_rescueCalledInThisRun;
             m_rescueCalledInThisRun = true;
             ClassLog.Information("Call rescue: type={AlarmType}, state={State}, repeated={Repeated}", alarmType, state, alreadyRequested);
 

@@ -29,17 +29,20 @@ namespace LANROLIA.MobileClient.AppControl
                 },
                 new WizardPage.WizardEntry
                 {
+                    Title = AppResources.PersonalInfo_Title,
                     ViewFactoryFunc = () => new DetailPagePersonalInfoLoginRegister(false),
                     PageControl = new LoginStep(),
                     ShouldDisplayEntry = () => !loggedIn(),
                 },
                 new WizardPage.WizardEntry
                 {
+                    Title = AppResources.PersonalInfo_Title,
                     ViewFactoryFunc = () => new WizardYouAreLoggedInView(),
                     ShouldDisplayEntry = loggedIn,
                 },
                 new WizardPage.WizardEntry
                 {
+                    Title = AppResources.FirstAiderStatus_Title,
                     ViewFactoryFunc = () => new WizardAskHelpAsFirstAider(),
                     ShouldDisplayEntry = loggedIn,
                 },

@@ -107,16 +107,35 @@ namespace LANROLIA.MobileClient.AppControl
 
         public void CheckIfAlarmIsPending()
         {
-            Enqueue(() => RestorePendingAlarm());
+            RestorePendingAlarm();
         }
 
         #endregion
 
         /// <summary>
         /// Looks whether the alarm this device raised before a restart is still running; if so the
-        /// first aiders are followed again and true is returned, else the alarm is forgotten.
+        /// first aiders are followed again and true is returned, else the alarm is forgotten. Runs
+        /// in turn with the other operations, so an alarm asked for meanwhile waits for it.
         /// </summary>
-        internal async Task<bool> RestorePendingAlarm()
+        internal Task<bool> RestorePendingAlarm()
+        {
+            var result = new TaskCompletionSource<bool>();
+            Enqueue(async () =>
+            {
+                try
+                {
+                    result.SetResult(await DoRestorePendingAlarm());
+                }
+                catch (Exception e)
+                {
+                    ClassLog.Error(e, "Own alarm could not be restored");
+                    result.SetResult(false);
+                }
+            });
+            return result.Task;
+        }
+
+        private async Task<bool> DoRestorePendingAlarm()
         {
             var configMgr = ConfigurationManager.ConfigurationManager.Instance;
             if (configMgr.RescueAlarmID == 0)

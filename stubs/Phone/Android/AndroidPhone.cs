@@ -69,7 +69,6 @@ namespace PhoneStandIn
                     application.Attach(phone.m_context);
                     phone.Application = application;
                     Application.Context = application;
-                    application.OnCreate();
                 });
                 return phone;
             }
@@ -239,7 +238,6 @@ namespace PhoneStandIn
                 {
                     service = (Service)Activator.CreateInstance(type);
                     service.Attach(AppContext);
-                    service.OnCreate();
                     m_services[type] = service;
                 }
                 return (FirebaseMessagingService)service;
@@ -470,7 +468,7 @@ namespace PhoneStandIn
                 m_phone = phone;
                 var programFolder = AppDomain.CurrentDomain.BaseDirectory;
                 m_assets = new AssetManager(Path.Combine(programFolder, "Assets"));
-                m_resources = new Resources(Path.Combine(programFolder, "res"), ReadResourceIds(phone.AppAssembly));
+                m_resources = new Resources(Path.Combine(programFolder, "res"), phone.AppAssembly);
                 m_resolver = new ContentResolver(m_resources);
                 m_packageManager = new PackageManager(phone);
                 Alarms = new AlarmManager();
@@ -510,23 +508,6 @@ namespace PhoneStandIn
             public override void StartActivity(Intent intent) => m_phone.StartActivity(this, intent);
 
             public override void SendBroadcast(Intent intent) => m_phone.SendBroadcast(intent);
-
-            /// <summary>The app's resource ids: the int constants of the classes nested in its Resource classes (Raw, Drawable ...).</summary>
-            private static Dictionary<int, (string Type, string Name)> ReadResourceIds(Assembly app)
-            {
-                var ids = new Dictionary<int, (string Type, string Name)>();
-                foreach (var resource in app.GetTypes().Where(t => t.Name == "Resource" && !t.IsNested))
-                {
-                    foreach (var kind in resource.GetNestedTypes())
-                    {
-                        foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral && f.FieldType == typeof(int)))
-                        {
-                            ids[(int)field.GetRawConstantValue()] = (kind.Name.ToLowerInvariant(), field.Name);
-                        }
-                    }
-                }
-                return ids;
-            }
         }
     }
 }

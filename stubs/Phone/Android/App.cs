@@ -23,10 +23,6 @@ namespace Android.App
 
         /// <summary>The application context of the running app (set by the phone when it boots the app).</summary>
         public static Context Context { get; internal set; }
-
-        public virtual void OnCreate()
-        {
-        }
     }
 
     public class Activity : ContextWrapper
@@ -67,10 +63,6 @@ namespace Android.App
         protected virtual void OnNewIntent(Intent intent) => m_baseCalled = true;
 
         public virtual void OnBackPressed() => Finish();
-
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
-        {
-        }
 
         /// <summary>Closes the activity; the phone pauses, stops and destroys it and shows the one below.</summary>
         public void Finish()
@@ -125,14 +117,6 @@ namespace Android.App
         }
 
         internal void Attach(Context baseContext) => AttachBaseContext(baseContext);
-
-        public virtual void OnCreate()
-        {
-        }
-
-        public virtual void OnDestroy()
-        {
-        }
     }
 
     /// <summary>Manifest entry of an activity; the phone reads MainLauncher, NoHistory and LaunchMode.</summary>

@@ -374,15 +374,41 @@ namespace Android.Content.Res
         private readonly string m_root;
         private readonly Dictionary<int, (string Type, string Name)> m_ids;
 
-        internal Resources(string root, Dictionary<int, (string Type, string Name)> ids)
+        internal Resources(string root, System.Reflection.Assembly app)
         {
             m_root = root;
-            m_ids = ids;
+            m_ids = new Dictionary<int, (string Type, string Name)>();
+            ReadIds(app);
+        }
+
+        /// <summary>The app's resource ids: the int constants of the classes nested in its Resource classes (Raw, Drawable ...).</summary>
+        internal void ReadIds(System.Reflection.Assembly app)
+        {
+            var ids = new Dictionary<int, (string Type, string Name)>();
+            foreach (var resource in app.GetTypes().Where(t => t.Name == "Resource" && !t.IsNested))
+            {
+                foreach (var kind in resource.GetNestedTypes())
+                {
+                    foreach (var field in kind.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(f => f.IsLiteral && f.FieldType == typeof(int)))
+                    {
+                        ids[(int)field.GetRawConstantValue()] = (kind.Name.ToLowerInvariant(), field.Name);
+                    }
+                }
+            }
+            lock (m_ids)
+            {
+                m_ids.Clear();
+                foreach (var pair in ids) m_ids[pair.Key] = pair.Value;
+            }
         }
 
         public string GetResourceName(int id)
         {
-            if (!m_ids.TryGetValue(id, out var entry)) throw new NotFoundException(id);
+            (string Type, string Name) entry;
+            lock (m_ids)
+            {
+                if (!m_ids.TryGetValue(id, out entry)) throw new NotFoundException(id);
+            }
             return entry.Type + "/" + entry.Name;
         }
 
@@ -393,7 +419,11 @@ namespace Android.Content.Res
 
         internal string GetResourcePath(int id)
         {
-            if (!m_ids.TryGetValue(id, out var entry)) throw new NotFoundException(id);
+            (string Type, string Name) entry;
+            lock (m_ids)
+            {
+                if (!m_ids.TryGetValue(id, out entry)) throw new NotFoundException(id);
+            }
             var dir = Path.Combine(m_root, entry.Type);
             var file = Directory.Exists(dir)
                 ? Directory.EnumerateFiles(dir, entry.Name + ".*").FirstOrDefault()

@@ -68,12 +68,16 @@ namespace Firebase.Messaging
         /// <summary>Intent action the app's messaging service is registered for.</summary>
         public const string MessagingEventAction = "com.google.firebase.MESSAGING_EVENT";
 
+        /// <summary>A new push token; an app that sends it to its server overrides this.</summary>
         public virtual void OnNewToken(string token)
         {
+            Android.Util.Log.Debug("FirebaseMessaging", "New token " + token);
         }
 
+        /// <summary>A data message the app did not handle is only logged (no notification part to show).</summary>
         public virtual void OnMessageReceived(RemoteMessage message)
         {
+            Android.Util.Log.Warn("FirebaseMessaging", $"Message {message.MessageId} not handled by {GetType().Name}");
         }
     }
 
@@ -168,7 +172,7 @@ namespace Firebase.Messaging
                 foreach (var data in messages)
                 {
                     Delivered++;
-                    phone.DeliverPush(new RemoteMessage(data));
+                    await phone.DeliverPush(new RemoteMessage(data));
                 }
                 return messages.Count;
             }

@@ -85,7 +85,9 @@ namespace PhoneStandIn
 
         public string GetHash(string input) => m_headless.GetHash(input);
 
+#pragma warning disable CS0618 // obsolete in Forms, still part of the interface
         public string GetMD5Hash(string input) => m_headless.GetMD5Hash(input);
+#pragma warning restore CS0618
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => m_headless.GetNamedSize(size, targetElementType, useOldSizes);
 

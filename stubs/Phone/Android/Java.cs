@@ -1,15 +1,10 @@
 // Stand-in for the Java bindings of Mono.Android (Java.Lang, Java.IO): the base object of every Android
 // class, Java strings as char sequences, and files as the Android stand-in hands them out.
-using System;
-
 namespace Java.Lang
 {
     /// <summary>Base of every Android object (system services, contexts, intents).</summary>
-    public class Object : IDisposable
+    public class Object
     {
-        public virtual void Dispose()
-        {
-        }
     }
 
     public interface ICharSequence

@@ -220,17 +220,16 @@ namespace Android.Util
 
 namespace Android.Runtime
 {
-    /// <summary>Resource ids are the constants the Resource classes are compiled with; nothing to update.</summary>
     public static class ResourceIdManager
     {
-        private static bool s_updated;
-
+        /// <summary>
+        /// Called by the app's Resource classes when first used: the phone (re)reads the app's resource ids
+        /// from them, so resources added to those classes are found by id.
+        /// </summary>
         public static void UpdateIdValues()
         {
-            s_updated = true;
+            AndroidPhone.Current?.AppContext?.Resources.ReadIds(AndroidPhone.Current.AppAssembly);
         }
-
-        public static bool IdValuesUpdated => s_updated;
     }
 }
 
