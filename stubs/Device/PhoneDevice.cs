@@ -238,7 +238,7 @@ namespace LANROLIA.PhoneDevice
 
         private void FlushRepeatsLocked()
         {
-            if (m_eventRepeats > 0) m_out.WriteLine($"{m_lastEvent} (and {m_eventRepeats} times more)");
+            if (m_eventRepeats > 0) m_out.WriteLine($"{m_lastEvent} (repeated {m_eventRepeats} more time{(m_eventRepeats == 1 ? string.Empty : "s")})");
             m_eventRepeats = 0;
             m_lastEvent = null;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Firebase.Messaging;
+using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Droid;
 using LANROLIA.MobileClient.Views;
 using PhoneStandIn;
@@ -42,6 +43,11 @@ namespace LANROLIA.Tests.Droid
 
         public void Dispose()
         {
+            if (Config.Instance.FirstAiderState == Config.EFirstAiderState.OfferingHelp)
+            {
+                // The alarm rings until answered: decline it, as the user would.
+                m_phone.MainLooper.Invoke(() => AppControl.Instance.DeclineHelp());
+            }
             m_phone.CloseApp();
             // The other tests run the headless platform as it is (main-thread work at once).
             Device.PlatformServices = m_headlessPlatform;
