@@ -74,6 +74,7 @@ namespace LANROLIA.Tests.Core
         {
             ServerCommunicationManager.Instance.Logout();
             await SetPosition(c_siteLatitude, c_siteLongitude);
+            PhoneState.SetAddresses(c_siteLatitude, c_siteLongitude, new[] { new Plugin.Geolocator.Abstractions.Address { Thoroughfare = "Marienplatz", Locality = "Muenchen" } });
             var rescue = (RescueManager)m_app.RescueManager;
 
             m_app.CallRescue(Config.EAlarmType.eEmergency, Config.EFirstAiderState.eWeNeedHelp);
@@ -83,6 +84,7 @@ namespace LANROLIA.Tests.Core
             var alarm = await ServerCommunicationManager.Instance.AlarmService.GetUnregisteredAlarm(alarmId, key);
             Assert.Equal(AlarmStatus.Active, alarm.Status);
             Assert.Equal(c_siteLatitude, alarm.Position.Latitude, 5);
+            Assert.Contains("Marienplatz", alarm.SiteAddress);
 
             m_app.AlarmFinished();
             await rescue.LastOperation;

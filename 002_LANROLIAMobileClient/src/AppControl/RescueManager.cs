@@ -175,6 +175,7 @@ namespace LANROLIA.MobileClient.AppControl
 
             try
             {
+                await UpdateSiteAddress();
                 if (configMgr.RescueAlarmID != 0)
                 {
                     await UpdateAlarm(alarmType, position.IsValid ? position : null);
@@ -182,6 +183,7 @@ namespace LANROLIA.MobileClient.AppControl
                 }
 
                 var type = ToServerAlarmType(alarmType);
+                var siteAddress = SiteAddress.IsValid ? SiteAddress.FullAddress : null;
                 var sitePosition = new PositionProxy { Latitude = SiteLocation.Latitude, Longitude = SiteLocation.Longitude };
                 var loggedIn = configMgr.LogingState == ELoginState.eLoggedIn;
                 int alarmId;
@@ -194,6 +196,7 @@ namespace LANROLIA.MobileClient.AppControl
                         Type = type,
                         Status = AlarmStatus.Active,
                         Position = sitePosition,
+                        SiteAddress = siteAddress,
                         AlarmRegion = AlarmRegion(),
                         MaxSiteDistance = c_maxSiteDistance,
                         Nickname = configMgr.UserInfo.Nickname,
@@ -217,6 +220,7 @@ namespace LANROLIA.MobileClient.AppControl
                     {
                         Type = type,
                         Position = sitePosition,
+                        SiteAddress = siteAddress,
                         AlarmRegion = AlarmRegion(),
                         MaxSiteDistance = c_maxSiteDistance,
                         PhoneNumber = configMgr.DevicePhoneNumber,
@@ -241,10 +245,6 @@ namespace LANROLIA.MobileClient.AppControl
             catch (Exception e)
             {
                 ClassLog.Error(e, "Alarm could not be sent");
-            }
-            finally
-            {
-                await UpdateSiteAddress();
             }
         }
 
