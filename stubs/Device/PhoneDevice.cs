@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Firebase.Iid;
 using Firebase.Messaging;
 using MasterDetails.Controls;
 using PhoneStandIn;
@@ -31,12 +32,16 @@ namespace LANROLIA.PhoneDevice
             "  answer <button>            answer the open dialog",
             "  slide right | slide left   swipe the slide control",
             "  menu                       open the flyout menu",
+            "  pin <title>                tap a pin on the map",
+            "  callout <title>            tap the callout of a pin",
+            "  longpress                  long-press the map at its centre",
             "  back | home | open         the Back key, the Home key, the app's icon",
             "  gps <lat> <lon> [address]  set the GPS position (address: street no, postcode city, country)",
             "  gps off                    the phone loses its GPS fix",
             "  network on|off|wifi|cellular",
             "  periodic | boot            fire the app's scheduled broadcasts now / send BOOT_COMPLETED",
             "  notification <id>          tap a notification",
+            "  token                      the push service renews the device's push token",
             "  hangup                     end the phone call",
             "  permission <name> <status> set a permission (Phone, Sms, LocationWhenInUse, LocationAlways; Granted/Denied)",
             "  wait <seconds> | screen    let time pass / print the screen again",
@@ -144,6 +149,11 @@ namespace LANROLIA.PhoneDevice
                     case "menu":
                         OnMain(OpenMenu);
                         break;
+                    case "pin":
+                    case "callout":
+                    case "longpress":
+                        OnMain(() => TapMap(verb, rest));
+                        break;
                     case "back":
                         if (m_phone.TopActivity == null) Write("# the app is in the background");
                         else m_phone.PressBack();
@@ -169,6 +179,9 @@ namespace LANROLIA.PhoneDevice
                     case "notification":
                         if (!int.TryParse(rest, out var id) || !OnMain(() => m_phone.Notifications.Tap(id)))
                             Write("# no such notification");
+                        break;
+                    case "token":
+                        FirebaseInstanceId.Instance.RenewToken();
                         break;
                     case "hangup":
                         if (!m_phone.Telephony.HangUp()) Write("# no call to end");
@@ -341,6 +354,15 @@ namespace LANROLIA.PhoneDevice
             var target = words.Length > 1 ? screen.Find(words[1], t => t.Element is SliderControl) : slides.FirstOrDefault();
             if (target == null) throw new InvalidOperationException("no slide control on the screen");
             if (!Screen.Swipe((SliderControl)target.Element, toRight)) throw new InvalidOperationException("the slide control does not take swipes yet");
+        }
+
+        /// <summary>Taps a pin or its callout, named by the pin's title, or long-presses the map.</summary>
+        private void TapMap(string kind, string title)
+        {
+            var screen = ReadScreen();
+            var target = kind == "longpress" ? screen.Targets.FirstOrDefault(t => t.Kind == kind) : screen.Find(title, t => t.Kind == kind);
+            if (target == null) throw new InvalidOperationException(kind == "longpress" ? "no map on the screen" : $"no pin '{title}' on the map");
+            target.Tap();
         }
 
         private void OpenMenu()

@@ -4,14 +4,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using LANROLIA.MobileClient.Helpers;
 using MasterDetails.Controls;
 using MasterDetails.Helpers;
 using PhoneStandIn;
+using TK.CustomMap;
 using Xamarin.Forms;
 
 namespace LANROLIA.PhoneDevice
@@ -202,9 +205,15 @@ namespace LANROLIA.PhoneDevice
                 case WebView web:
                     ReadWeb(web);
                     return;
+                case TKCustomMap map:
+                    ReadMap(map);
+                    return;
                 case View view when HasTapGesture(view):
                     var inner = string.Join(" ", TextsIn(view));
                     AddTarget("tap", string.IsNullOrWhiteSpace(inner) ? FileOf((view as Image)?.Source) ?? view.GetType().Name : inner, view, view.IsEnabled ? () => TapGestures(view) : (Action)null);
+                    return;
+                case Image image:
+                    m_lines.Add("[image] " + (FileOf(image.Source) ?? "(picture)"));
                     return;
             }
 
@@ -312,6 +321,30 @@ namespace LANROLIA.PhoneDevice
             }
         }
 
+        /// <summary>
+        /// The map: its region, its pins (a pin and its callout are tapped by the pin's title) and its routes;
+        /// a long press goes to the centre of the region.
+        /// </summary>
+        private void ReadMap(TKCustomMap map)
+        {
+            m_lines.Add($"[map] {map.MapRegion}  ('pin <title>', 'callout <title>', 'longpress')");
+            m_targets.Add(new Target("longpress", string.Empty, map, () => map.LongPress(map.MapRegion.Center)));
+            foreach (var pin in map.Pins?.ToList() ?? new List<TKCustomMapPin>())
+            {
+                var title = pin.Title ?? pin.ID;
+                m_lines.Add($"  [pin] {pin}{(Equals(map.SelectedPin, pin) ? " (selected)" : string.Empty)}");
+                m_targets.Add(new Target("pin", title, map, () => map.TapPin(pin)));
+                m_targets.Add(new Target("callout", title, map, () =>
+                {
+                    if (!map.TapCallout(pin)) throw new InvalidOperationException($"the callout of '{title}' does not react");
+                }));
+            }
+            foreach (var route in map.Routes?.ToList() ?? new List<TK.CustomMap.Overlays.TKRoute>())
+            {
+                m_lines.Add("  [route] " + route);
+            }
+        }
+
         private void ReadWeb(WebView web)
         {
             switch (web.Source)
@@ -349,7 +382,19 @@ namespace LANROLIA.PhoneDevice
             }
         }
 
-        private static string FileOf(ImageSource source) => (source as FileImageSource)?.File;
+        /// <summary>The picture's file: a file's name, or the asset a stream was opened on.</summary>
+        private static string FileOf(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file:
+                    return file.File;
+                case StreamImageSource stream when stream.Stream?.Invoke(CancellationToken.None).Result is FileStream asset:
+                    return Path.GetFileName(asset.Name);
+                default:
+                    return null;
+            }
+        }
 
         /// <summary>
         /// A swipe over a slide control (its pan gesture: started, moved across the whole width, completed), to the

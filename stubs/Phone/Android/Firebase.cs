@@ -58,6 +58,20 @@ namespace Firebase.Iid
                 return token;
             }
         }
+
+        /// <summary>
+        /// The push service renews the device's token, as Firebase does now and then: the new token is kept in
+        /// place of the old one and the app's messaging service is told of it.
+        /// </summary>
+        public string RenewToken()
+        {
+            var phone = AndroidPhone.Current ?? throw new InvalidOperationException("The phone is not running");
+            lock (s_lock)
+            {
+                File.Delete(Path.Combine(phone.DataFolder, c_tokenFile));
+            }
+            return Token;
+        }
     }
 }
 

@@ -1,0 +1,45 @@
+using System.Linq;
+using System.Threading.Tasks;
+using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.LocationManagement;
+using LANROLIA.MobileClient.Views;
+using PhoneStandIn;
+using TK.CustomMap;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LANROLIA.Tests.Screens
+{
+    [Collection("Server")]
+    public class DefibrillatorMapTests
+    {
+        private readonly ServerFixture m_server;
+
+        public DefibrillatorMapTests(ServerFixture server)
+        {
+            m_server = server;
+        }
+
+        [Fact]
+        public async Task TheMapShowsTheDefibrillatorsAroundAndOpensTheSelectedOne()
+        {
+            Screen.StartApp(m_server);
+            await DBSynchronisationManager.Instance.DoSync();
+            PhoneState.SetGpsPosition(48.5212, 9.0575);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
+
+            Screen.Tap("Defibrillator map");
+
+            var map = Screen.Find<TKCustomMap>();
+            await Screen.WaitUntil(() => map.Pins.Count() == 6, "the seeded defibrillators are pins");
+            Assert.Contains("Rathaus", map.Pins.Select(p => p.Title));
+            // The user picks a pin that is not the one the map selected, and asks for its details.
+            map.TapPin(map.Pins.Single(p => p.Title == "Hauptbahnhof"));
+            var page = (ContentPage)Screen.Visible;
+            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "BtnLANROLIA")).Activate();
+
+            await Screen.WaitUntil(() => Screen.Visible is DefibrillatorInfoPage, "the info page is shown");
+            Assert.Equal("Hauptbahnhof", ((DefibrillatorInfoPage)Screen.Visible).DefibrillatorInfo.DefibrillatorInfo.Name);
+        }
+    }
+}
