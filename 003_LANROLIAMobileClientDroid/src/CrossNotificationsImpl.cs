@@ -104,6 +104,9 @@ namespace LANROLIA.MobileClient.Droid
 			);
 
 			var notificationManager = NotificationManager.FromContext(Application.Context);
+			// Notification channels exist only from API 26 on; creating an existing one changes nothing.
+			if ((int)Build.VERSION.SdkInt >= 26)
+				notificationManager.CreateNotificationChannel(new NotificationChannel(c_channelId, new Java.Lang.String(c_channelId), NotificationImportance.Default));
 			// Uses the fixed id 2, so a repeated out-of-date notice replaces the earlier one.
 			notificationManager.Notify(2, builder.Build());
 		}
