@@ -107,12 +107,6 @@ namespace LANROLIA.MobileClient.LocationManagement
             });
         }
 
-        public void Stop()
-        {
-            m_updateCancellation?.Cancel();
-            m_updateCancellation = null;
-        }
-
         /// <summary>
         /// Takes one fix from the geolocator into CurrentPosition and looks up the event area
         /// there. Returns false when no fix could be had; the last position then stays.
