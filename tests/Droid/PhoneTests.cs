@@ -81,9 +81,11 @@ namespace LANROLIA.Tests.Droid
         public void AlarmPushedToAFirstAiderOffDutyIsDropped()
         {
             StartAsFirstAider(onDuty: false);
+            var logged = Android.Util.Log.Tail(int.MaxValue).Count;
 
             m_phone.DeliverPush(AlarmMessage()).Wait();
 
+            Assert.Contains(Android.Util.Log.Tail(int.MaxValue).Skip(logged), l => l.EndsWith("FirstAiderMessagingService: Received message but user does not want to act as first aider -> discard message"));
             Assert.False(WaitFor(() => PhoneScreen.TopPage is AskForHelpPage, TimeSpan.FromSeconds(3)));
             Assert.Equal(Config.EFirstAiderState.None, Config.Instance.FirstAiderState);
         }
