@@ -34,14 +34,20 @@ namespace LANROLIA.Tests.Screens
         }
 
         [Fact]
-        public void TheLoginPageRefusesAnInvalidEmail()
+        public async Task TheLoginPageRefusesAnInvalidEmail()
         {
             OpenLoginPage();
             Screen.Type("name@example.com", "no-address");
             Screen.Type("Password", c_password);
+            int TokenRequests() => m_server.Output.Count(l => l.StartsWith("[http] POST /Token"));
+            var tokenRequests = TokenRequests();
 
             Screen.Tap("Log in");
 
+            // A login request to the local backend would be answered by now.
+            await Task.Delay(1000);
+            Assert.Equal(tokenRequests, TokenRequests());
+            Assert.DoesNotContain("Login failed.", PhoneState.Toasts);
             Assert.True(Screen.Shows("Enter a valid e-mail address"));
             Assert.IsType<LoginPage>(Screen.Visible);
             Assert.Equal(Config.ELoginState.eLoggedOut, Config.Instance.LogingState);
