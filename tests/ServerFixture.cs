@@ -38,7 +38,14 @@ namespace LANROLIA.Tests
         private readonly List<string> m_output = new List<string>();
         private readonly HttpClient m_client;
 
-        public ServerFixture()
+        public ServerFixture() : this(new string[0])
+        {
+        }
+
+        /// <summary>
+        /// A server started with these options too, e.g. "--MinimumClientVersion", "9.0.0".
+        /// </summary>
+        internal ServerFixture(params string[] options)
         {
             var serverDll = FindServerDll();
             var port = FreePort();
@@ -54,6 +61,8 @@ namespace LANROLIA.Tests
             startInfo.ArgumentList.Add(serverDll);
             startInfo.ArgumentList.Add("--urls");
             startInfo.ArgumentList.Add($"http://127.0.0.1:{port}");
+            foreach (var option in options)
+                startInfo.ArgumentList.Add(option);
 
             m_process = new Process { StartInfo = startInfo };
             m_process.OutputDataReceived += (s, e) => AddOutput(e.Data);

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Firebase.Messaging;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Droid;
+using LANROLIA.MobileClient.ServerCommunication;
+using LANROLIA.MobileClient.TelephonyManagement;
 using LANROLIA.MobileClient.Views;
 using PhoneStandIn;
 using Xamarin.Forms;
@@ -88,6 +91,24 @@ namespace LANROLIA.Tests.Droid
             Assert.Contains(Android.Util.Log.Tail(int.MaxValue).Skip(logged), l => l.EndsWith("FirstAiderMessagingService: Received message but user does not want to act as first aider -> discard message"));
             Assert.False(WaitFor(() => PhoneScreen.TopPage is AskForHelpPage, TimeSpan.FromSeconds(3)));
             Assert.Equal(Config.EFirstAiderState.None, Config.Instance.FirstAiderState);
+        }
+
+        [Fact]
+        public async Task LoggingInToABackendThatWantsANewerVersionPostsTheOutOfDateNotice()
+        {
+            using var server = new ServerFixture("--MinimumClientVersion", "9.0.0");
+            await server.RegisterConfirmedUserAsync("droid.outdated@example.org", "Droid-Pass1", "DroidOutdated");
+            StartAsFirstAider(onDuty: false);
+            var config = Config.Instance;
+            config.ServerBaseAddress = server.BaseAddress;
+            config.UserInfo.EMail = "droid.outdated@example.org";
+            config.UserInfo.Password = "Droid-Pass1";
+            config.UserInfo.IsValid = true;
+            Assert.True(WaitFor(() => TelephonyControl.Instance.NetworkState.HasDataConnection));
+
+            Assert.True(await ServerCommunicationManager.Instance.LoginAndUpdateUserInfo());
+
+            Assert.True(WaitFor(() => m_phone.Notifications.Posted.Any(n => n.Key == 2 && n.Value.Title == "Update needed")));
         }
 
         private void StartAsFirstAider(bool onDuty)
