@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Firebase.Messaging;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Droid;
+using LANROLIA.MobileClient.Generated;
 using LANROLIA.MobileClient.ServerCommunication;
 using LANROLIA.MobileClient.TelephonyManagement;
 using LANROLIA.MobileClient.Views;
@@ -18,20 +19,23 @@ using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
 namespace LANROLIA.Tests.Droid
 {
     /// <summary>
-    /// The Android head on the phone stand-in: the start from the launcher, and alarms pushed to
-    /// FirstAiderMessagingService.
+    /// The Android head on the phone stand-in: the start from the launcher, alarms pushed to
+    /// FirstAiderMessagingService, the out-of-date notice and the periodic update.
     /// </summary>
     [Collection("Server")]
     public class PhoneTests : IDisposable
     {
         private const double c_siteLatitude = 47.0502;
         private const double c_siteLongitude = 8.3093;
+        private const string c_password = "Droid-Pass1";
 
+        private readonly ServerFixture m_server;
         private readonly AndroidPhone m_phone;
         private readonly IPlatformServices m_headlessPlatform;
 
         public PhoneTests(ServerFixture server)
         {
+            m_server = server;
             Forms.Init();
             m_headlessPlatform = Device.PlatformServices;
             PhoneState.Reset();
@@ -97,18 +101,68 @@ namespace LANROLIA.Tests.Droid
         public async Task LoggingInToABackendThatWantsANewerVersionPostsTheOutOfDateNotice()
         {
             using var server = new ServerFixture("--MinimumClientVersion", "9.0.0");
-            await server.RegisterConfirmedUserAsync("droid.outdated@example.org", "Droid-Pass1", "DroidOutdated");
+            await server.RegisterConfirmedUserAsync("droid.outdated@example.org", c_password, "DroidOutdated");
             StartAsFirstAider(onDuty: false);
-            var config = Config.Instance;
-            config.ServerBaseAddress = server.BaseAddress;
-            config.UserInfo.EMail = "droid.outdated@example.org";
-            config.UserInfo.Password = "Droid-Pass1";
-            config.UserInfo.IsValid = true;
-            Assert.True(WaitFor(() => TelephonyControl.Instance.NetworkState.HasDataConnection));
+            Config.Instance.ServerBaseAddress = server.BaseAddress;
 
-            Assert.True(await ServerCommunicationManager.Instance.LoginAndUpdateUserInfo());
+            await LogIn("droid.outdated@example.org");
 
             Assert.True(WaitFor(() => m_phone.Notifications.Posted.Any(n => n.Key == 2 && n.Value.Title == "Update needed")));
+        }
+
+        [Fact]
+        public async Task ThePeriodicUpdateLeavesTheAlarmRegionAbroadUnlessHelpingAbroad()
+        {
+            await m_server.RegisterConfirmedUserAsync("droid.abroad@example.org", c_password, "DroidAbroad", "DE");
+            var regions = new AlarmRegionSubscriptionsProxyService(await m_server.LoginClientAsync("droid.abroad@example.org", c_password));
+            StartAsFirstAider(onDuty: true);
+            var config = Config.Instance;
+            config.LoginAtStartup = true;
+            config.DoHelpAbroad = false;
+            PhoneState.SetGpsPosition(48.137, 11.575);
+            await LogIn("droid.abroad@example.org");
+            Assert.Equal("DE", await AlarmRegionsAfterPeriodicUpdate(regions, "DE"));
+
+            PhoneState.SetGpsPosition(c_siteLatitude, c_siteLongitude);
+            Assert.Equal("", await AlarmRegionsAfterPeriodicUpdate(regions, ""));
+            Assert.Equal("", config.CurrentRegisteredAlarmISOCountryCode);
+
+            // Logged out, the app leaves the region to the periodic update (logged in, it would
+            // subscribe to the phone network's region itself at once).
+            ServerCommunicationManager.Instance.Logout();
+            config.DoHelpAbroad = true;
+            Assert.Equal("CH", await AlarmRegionsAfterPeriodicUpdate(regions, "CH"));
+            Assert.Equal("CH", config.CurrentRegisteredAlarmISOCountryCode);
+        }
+
+        private async Task LogIn(string email)
+        {
+            var userInfo = Config.Instance.UserInfo;
+            userInfo.EMail = email;
+            userInfo.Password = c_password;
+            userInfo.IsValid = true;
+            Assert.True(WaitFor(() => TelephonyControl.Instance.NetworkState.HasDataConnection));
+            Assert.True(await ServerCommunicationManager.Instance.LoginAndUpdateUserInfo());
+        }
+
+        /// <summary>
+        /// Fires the periodic update the app scheduled, waits until it has run (it schedules itself
+        /// again) and returns the user's alarm regions on the backend once they are as expected, or
+        /// after 5 s (an unsubscription is sent without waiting for it).
+        /// </summary>
+        private async Task<string> AlarmRegionsAfterPeriodicUpdate(AlarmRegionSubscriptionsProxyService regionsOnServer, string expected)
+        {
+            Func<bool> scheduled = () => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver));
+            Assert.True(WaitFor(scheduled));
+            m_phone.FireAlarms(true);
+            Assert.True(WaitFor(scheduled));
+            var regions = "";
+            for (var deadline = DateTime.UtcNow.AddSeconds(5); DateTime.UtcNow < deadline; await Task.Delay(100))
+            {
+                regions = string.Join(",", (await regionsOnServer.Get()).Select(r => r.AlarmRegion));
+                if (regions == expected) break;
+            }
+            return regions;
         }
 
         private void StartAsFirstAider(bool onDuty)
