@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using LANROLIA.MobileClient.Database;
@@ -44,7 +43,7 @@ namespace LANROLIA.MobileClient.LocationManagement
 
         protected ILogger ClassLog { get; } = Log.ForContext<LocationProvider>();
 
-        private CancellationTokenSource m_updateCancellation;
+        private bool m_started;
         private DBEventInformationEntry m_activeEventAtCurrentPosition;
 
         private LocationProvider()
@@ -81,28 +80,20 @@ namespace LANROLIA.MobileClient.LocationManagement
         /// </summary>
         public void Start()
         {
-            if (m_updateCancellation != null)
+            if (m_started)
             {
                 return;
             }
-            m_updateCancellation = new CancellationTokenSource();
-            var token = m_updateCancellation.Token;
+            m_started = true;
             Task.Run(async () =>
             {
                 await EnsureLocationPermission();
-                while (!token.IsCancellationRequested)
+                while (true)
                 {
                     await UpdatePosition();
                     var interval = ConfigurationManager.ConfigurationManager.Instance.ApplicationIsInForeground ?
                         c_foregroundUpdateInterval : c_backgroundUpdateInterval;
-                    try
-                    {
-                        await Task.Delay(TimeSpan.FromSeconds(interval), token);
-                    }
-                    catch (TaskCanceledException)
-                    {
-                        break;
-                    }
+                    await Task.Delay(TimeSpan.FromSeconds(interval));
                 }
             });
         }
