@@ -94,12 +94,13 @@ namespace LANROLIA.Common.PositionUtils
         public string LatitudeDMSDisplay {
             get
             {
-                double l_value = Math.Abs(Latitude);
-                // Worked example: -33.5 gives "S:33° 30' 0.000''" (33.5 × 60 = 2010, which is 30
-                // mod 60; 33.5 × 3600 = 120600, which is 0 mod 60). Zero and negative zero both
-                // give "N". Invariant culture keeps the decimal point fixed.
+                // The value in seconds, rounded to the shown thousandths first, so that a carry reaches
+                // minutes and degrees. Worked example: -33.5 gives "S:33° 30' 0.000''" (33.5 × 3600 =
+                // 120600 seconds: 120600 / 60 = 2010, which is 30 mod 60; 120600 is 0 mod 60). Zero and
+                // negative zero both give "N". Invariant culture keeps the decimal point fixed.
+                double l_value = Math.Round(Math.Abs(Latitude) * 3600.0, 3);
                 return string.Format(CultureInfo.InvariantCulture, "{0}:{1}° {2:0}' {3:0.000}''", (Latitude < 0.0) ? "S" : "N",
-                    (int)l_value, (int)((l_value * 60.0) % 60.0), Math.Round((l_value * 3600.0) % 60.0, 3));
+                    (int)(l_value / 3600.0), (int)(l_value / 60.0) % 60, l_value % 60.0);
             }
         }
         public double Longitude {
@@ -126,9 +127,9 @@ namespace LANROLIA.Common.PositionUtils
         public string LongitudeDMSDisplay {
             get
             {
-                double l_value = Math.Abs(Longitude);
+                double l_value = Math.Round(Math.Abs(Longitude) * 3600.0, 3);
                 return string.Format(CultureInfo.InvariantCulture, "{0}:{1}° {2:0}' {3:0.000}''", (Longitude < 0.0) ? "W" : "E",
-                    (int)l_value, (int)((l_value * 60.0) % 60.0), Math.Round((l_value * 3600.0) % 60.0, 3));
+                    (int)(l_value / 3600.0), (int)(l_value / 60.0) % 60, l_value % 60.0);
             }
         }
         public double Altitude {
