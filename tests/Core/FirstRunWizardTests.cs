@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Resources;
 using LANROLIA.MobileClient.Views;
 using LANROLIA.Tests.Screens;
 using PhoneStandIn;
+using Xamarin.Forms;
 using Xunit;
 using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
 
@@ -42,6 +44,36 @@ namespace LANROLIA.Tests.Core
             Assert.True(config.SetupWizardCompleted);
             Assert.Equal("+41791234567", config.DevicePhoneNumber);
             Assert.IsNotType<WizardPage>(PhoneScreen.TopPage);
+        }
+
+        [Fact]
+        public void TheWizardStaysOnItsDisplayedEntriesAtBothEnds()
+        {
+            Screen.StartApp(m_server);
+            bool firstShown = false;
+            bool lastShown = true;
+            var wizard = new WizardPage(null, false);
+            wizard.Entries = new List<WizardPage.WizardEntry>
+            {
+                new WizardPage.WizardEntry { Title = "A", ViewFactoryFunc = () => new Label(), ShouldDisplayEntry = () => firstShown },
+                new WizardPage.WizardEntry { Title = "B", ViewFactoryFunc = () => new Label() },
+                new WizardPage.WizardEntry { Title = "C", ViewFactoryFunc = () => new Label(), ShouldDisplayEntry = () => lastShown },
+            };
+            // A hidden first entry: the wizard opens on the first displayed one, and Back stays there.
+            Assert.Equal("B", wizard.Title);
+            wizard.SendBackButtonPressed();
+            Assert.Equal("B", wizard.Title);
+
+            // A step asks for the next page on the last entry.
+            wizard.NextPage();
+            wizard.NextPage();
+            Assert.Equal("C", wizard.Title);
+
+            // The last entry is hidden while shown: the wizard goes back to the one before it.
+            lastShown = false;
+            wizard.ReEvaluateContent();
+            Assert.Equal("B", wizard.Title);
+            Assert.True(wizard.FinishedVisible);
         }
     }
 }

@@ -316,7 +316,10 @@ namespace LANROLIA.MobileClient.Views
                     return;
                 }
 
-                m_selectedEntryIdx = value;
+                // Past the last entry the walk turns back to the last displayed one, before the first
+                // it turns to the first displayed one; -1 only when none is displayed.
+                m_selectedEntryIdx = (value >= m_entries.Count) ? m_entries.FindLastIndex(e => e.ShouldDisplayEntry())
+                    : (value < 0) ? m_entries.FindIndex(e => e.ShouldDisplayEntry()) : value;
                 SetNewContentView(valueIncreased);
             }
         }
