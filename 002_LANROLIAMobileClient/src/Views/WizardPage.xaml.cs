@@ -308,11 +308,11 @@ namespace LANROLIA.MobileClient.Views
                 // 2 walks backward.
                 bool valueIncreased = (m_selectedEntryIdx < value);
 
-                // With no entries the index becomes -1 and no view is built.
+                // With no entries the index becomes -1, the shown step is left and no view is built.
                 if ((m_entries == null) || (m_entries.Count == 0))
                 {
                     m_selectedEntryIdx = -1;
-                    m_selectedEntry = null;
+                    SetNewContentView(valueIncreased);
                     return;
                 }
 
@@ -359,8 +359,10 @@ namespace LANROLIA.MobileClient.Views
             {
                 // A hidden entry is never shown. The setter is re-entered one step further in the
                 // same direction, and this call returns before any visibility or title is touched.
+                // The old step has been left above, so the re-entered call does not leave it again.
                 if (!m_entries[m_selectedEntryIdx].ShouldDisplayEntry())
                 {
+                    m_selectedEntry = null;
                     int increment = forward ? 1 : -1;
                     SelectedEntryIdx = m_selectedEntryIdx + increment;
                     return;
