@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Resources;
 using LANROLIA.MobileClient.Views;
@@ -74,6 +76,23 @@ namespace LANROLIA.Tests.Core
             wizard.ReEvaluateContent();
             Assert.Equal("B", wizard.Title);
             Assert.True(wizard.FinishedVisible);
+        }
+
+        [Fact]
+        public async Task ATutorialPictureLoadsAgain()
+        {
+            Screen.StartApp(m_server);
+            var picture = new WizardShowPicture("WizardRequestHelp1", true);
+            var source = (StreamImageSource)picture.PictureSource;
+
+            // The image reads and disposes the stream on each load (the view shown again).
+            for (int i = 0; i < 2; i++)
+            {
+                using (var stream = await source.Stream(CancellationToken.None))
+                {
+                    Assert.True(stream.ReadByte() >= 0);
+                }
+            }
         }
     }
 }

@@ -83,17 +83,22 @@ namespace LANROLIA.MobileClient.Views
                     var lang =
                         CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToLower();
 
-                    file = m_picture + "_" + lang + ".png";
+                    var languageSpecificFile = m_picture + "_" + lang + ".png";
 
-                    var languageSpecificStream = AppControl.AppControl.Instance.GetAssetStream(file);
+                    var languageSpecificStream = AppControl.AppControl.Instance.GetAssetStream(languageSpecificFile);
 
                     if (languageSpecificStream != null)
                     {
+                        stream?.Dispose();
                         stream = languageSpecificStream;
+                        file = languageSpecificFile;
                     }
                 }
 
-                PictureSource = ImageSource.FromStream(() => stream);
+                // The image disposes each stream it has read, so every load opens the chosen asset
+                // again.
+                stream?.Dispose();
+                PictureSource = ImageSource.FromStream(() => AppControl.AppControl.Instance.GetAssetStream(file));
 
                 OnPropertyChanged(PicturePropertyName);
             }
