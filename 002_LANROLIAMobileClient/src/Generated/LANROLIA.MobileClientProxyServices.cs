@@ -795,8 +795,9 @@ namespace LANROLIA.MobileClient.Generated {
             // minus sign, the first Replace cannot create a "{1}" for the second to rewrite.
             // Example: alarmId 15 gives
             // "api/alarms/getUnregisteredAlarm?alarmId=15&validationKey=" followed by
-            // validationKey.
-            baseUrl_ = baseUrl_.Replace("{0}", alarmId.ToString()).Replace("{1}", validationKey);
+            // validationKey, escaped so that characters such as + / = & # reach the server as
+            // they are.
+            baseUrl_ = baseUrl_.Replace("{0}", alarmId.ToString()).Replace("{1}", Uri.EscapeDataString(validationKey));
             
             try {
                 var response_ = await _client.GetAsync(baseUrl_);
