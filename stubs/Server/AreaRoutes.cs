@@ -142,11 +142,12 @@ namespace LANROLIA.Server
                 }
             }).RequireAdmin();
 
-            secured.MapDelete("areaAssignments/{id:int}", (int id) =>
+            // The area the assignment belongs to comes as the query parameter areaId.
+            secured.MapDelete("areaAssignments/{id:int}", (int id, int areaId) =>
             {
                 lock (state.Sync)
                 {
-                    return state.AreaAssignments.RemoveAll(a => a.Id == id) > 0 ? Results.Ok() : Answers.NotFound("Unknown assignment.");
+                    return state.AreaAssignments.RemoveAll(a => a.Id == id && a.AreaId == areaId) > 0 ? Results.Ok() : Answers.NotFound("Unknown assignment.");
                 }
             }).RequireAdmin();
 

@@ -69,6 +69,20 @@ namespace LANROLIA.Tests.Database
             Assert.Empty(await db.DefibrillatorInformation.GetDefibrillatorNotes(withNotes));
         }
 
+        [Fact]
+        public async Task AnAdministratorRemovesAUsersAssignmentToAnArea()
+        {
+            using (var admin = await m_server.LoginClientAsync("admin@server.example", "admin-secret"))
+            {
+                var area = (await new AreasProxyService(admin).Get()).Single(a => a.AreaName == "Stadtfest Tuebingen");
+                var assignments = new AreaAssignmentsProxyService(admin);
+                var id = await assignments.Post(new AreaAssignmentCreateProxy { AreaId = area.Id, UserEmail = "admin@server.example" });
+
+                Assert.True(await assignments.Delete(id, area.Id));
+                Assert.DoesNotContain(await assignments.Get(area.Id), a => a.Id == id);
+            }
+        }
+
         private static async Task<string[]> AreaNames(DBFirstAider db)
         {
             return (await db.EventInformation.GetAllEventInformation().ToListAsync()).Select(a => a.EventName).OrderBy(n => n).ToArray();

@@ -1113,9 +1113,10 @@ namespace LANROLIA.MobileClient.Generated {
 
         /// <returns>Success</returns>
         public async System.Threading.Tasks.Task<bool> Delete(int id, int areaId) {
-            string baseUrl_ = "api/areaAssignments/{id}";
-            // Example: id 3 becomes "api/areaAssignments/3".
-            baseUrl_ = baseUrl_.Replace("{id}", Uri.EscapeDataString(id.ToString()));
+            string baseUrl_ = "api/areaAssignments/{id}?";
+            baseUrl_ += "areaId={areaId}";
+            // Example: id 3 of area 7 becomes "api/areaAssignments/3?areaId=7".
+            baseUrl_ = baseUrl_.Replace("{id}", Uri.EscapeDataString(id.ToString())).Replace("{areaId}", Uri.EscapeDataString(areaId.ToString()));
             
             try {
                 var response_ = await _client.DeleteAsync(baseUrl_);
