@@ -151,6 +151,24 @@ namespace LANROLIA.Tests.Core
             await WaitUntil(() => m_config.FirstAiderState == Config.EFirstAiderState.None);
         }
 
+        [Fact]
+        public async Task ThePeriodicUpdateMovesTheAlarmRegionByItsOwnSettings()
+        {
+            await LoginHelper();
+            var regions = new AlarmRegionSubscriptionsProxyService(await m_server.LoginClientAsync(c_helperEmail, c_helperPassword));
+            // The background receiver read these settings; the app's own differ meanwhile.
+            var settings = Config.LoadMinimumSettings();
+            settings.UserInfo = new LANROLIA.MobileClient.ConfigurationManager.UserInformation { EMail = c_helperEmail, Password = c_helperPassword, IsValid = true };
+            settings.LoginAtStartup = true;
+            settings.IsUserActive = true;
+            settings.DoHelpAsFirstAider = true;
+            m_config.DoHelpAsFirstAider = false;
+
+            Assert.True(ServerCommunicationManager.RegisterAlarmToNewRegion(settings, "AT"));
+            Assert.Equal("AT", settings.CurrentRegisteredAlarmISOCountryCode);
+            Assert.Equal("AT", Assert.Single(await regions.Get()).AlarmRegion);
+        }
+
         private static async Task SetPosition(double latitude, double longitude)
         {
             PhoneState.SetGpsPosition(latitude, longitude);

@@ -425,7 +425,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 if (string.IsNullOrEmpty(authToken.AccessToken))
                     return false;
 
-                var result = DoRegisterAlarmToCurrentRegion(newClient, settings.CurrentRegisteredAlarmISOCountryCode, settings.CurrentRegisteredAlarmRegionSubscriptionId, newIsoCountryCode, false).Result;
+                var result = DoRegisterAlarmToCurrentRegion(newClient, settings.CurrentRegisteredAlarmISOCountryCode, settings.CurrentRegisteredAlarmRegionSubscriptionId, newIsoCountryCode, false, settings).Result;
                 if (result == null)
                     return false;
 
@@ -443,14 +443,15 @@ namespace LANROLIA.MobileClient.ServerCommunication
         /// <summary>
         /// Returns null when there is no client, when registration is not needed (after
         /// unregistering), or when the server returns ID 0. If the region is unchanged and not
-        /// forced, the existing ID is reused without a server call.
+        /// forced, the existing ID is reused without a server call. With settings passed, they
+        /// decide whether registration is needed, else the global configuration does.
         /// </summary>
-        private static async Task<Generated.AlarmRegionSubscriptionProxy> DoRegisterAlarmToCurrentRegion(HttpClient client, string currentIsoCountryCode, int currentRegistrationId, String newIsoCountryCode, bool forceRegistration)
+        private static async Task<Generated.AlarmRegionSubscriptionProxy> DoRegisterAlarmToCurrentRegion(HttpClient client, string currentIsoCountryCode, int currentRegistrationId, String newIsoCountryCode, bool forceRegistration, ConfigurationManager.ConfigurationManager.MinimumSettings settings = null)
         {
             if (client == null)
                 return null;
 
-            if (IsAlarmRegistrationNeeded() == false)
+            if (IsAlarmRegistrationNeeded(settings) == false)
             {
                 DoUnregisterAlarmFromCurrentRegion(client, currentRegistrationId);
                 return null;
