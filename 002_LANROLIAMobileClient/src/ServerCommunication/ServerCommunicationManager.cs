@@ -229,19 +229,26 @@ namespace LANROLIA.MobileClient.ServerCommunication
         /// </summary>
         public async void NotificationTokenChanged()
         {
-            if (string.IsNullOrEmpty(Token))
-                return;
-
-            ClassLog.Information("NotificationTokenChanged: New token '{Token}'", Token);
-
-            Startup();
-
-            var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-            var loggedIn = (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
-
-            if (loggedIn)
+            try
             {
-                await RegisterNotificationToken();
+                if (string.IsNullOrEmpty(Token))
+                    return;
+
+                ClassLog.Information("NotificationTokenChanged: New token '{Token}'", Token);
+
+                Startup();
+
+                var configMgr = ConfigurationManager.ConfigurationManager.Instance;
+                var loggedIn = (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
+
+                if (loggedIn)
+                {
+                    await RegisterNotificationToken();
+                }
+            }
+            catch (Exception e)
+            {
+                ClassLog.Error(e, "NotificationTokenChanged: Exception while handling the new token");
             }
         }
 
