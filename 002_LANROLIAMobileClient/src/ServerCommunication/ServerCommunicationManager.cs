@@ -73,6 +73,8 @@ namespace LANROLIA.MobileClient.ServerCommunication
 
                 ClassLog.Debug("ServerCommunicationManager: Starting up");
 
+                // Removed first, so a repeated startup (while not logged in) subscribes only once.
+                ConfigurationManager.ConfigurationManager.Instance.PropertyChanged -= OnConfigurationChanged;
                 ConfigurationManager.ConfigurationManager.Instance.PropertyChanged += OnConfigurationChanged;
 
                 m_client = InitializeCommunicationClient(m_client);
