@@ -123,10 +123,12 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 ClassLog.Information("Server base address changed-->Logging out and reinitialize http client");
                 Logout();
 
+                // Reset while the client still points to the old server, so a stored
+                // subscription is deleted there and not on the new server.
+                ResetAllServices();
+
                 m_client = new HttpClient();
                 SetCommunicationParameters(m_client);
-
-                ResetAllServices();
             }
         }
 
@@ -503,6 +505,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
             {
                 DoUnregisterAlarmFromCurrentRegion(m_client, ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId);
                 ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmISOCountryCode = string.Empty;
+                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId = 0;
             }
             catch (Exception ex)
             {
