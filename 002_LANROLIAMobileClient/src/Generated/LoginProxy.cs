@@ -57,7 +57,7 @@ namespace LANROLIA.MobileClient.Generated
 
                     // Exact, case-sensitive matches on server text; any other wording falls
                     // through to UnknownError.
-                    if (error_description.Equals(loginErrorMsg))
+                    if (loginErrorMsg.Equals(error_description))
                     {
                         tokenProxy.Error = new ServerErrorProxy()
                         {
@@ -65,7 +65,7 @@ namespace LANROLIA.MobileClient.Generated
                             Message = error_description
                         };
                     }
-                    else if (error_description.Equals(emailErrorMsg))
+                    else if (emailErrorMsg.Equals(error_description))
                     {
                         tokenProxy.Error = new ServerErrorProxy()
                         {
