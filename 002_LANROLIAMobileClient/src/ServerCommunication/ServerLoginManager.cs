@@ -125,11 +125,10 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 return;
             }
             ClassLog.Debug("CheckServerConnection: check");
+            // Set before the task starts, so a call in quick succession finds the check pending.
+            _checkPending = true;
             Task.Factory.StartNew(async () => 
             {
-                // The flag is only set once the task starts running, so two calls in quick
-                // succession can both pass the check above and start two checks.
-                _checkPending = true;
                 try
                 {
                     ClassLog.Debug("Checking connection to server");
