@@ -244,7 +244,14 @@ namespace LANROLIA.MobileClient.ServerCommunication
         private void StopLoginOrConnectionChecking()
         {
             ClassLog.Information("StopLoginOrConnectionChecking, autologinPending={Autologin}", m_loginCancellationTokenSource != null);
-            m_loginCancellationTokenSource?.Cancel();
+            try
+            {
+                m_loginCancellationTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The login loop has just ended and disposed its source: nothing is left to cancel.
+            }
         }
 
     }
