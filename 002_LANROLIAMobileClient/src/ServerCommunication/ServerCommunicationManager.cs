@@ -73,6 +73,8 @@ namespace LANROLIA.MobileClient.ServerCommunication
 
                 ClassLog.Debug("ServerCommunicationManager: Starting up");
 
+                // Removed first, so a repeated startup (while not logged in) subscribes only once.
+                ConfigurationManager.ConfigurationManager.Instance.PropertyChanged -= OnConfigurationChanged;
                 ConfigurationManager.ConfigurationManager.Instance.PropertyChanged += OnConfigurationChanged;
 
                 m_client = InitializeCommunicationClient(m_client);
@@ -121,10 +123,12 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 ClassLog.Information("Server base address changed-->Logging out and reinitialize http client");
                 Logout();
 
+                // Reset while the client still points to the old server, so a stored
+                // subscription is deleted there and not on the new server.
+                ResetAllServices();
+
                 m_client = new HttpClient();
                 SetCommunicationParameters(m_client);
-
-                ResetAllServices();
             }
         }
 
@@ -229,19 +233,26 @@ namespace LANROLIA.MobileClient.ServerCommunication
         /// </summary>
         public async void NotificationTokenChanged()
         {
-            if (string.IsNullOrEmpty(Token))
-                return;
-
-            ClassLog.Information("NotificationTokenChanged: New token '{Token}'", Token);
-
-            Startup();
-
-            var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-            var loggedIn = (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
-
-            if (loggedIn)
+            try
             {
-                await RegisterNotificationToken();
+                if (string.IsNullOrEmpty(Token))
+                    return;
+
+                ClassLog.Information("NotificationTokenChanged: New token '{Token}'", Token);
+
+                Startup();
+
+                var configMgr = ConfigurationManager.ConfigurationManager.Instance;
+                var loggedIn = (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
+
+                if (loggedIn)
+                {
+                    await RegisterNotificationToken();
+                }
+            }
+            catch (Exception e)
+            {
+                ClassLog.Error(e, "NotificationTokenChanged: Exception while handling the new token");
             }
         }
 
@@ -425,7 +436,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 if (string.IsNullOrEmpty(authToken.AccessToken))
                     return false;
 
-                var result = DoRegisterAlarmToCurrentRegion(newClient, settings.CurrentRegisteredAlarmISOCountryCode, settings.CurrentRegisteredAlarmRegionSubscriptionId, newIsoCountryCode, false).Result;
+                var result = DoRegisterAlarmToCurrentRegion(newClient, settings.CurrentRegisteredAlarmISOCountryCode, settings.CurrentRegisteredAlarmRegionSubscriptionId, newIsoCountryCode, false, settings).Result;
                 if (result == null)
                     return false;
 
@@ -443,14 +454,15 @@ namespace LANROLIA.MobileClient.ServerCommunication
         /// <summary>
         /// Returns null when there is no client, when registration is not needed (after
         /// unregistering), or when the server returns ID 0. If the region is unchanged and not
-        /// forced, the existing ID is reused without a server call.
+        /// forced, the existing ID is reused without a server call. With settings passed, they
+        /// decide whether registration is needed, else the global configuration does.
         /// </summary>
-        private static async Task<Generated.AlarmRegionSubscriptionProxy> DoRegisterAlarmToCurrentRegion(HttpClient client, string currentIsoCountryCode, int currentRegistrationId, String newIsoCountryCode, bool forceRegistration)
+        private static async Task<Generated.AlarmRegionSubscriptionProxy> DoRegisterAlarmToCurrentRegion(HttpClient client, string currentIsoCountryCode, int currentRegistrationId, String newIsoCountryCode, bool forceRegistration, ConfigurationManager.ConfigurationManager.MinimumSettings settings = null)
         {
             if (client == null)
                 return null;
 
-            if (IsAlarmRegistrationNeeded() == false)
+            if (IsAlarmRegistrationNeeded(settings) == false)
             {
                 DoUnregisterAlarmFromCurrentRegion(client, currentRegistrationId);
                 return null;
@@ -493,6 +505,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
             {
                 DoUnregisterAlarmFromCurrentRegion(m_client, ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId);
                 ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmISOCountryCode = string.Empty;
+                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId = 0;
             }
             catch (Exception ex)
             {
