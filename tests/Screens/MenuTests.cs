@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LANROLIA.MobileClient.Controls;
 using LANROLIA.MobileClient.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -55,6 +56,17 @@ namespace LANROLIA.Tests.Screens
             Assert.True(PhoneStandIn.PhoneScreen.PressBack());
             Assert.IsType<DetailPageCallHelp>(Screen.Visible);
             Assert.True(menu.MenuList[MasterDetailPageMenuItem.HOME].IsSelected);
+        }
+
+        [Fact]
+        public void TheTestModeButtonShowsItsStateWhenPlacedOnAPageAlreadyOn()
+        {
+            Screen.StartApp(m_server);
+            var toggle = new ToggleButton { Style = Screen.Find<ToggleButton>().Style, IsToggled = true };
+
+            new Grid().Children.Add(toggle);
+
+            Assert.Equal("ToggledOn", VisualStateManager.GetVisualStateGroups(toggle).Single().CurrentState.Name);
         }
     }
 }

@@ -30,9 +30,8 @@ namespace LANROLIA.MobileClient.Controls
         {
             base.OnParentSet();
 
-            // Each time the button gets a parent, it is put in the ToggledOff visual state
-            // whatever IsToggled holds.
-            VisualStateManager.GoToState(this, "ToggledOff");
+            // Each time the button gets a parent, it is put in the visual state that IsToggled holds.
+            VisualStateManager.GoToState(this, IsToggled ? "ToggledOn" : "ToggledOff");
         }
 
         /// <summary>
