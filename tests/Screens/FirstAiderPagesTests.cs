@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Generated;
@@ -7,6 +8,7 @@ using LANROLIA.MobileClient.ServerCommunication;
 using LANROLIA.MobileClient.Views;
 using MasterDetails.Controls;
 using PhoneStandIn;
+using Xamarin.Forms;
 using Xunit;
 using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
 
@@ -77,6 +79,20 @@ namespace LANROLIA.Tests.Screens
             Assert.Equal(Config.EFirstAiderState.eHelping, m_config.FirstAiderState);
             AppControl.Instance.DeclineHelp();
             await Screen.WaitUntil(() => !(Screen.Visible is FirstAiderDoHelp), "the helper's page closed");
+        }
+
+        [Fact]
+        public void TheSliderPutsItsTextBesideTheArrowAndIsLaidOutWithoutOne()
+        {
+            var slider = new SliderControl { SlideRightImageSource = "Symbol_slide_right.png", TextRight = "Slide" };
+            var arrow = slider.Children.OfType<Image>().Single();
+            var text = slider.Children.OfType<Label>().First(l => l.Text == "Slide");
+
+            slider.Layout(new Rectangle(0, 0, 300, 60));
+            Assert.Equal(AbsoluteLayout.GetLayoutBounds(arrow).Right + slider.ThumbMargin, AbsoluteLayout.GetLayoutBounds(text).X);
+
+            slider.SlideRightImageSource = null;
+            slider.Layout(new Rectangle(0, 0, 400, 80));
         }
 
         [Fact]

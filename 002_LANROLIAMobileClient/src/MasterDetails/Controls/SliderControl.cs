@@ -435,9 +435,13 @@ namespace MasterDetails.Controls
 
 			AbsoluteLayout.SetLayoutBounds(this.m_sliderBackground, new Rectangle(0, 0, Width, Height));
 
-			AbsoluteLayout.SetLayoutBounds(this.m_slideRightImage, new Rectangle(ThumbMargin + this.m_thumbSize + ThumbShadowDistance + ThumbMargin, ThumbMargin, this.m_thumbSize, Height - 2 * ThumbMargin));
-
-			double right = this.m_slideRightImage.X + this.m_slideRightImage.Width + ThumbMargin;
+			// The right text starts behind the thumb, or behind the slide-right image when there is one.
+			double right = ThumbMargin + this.m_thumbSize + ThumbShadowDistance + ThumbMargin;
+			if(this.m_slideRightImage != null)
+			{
+				AbsoluteLayout.SetLayoutBounds(this.m_slideRightImage, new Rectangle(right, ThumbMargin, this.m_thumbSize, Height - 2 * ThumbMargin));
+				right += this.m_thumbSize + ThumbMargin;
+			}
 			AbsoluteLayout.SetLayoutBounds(this.m_textRight, new Rectangle(right, ThumbMargin, Width - right, Height - 2* ThumbMargin));
 
 
