@@ -96,6 +96,21 @@ namespace LANROLIA.Tests.Screens
         }
 
         [Fact]
+        public void ABoundSliderPositionMovesTheThumbAndTakesTheUsersSlide()
+        {
+            var isLeft = new Switch();
+            var slider = new SliderControl { SlideMode = SliderControl.ESlideMode.eStaticMode };
+            slider.SetBinding(SliderControl.SliderIsLeftProperty, new Binding(nameof(Switch.IsToggled), BindingMode.TwoWay, source: isLeft));
+            slider.Layout(new Rectangle(0, 0, 300, 60));
+            Assert.False(slider.SliderIsLeft);
+
+            isLeft.IsToggled = true;
+            Assert.True(slider.SliderIsLeft);
+            Screen.SlideRight(slider);
+            Assert.False(isLeft.IsToggled);
+        }
+
+        [Fact]
         public async Task DecliningTheAlarmQuestionAsksAndClosesIt()
         {
             await AskForHelp();

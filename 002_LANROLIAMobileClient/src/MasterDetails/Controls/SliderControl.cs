@@ -73,18 +73,23 @@ namespace MasterDetails.Controls
 
 
 		public static readonly BindableProperty SliderIsLeftProperty =
-			 BindableProperty.Create("SliderIsLeft", typeof(bool), typeof(SliderControl), true);
+			 BindableProperty.Create("SliderIsLeft", typeof(bool), typeof(SliderControl), true, BindingMode.TwoWay, propertyChanged: HandleSliderIsLeftChanged);
 
 		public bool SliderIsLeft
 		{
-			// The getter reads the field, not the bindable value. The setter keeps the two in step
-			// and moves the thumb at once.
+			// The field follows the bindable value, whether code, a binding or the user's slide sets
+			// it; a change from outside moves the thumb at once.
 			get { return m_leftStart; }
-			set
+			set { SetValue(SliderIsLeftProperty, value); }
+		}
+
+		private static void HandleSliderIsLeftChanged(BindableObject bindable, object oldValue, object newValue)
+		{
+			SliderControl sliderControl = (SliderControl)bindable;
+			if(sliderControl.m_leftStart != (bool)newValue)
 			{
-				SetValue(SliderIsLeftProperty, value);
-				m_leftStart = value;
-				CorrectThumbPosition();
+				sliderControl.m_leftStart = (bool)newValue;
+				sliderControl.CorrectThumbPosition();
 			}
 		}
 
@@ -381,7 +386,8 @@ namespace MasterDetails.Controls
 			this.m_thumbShadow.StrokeColor = Color.Transparent;
 
 			this.m_thumb.CornerRadius = this.SliderCornerRadius;
-			this.m_thumb.BackgroundFillColor = this.ThumbColor;
+			// The right-hand colour stays while the thumb rests on the right end.
+			this.m_thumb.BackgroundFillColor = (!this.m_leftStart && ThumbRightColor != Color.Default) ? this.ThumbRightColor : this.ThumbColor;
 			this.m_thumb.StrokeColor = Color.Transparent;
 
 			if(this.ThumbImageSource == null)
@@ -623,6 +629,7 @@ namespace MasterDetails.Controls
 							// set before the await, so a pan that starts during the animation is
 							// already handled as a leftward pan.
 							m_leftStart = false;
+							SliderIsLeft = false;
 
 							slideCompleted = true;
 						}
@@ -693,6 +700,7 @@ namespace MasterDetails.Controls
 						posXEndTarget = 0;
 						// Resetting the state sends the next pan back to HandlePanningRight.
 						m_leftStart = true;
+						SliderIsLeft = true;
 						m_fillbarLayout.IsVisible = false;
 						SetFillbarPosition( 0 );
 
