@@ -73,18 +73,23 @@ namespace MasterDetails.Controls
 
 
 		public static readonly BindableProperty SliderIsLeftProperty =
-			 BindableProperty.Create("SliderIsLeft", typeof(bool), typeof(SliderControl), true);
+			 BindableProperty.Create("SliderIsLeft", typeof(bool), typeof(SliderControl), true, BindingMode.TwoWay, propertyChanged: HandleSliderIsLeftChanged);
 
 		public bool SliderIsLeft
 		{
-			// The getter reads the field, not the bindable value. The setter keeps the two in step
-			// and moves the thumb at once.
+			// The field follows the bindable value, whether code, a binding or the user's slide sets
+			// it; a change from outside moves the thumb at once.
 			get { return m_leftStart; }
-			set
+			set { SetValue(SliderIsLeftProperty, value); }
+		}
+
+		private static void HandleSliderIsLeftChanged(BindableObject bindable, object oldValue, object newValue)
+		{
+			SliderControl sliderControl = (SliderControl)bindable;
+			if(sliderControl.m_leftStart != (bool)newValue)
 			{
-				SetValue(SliderIsLeftProperty, value);
-				m_leftStart = value;
-				CorrectThumbPosition();
+				sliderControl.m_leftStart = (bool)newValue;
+				sliderControl.CorrectThumbPosition();
 			}
 		}
 
@@ -381,7 +386,8 @@ namespace MasterDetails.Controls
 			this.m_thumbShadow.StrokeColor = Color.Transparent;
 
 			this.m_thumb.CornerRadius = this.SliderCornerRadius;
-			this.m_thumb.BackgroundFillColor = this.ThumbColor;
+			// The right-hand colour stays while the thumb rests on the right end.
+			this.m_thumb.BackgroundFillColor = (!this.m_leftStart && ThumbRightColor != Color.Default) ? this.ThumbRightColor : this.ThumbColor;
 			this.m_thumb.StrokeColor = Color.Transparent;
 
 			if(this.ThumbImageSource == null)
@@ -435,9 +441,13 @@ namespace MasterDetails.Controls
 
 			AbsoluteLayout.SetLayoutBounds(this.m_sliderBackground, new Rectangle(0, 0, Width, Height));
 
-			AbsoluteLayout.SetLayoutBounds(this.m_slideRightImage, new Rectangle(ThumbMargin + this.m_thumbSize + ThumbShadowDistance + ThumbMargin, ThumbMargin, this.m_thumbSize, Height - 2 * ThumbMargin));
-
-			double right = this.m_slideRightImage.X + this.m_slideRightImage.Width + ThumbMargin;
+			// The right text starts behind the thumb, or behind the slide-right image when there is one.
+			double right = ThumbMargin + this.m_thumbSize + ThumbShadowDistance + ThumbMargin;
+			if(this.m_slideRightImage != null)
+			{
+				AbsoluteLayout.SetLayoutBounds(this.m_slideRightImage, new Rectangle(right, ThumbMargin, this.m_thumbSize, Height - 2 * ThumbMargin));
+				right += this.m_thumbSize + ThumbMargin;
+			}
 			AbsoluteLayout.SetLayoutBounds(this.m_textRight, new Rectangle(right, ThumbMargin, Width - right, Height - 2* ThumbMargin));
 
 
@@ -619,6 +629,7 @@ namespace MasterDetails.Controls
 							// set before the await, so a pan that starts during the animation is
 							// already handled as a leftward pan.
 							m_leftStart = false;
+							SliderIsLeft = false;
 
 							slideCompleted = true;
 						}
@@ -689,6 +700,7 @@ namespace MasterDetails.Controls
 						posXEndTarget = 0;
 						// Resetting the state sends the next pan back to HandlePanningRight.
 						m_leftStart = true;
+						SliderIsLeft = true;
 						m_fillbarLayout.IsVisible = false;
 						SetFillbarPosition( 0 );
 
