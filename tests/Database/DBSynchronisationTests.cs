@@ -69,6 +69,24 @@ namespace LANROLIA.Tests.Database
             Assert.Empty(await db.DefibrillatorInformation.GetDefibrillatorNotes(withNotes));
         }
 
+        /// <summary>
+        /// The async updates of a defibrillator's texts are done, rows and all, when their task is.
+        /// </summary>
+        [Fact]
+        public async Task NotesAndPositionDescriptionsCanBeReadOnceTheirUpdateIsDone()
+        {
+            var defis = FreshDatabase.Create().DefibrillatorInformation;
+            var defi = new DBDefibrillatorEntry { DefibrillatorId = 7, Name = "Rathaus" };
+            await defis.SetDefibrillator(defi);
+            var texts = Enumerable.Range(1, 20).Select(i => new LanguageTextProxy { Language = "de", Text = "Hinweis " + i }).ToList();
+
+            await defis.UpdateDefibrillatorNotes(defi, texts);
+            Assert.Equal(texts.Select(t => t.Text), (await defis.GetDefibrillatorNotes(defi)).Select(n => n.Note));
+
+            await defis.UpdateDefibrillatorPositionDescriptions(defi, texts);
+            Assert.Equal(texts.Select(t => t.Text), (await defis.GetDefibrillatorLocationDescriptions(defi)).Select(n => n.Note));
+        }
+
         private static async Task<string[]> AreaNames(DBFirstAider db)
         {
             return (await db.EventInformation.GetAllEventInformation().ToListAsync()).Select(a => a.EventName).OrderBy(n => n).ToArray();

@@ -305,9 +305,7 @@ namespace LANROLIA.MobileClient.Database
         public async Task UpdateDefibrillatorNotes(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> notes)
         {
             await DeleteDefibrillatorNotes(defi.DefibrillatorId);
-            // The ForEach lambda is async void, so this method returns before the inserts finish,
-            // and insert errors are not seen by the caller.
-            notes?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorNoteEntry()
+            await m_db.InsertAllAsync((notes ?? Enumerable.Empty<LanguageTextProxy>()).Select(e => new DBDefibrillatorNoteEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
@@ -315,12 +313,9 @@ namespace LANROLIA.MobileClient.Database
             }));
         }
 
-        /// <summary>
-        /// Returns before the fire-and-forget inserts complete.
-        /// </summary>
-        public void AddDefibrillatorNotes(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> notes)
+        public async Task AddDefibrillatorNotes(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> notes)
         {
-            notes?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorNoteEntry()
+            await m_db.InsertAllAsync((notes ?? Enumerable.Empty<LanguageTextProxy>()).Select(e => new DBDefibrillatorNoteEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
@@ -328,9 +323,9 @@ namespace LANROLIA.MobileClient.Database
             }));
         }
         
-        public void AddDefibrillatorNotes(DBDefibrillatorEntry defi, IEnumerable<LANROLIATextEntry> notes)
+        public async Task AddDefibrillatorNotes(DBDefibrillatorEntry defi, IEnumerable<LANROLIATextEntry> notes)
         {
-            notes?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorNoteEntry()
+            await m_db.InsertAllAsync((notes ?? Enumerable.Empty<LANROLIATextEntry>()).Select(e => new DBDefibrillatorNoteEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
@@ -358,7 +353,7 @@ namespace LANROLIA.MobileClient.Database
         public async Task UpdateDefibrillatorPositionDescriptions(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> descriptions)
         {
             await DeleteDefibrillatorPositionDescriptions(defi.DefibrillatorId);
-            descriptions?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorPositionDescriptionEntry()
+            await m_db.InsertAllAsync((descriptions ?? Enumerable.Empty<LanguageTextProxy>()).Select(e => new DBDefibrillatorPositionDescriptionEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
@@ -366,21 +361,18 @@ namespace LANROLIA.MobileClient.Database
             }));
         }
 
-        /// <summary>
-        /// Returns before the fire-and-forget inserts complete.
-        /// </summary>
-        public void AddDefibrillatorPositionDescriptions(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> descriptions)
+        public async Task AddDefibrillatorPositionDescriptions(DBDefibrillatorEntry defi, IEnumerable<LanguageTextProxy> descriptions)
         {
-            descriptions?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorPositionDescriptionEntry()
+            await m_db.InsertAllAsync((descriptions ?? Enumerable.Empty<LanguageTextProxy>()).Select(e => new DBDefibrillatorPositionDescriptionEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
                 Note = e.Text
             }));
         }
-        public void AddDefibrillatorPositionDescriptions(DBDefibrillatorEntry defi, IEnumerable<LANROLIATextEntry> descriptions)
+        public async Task AddDefibrillatorPositionDescriptions(DBDefibrillatorEntry defi, IEnumerable<LANROLIATextEntry> descriptions)
         {
-            descriptions?.ForEach(async e => await m_db.InsertAsync(new DBDefibrillatorPositionDescriptionEntry()
+            await m_db.InsertAllAsync((descriptions ?? Enumerable.Empty<LANROLIATextEntry>()).Select(e => new DBDefibrillatorPositionDescriptionEntry()
             {
                 DefibrillatorId = defi.DefibrillatorId,
                 Language = e.Language,
