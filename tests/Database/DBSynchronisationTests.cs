@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -69,6 +70,35 @@ namespace LANROLIA.Tests.Database
             Assert.Empty(await db.DefibrillatorInformation.GetDefibrillatorNotes(withNotes));
         }
 
+        [Fact]
+        public async Task AnAreaWithAnUnreadablePolygonIsKeptWithoutPointsAndTheOthersAreSynchronised()
+        {
+            var seed = Path.Combine(Path.GetTempPath(), "lanrolia-seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(seed, "{\"Areas\": [" + SeedArea("Stadtfest Tuebingen", "48.5225,9.0545;48.5225,9.0590;48.5195,9.0590;48.5195,9.0545")
+                + "," + SeedArea("Freibad Tuebingen", "48.5148,9.0380;48.51x8,9.0430;48.5120,9.0430;48.5120,9.0380") + "]}");
+            using var server = new ServerFixture("--SeedFile", seed);
+            File.Delete(seed);
+            Config.Instance.ServerBaseAddress = server.BaseAddress;
+            var db = FreshDatabase.Create();
+
+            await new DBSynchronisationManager { Database = db }.DoSync();
+
+            Assert.Equal(new[] { "Freibad Tuebingen", "Stadtfest Tuebingen" }, await AreaNames(db));
+            Assert.Equal("Stadtfest Tuebingen", (await db.EventInformation.GetEventAtPosition(48.5212, 9.0575))?.EventName);
+            Assert.Null(await db.EventInformation.GetEventAtPosition(48.5130, 9.0400));
+        }
+
+        [Fact]
+        public void AnAreaStoredAgainWithAnotherPolygonTakesItsBounds()
+        {
+            var entry = new DBEventInformationEntry();
+            entry.FromDto(new AreaProxy { Id = 1, AreaName = "Stadtfest Tuebingen", Type = AreaType.Event, Polygon = "48.5225,9.0545;48.5225,9.0590;48.5195,9.0590" });
+
+            entry.FromDto(new AreaProxy { Id = 1, AreaName = "Stadtfest Tuebingen", Type = AreaType.Event, Polygon = "48.5148,9.0380;48.5148,9.0430;48.5120,9.0430" });
+
+            Assert.Equal(new[] { 48.5120, 9.0380, 48.5148, 9.0430 }, new[] { entry.MinLat, entry.MinLong, entry.MaxLat, entry.MaxLong });
+        }
+
         /// <summary>
         /// The async updates of a defibrillator's texts are done, rows and all, when their task is.
         /// </summary>
@@ -85,6 +115,11 @@ namespace LANROLIA.Tests.Database
 
             await defis.UpdateDefibrillatorPositionDescriptions(defi, texts);
             Assert.Equal(texts.Select(t => t.Text), (await defis.GetDefibrillatorLocationDescriptions(defi)).Select(n => n.Note));
+        }
+
+        private static string SeedArea(string name, string polygon)
+        {
+            return JsonConvert.SerializeObject(new { AreaName = name, Type = 0, TimeStart = "2025-01-01T00:00:00Z", TimeEnd = "2035-12-31T23:00:00Z", Polygon = polygon });
         }
 
         private static async Task<string[]> AreaNames(DBFirstAider db)

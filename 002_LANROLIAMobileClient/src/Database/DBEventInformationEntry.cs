@@ -46,8 +46,8 @@ namespace LANROLIA.MobileClient.Database
         public string AdditionalAssignedModules { get; set; }
 
         /// <summary>
-        /// Parsed lazily from AreadPolygon and cached. The cache is not cleared when AreadPolygon
-        /// changes.
+        /// Parsed lazily from AreadPolygon and cached. Only FromDto clears the cache when it sets
+        /// AreadPolygon; setting AreadPolygon directly keeps the old points.
         /// </summary>
         private List<LocationPoint> m_areaPolygonPoints = null;
 
@@ -56,8 +56,7 @@ namespace LANROLIA.MobileClient.Database
         {
             get
             {
-                // After a parse error the cache is null, so every read parses again and returns
-                // null.
+                // After a parse error the cache holds an empty list, as for an empty polygon.
                 if (m_areaPolygonPoints != null) return m_areaPolygonPoints;
 
                 ParseAreaPolygon();
@@ -127,6 +126,7 @@ namespace LANROLIA.MobileClient.Database
             EndTime = area.TimeEnd;
 
             AreadPolygon = area.Polygon;
+            m_areaPolygonPoints = null;
             PhoneNumber = area.PhoneNumber;
             DoNotSendSMS = area.DoNotSendSMS;
             AreaType = area.Type.Value;
@@ -148,8 +148,7 @@ namespace LANROLIA.MobileClient.Database
             MaxLat = -1000;
             MaxLong = -1000;
 
-            // AreaPolygonPoints is parsed from the AreadPolygon just set. This only works if
-            // nothing read it earlier, because the cache is not reset here.
+            // AreaPolygonPoints is parsed from the AreadPolygon just set, the cache was reset above.
             foreach (var polygonPoint in this.AreaPolygonPoints)
             {
                 MinLat = Math.Min(MinLat, polygonPoint.Latitude);
@@ -196,8 +195,8 @@ namespace LANROLIA.MobileClient.Database
             {
                 ClassLog.Error(e, "Error parsing AreaPolygon '{AreaPolygon}'", AreadPolygon);
                 // Any number that fails to parse discards the whole polygon, not just the bad
-                // point.
-                m_areaPolygonPoints = null;
+                // point: the area is kept without points, so no position lies inside it.
+                m_areaPolygonPoints = new List<LocationPoint>();
             }
         }
     }
