@@ -73,6 +73,17 @@ namespace LANROLIA.Tests.Droid
         }
 
         [Fact]
+        public void StartAsksForTheDeniedPhonePermissionAlthoughSmsIsGranted()
+        {
+            PhoneState.SetPermission("Phone", Xamarin.Essentials.PermissionStatus.Denied);
+            PhoneState.SetPermission("Sms", Xamarin.Essentials.PermissionStatus.Granted);
+
+            m_phone.LaunchApp();
+
+            Assert.True(WaitFor(() => PhoneState.GetPermission("Phone") == Xamarin.Essentials.PermissionStatus.Granted));
+        }
+
+        [Fact]
         public void AlarmPushedToAFirstAiderOnDutyShowsTheAskPage()
         {
             StartAsFirstAider(onDuty: true);

@@ -40,7 +40,7 @@ namespace LANROLIA.MobileClient.TelephonyManagement
                 var phonePermission = await Xamarin.Essentials.Permissions.CheckStatusAsync<Phone>() == PermissionStatus.Granted;
                 var smsPermission = DependencyService.Get<IPermissionSMSSend>();
                 if (smsPermission != null)
-                    phonePermission = await smsPermission.CheckStatusAsync() == PermissionStatus.Granted;
+                    phonePermission = phonePermission && await smsPermission.CheckStatusAsync() == PermissionStatus.Granted;
 
                 return phonePermission;
             }
