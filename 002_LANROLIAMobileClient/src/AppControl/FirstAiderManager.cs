@@ -435,7 +435,7 @@ namespace LANROLIA.MobileClient.AppControl
             {
                 try
                 {
-                    var cancellationSource = new CancellationTokenSource();
+                    using var cancellationSource = new CancellationTokenSource();
                     cancellationSource.CancelAfter(TimeSpan.FromMilliseconds(c_positionRetrievalTimeout));
                     currentPos = await CrossGeolocator.Current.GetPositionAsync(cancelToken: cancellationSource.Token, includeHeading: false);
 

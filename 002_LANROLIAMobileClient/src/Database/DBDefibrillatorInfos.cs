@@ -273,11 +273,11 @@ namespace LANROLIA.MobileClient.Database
             double minLong = LocationUtils.AddToLongitude(centerLatitude, centerLongitude, -searchDistance);
             double maxLong = LocationUtils.AddToLongitude(centerLatitude, centerLongitude, searchDistance);
 
-            // The lower longitude bound is exclusive while the other bounds are inclusive.
+            // All four bounds are inclusive.
             var defiList =
                 await m_db.Table<DBDefibrillatorEntry>().Where(
                         entry => entry.Latitude >= minLat &&
-                                 entry.Longitude > minLong &&
+                                 entry.Longitude >= minLong &&
                                  entry.Latitude <= maxLat &&
                                  entry.Longitude <= maxLong)
                     .ToListAsync();

@@ -55,10 +55,10 @@ namespace LANROLIA.MobileClient.Database
         }
 
         /// <summary>
-        /// async void: the write is not awaited. Entries without a provider name are never stored,
-        /// since they could not be looked up again.
+        /// Entries without a provider name are never stored, since they could not be looked up
+        /// again.
         /// </summary>
-        public async void SetSyncProviderInfo(DBSyncInformationEntry info)
+        public async Task SetSyncProviderInfo(DBSyncInformationEntry info)
         {
             if(string.IsNullOrEmpty(info.SyncProvider))
                 return;
