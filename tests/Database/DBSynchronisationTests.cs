@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -81,6 +82,58 @@ namespace LANROLIA.Tests.Database
                 Assert.True(await assignments.Delete(id, area.Id));
                 Assert.DoesNotContain(await assignments.Get(area.Id), a => a.Id == id);
             }
+        }
+
+        [Fact]
+        public async Task AnAreaWithAnUnreadablePolygonIsKeptWithoutPointsAndTheOthersAreSynchronised()
+        {
+            var seed = Path.Combine(Path.GetTempPath(), "lanrolia-seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(seed, "{\"Areas\": [" + SeedArea("Stadtfest Tuebingen", "48.5225,9.0545;48.5225,9.0590;48.5195,9.0590;48.5195,9.0545")
+                + "," + SeedArea("Freibad Tuebingen", "48.5148,9.0380;48.51x8,9.0430;48.5120,9.0430;48.5120,9.0380") + "]}");
+            using var server = new ServerFixture("--SeedFile", seed);
+            File.Delete(seed);
+            Config.Instance.ServerBaseAddress = server.BaseAddress;
+            var db = FreshDatabase.Create();
+
+            await new DBSynchronisationManager { Database = db }.DoSync();
+
+            Assert.Equal(new[] { "Freibad Tuebingen", "Stadtfest Tuebingen" }, await AreaNames(db));
+            Assert.Equal("Stadtfest Tuebingen", (await db.EventInformation.GetEventAtPosition(48.5212, 9.0575))?.EventName);
+            Assert.Null(await db.EventInformation.GetEventAtPosition(48.5130, 9.0400));
+        }
+
+        [Fact]
+        public void AnAreaStoredAgainWithAnotherPolygonTakesItsBounds()
+        {
+            var entry = new DBEventInformationEntry();
+            entry.FromDto(new AreaProxy { Id = 1, AreaName = "Stadtfest Tuebingen", Type = AreaType.Event, Polygon = "48.5225,9.0545;48.5225,9.0590;48.5195,9.0590" });
+
+            entry.FromDto(new AreaProxy { Id = 1, AreaName = "Stadtfest Tuebingen", Type = AreaType.Event, Polygon = "48.5148,9.0380;48.5148,9.0430;48.5120,9.0430" });
+
+            Assert.Equal(new[] { 48.5120, 9.0380, 48.5148, 9.0430 }, new[] { entry.MinLat, entry.MinLong, entry.MaxLat, entry.MaxLong });
+        }
+
+        /// <summary>
+        /// The async updates of a defibrillator's texts are done, rows and all, when their task is.
+        /// </summary>
+        [Fact]
+        public async Task NotesAndPositionDescriptionsCanBeReadOnceTheirUpdateIsDone()
+        {
+            var defis = FreshDatabase.Create().DefibrillatorInformation;
+            var defi = new DBDefibrillatorEntry { DefibrillatorId = 7, Name = "Rathaus" };
+            await defis.SetDefibrillator(defi);
+            var texts = Enumerable.Range(1, 20).Select(i => new LanguageTextProxy { Language = "de", Text = "Hinweis " + i }).ToList();
+
+            await defis.UpdateDefibrillatorNotes(defi, texts);
+            Assert.Equal(texts.Select(t => t.Text), (await defis.GetDefibrillatorNotes(defi)).Select(n => n.Note));
+
+            await defis.UpdateDefibrillatorPositionDescriptions(defi, texts);
+            Assert.Equal(texts.Select(t => t.Text), (await defis.GetDefibrillatorLocationDescriptions(defi)).Select(n => n.Note));
+        }
+
+        private static string SeedArea(string name, string polygon)
+        {
+            return JsonConvert.SerializeObject(new { AreaName = name, Type = 0, TimeStart = "2025-01-01T00:00:00Z", TimeEnd = "2035-12-31T23:00:00Z", Polygon = polygon });
         }
 
         private static async Task<string[]> AreaNames(DBFirstAider db)
