@@ -28,7 +28,10 @@ namespace LANROLIA.MobileClient.Droid
 		/// as shown, new alarms are ignored until Remove clears the flag.
 		/// </summary>
 		static bool _notificationDisplayed = false;
-		static bool _channelInitialized = false;
+		/// <summary>
+		/// The id of the alarm channel made in this process; it names the channel's sound.
+		/// </summary>
+		static string _channelIdAlarm = c_channelIdAlarm;
 
 		public CrossNotificationsImpl() { }
 
@@ -53,7 +56,7 @@ namespace LANROLIA.MobileClient.Droid
 			// The alarm channel is used so the notification gets the channel's sound, vibration
 			// and lock-screen settings. On versions below 26 no channel is made, so the builder's
 			// own sound and defaults apply.
-			var builder = new NotificationCompat.Builder(Application.Context, c_channelIdAlarm)
+			var builder = new NotificationCompat.Builder(Application.Context, _channelIdAlarm)
 				.SetContentTitle(AppResources.NotificationMessage_Alarm_Title)
 				.SetContentText(text)
 				.SetAutoCancel(true)
@@ -127,24 +130,26 @@ namespace LANROLIA.MobileClient.Droid
 
 		private static void CreateNotificationChannel()
 		{
-			if (_channelInitialized) return;
 			// Notification channels exist only from API 26 on.
 			if ((int)Build.VERSION.SdkInt < 26) return;
+
+			var configurationManager = ConfigurationManager.ConfigurationManager.Instance;
+			// The channel sound is the alarm sound selected now. A channel's sound cannot be changed
+			// once it is created, and a deleted channel created again with the same id gets its old
+			// settings back, so each sound has a channel id of its own.
+			var filename = configurationManager.AvailableAlarmSounds[configurationManager.SelectedAlarmSoundIdx].Item2;
+			var channelId = c_channelIdAlarm + " " + filename;
+			if (channelId == _channelIdAlarm) return;
 
 			var name = new Java.Lang.String(c_channelIdAlarm);
 			var vibrationPattern = new long[] { 100, 100, 100, 500, 500, 500, 100, 100, 100 };
 			var att = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Alarm).SetFlags(AudioFlags.AudibilityEnforced).Build();
 
-			var channel = new NotificationChannel(c_channelIdAlarm, name, NotificationImportance.Max)
+			var channel = new NotificationChannel(channelId, name, NotificationImportance.Max)
 			{
 				Description = "Dispo App delayed service"
 			};
 
-			var configurationManager = ConfigurationManager.ConfigurationManager.Instance;
-			// The channel sound comes from the alarm sound selected at the time the channel is
-			// first created in this process. Later changes apply only after a restart, because of
-			// the initialized flag.
-			var filename = configurationManager.AvailableAlarmSounds[configurationManager.SelectedAlarmSoundIdx].Item2;
 			var resourceId = (int)typeof(MobileClient.Resource.Raw).GetField(filename).GetValue(null);
 			var uri = Android.Net.Uri.Parse($"{ContentResolver.SchemeAndroidResource}://{Android.App.Application.Context.PackageName}/{resourceId}");
 
@@ -155,11 +160,10 @@ namespace LANROLIA.MobileClient.Droid
 			channel.SetVibrationPattern(vibrationPattern);
 			channel.LockscreenVisibility = NotificationVisibility.Public;
 			var notificationManager = NotificationManager.FromContext(Application.Context);
-			// Deleting first is needed because a channel's sound and vibration cannot be changed
-			// once it is created. Re-creating it with the same id applies the current settings.
-			notificationManager.DeleteNotificationChannel(c_channelIdAlarm);
+			// The channel of the sound used before goes, so one alarm channel is listed.
+			notificationManager.DeleteNotificationChannel(_channelIdAlarm);
 			notificationManager.CreateNotificationChannel(channel);
-			_channelInitialized = true;
+			_channelIdAlarm = channelId;
 		}
 	}
 }

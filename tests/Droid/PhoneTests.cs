@@ -98,6 +98,24 @@ namespace LANROLIA.Tests.Droid
         }
 
         [Fact]
+        public void AlarmPushedInTheBackgroundRingsWithTheAlarmSoundSelectedLast()
+        {
+            StartAsFirstAider(onDuty: true);
+            m_phone.PressHome();
+            Assert.True(WaitFor(() => !Config.Instance.ApplicationIsInForeground));
+
+            foreach (var sound in new[] { 1, 2 })
+            {
+                Config.Instance.SelectedAlarmSoundIdx = sound;
+                m_phone.DeliverPush(AlarmMessage()).Wait();
+
+                var expected = $"raw/{Config.Instance.AvailableAlarmSounds[sound].Item2} for notification 100, repeating";
+                Assert.True(WaitFor(() => PhoneState.Requests.Any(r => r.Kind == PhoneRequest.Sound && r.Detail == expected)));
+                m_phone.MainLooper.Invoke(() => CrossNotifications.Notification().Remove());
+            }
+        }
+
+        [Fact]
         public async Task LoggingInToABackendThatWantsANewerVersionPostsTheOutOfDateNotice()
         {
             using var server = new ServerFixture("--MinimumClientVersion", "9.0.0");

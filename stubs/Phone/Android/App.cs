@@ -447,6 +447,7 @@ namespace Android.App
     public class NotificationManager : Java.Lang.Object
     {
         private readonly Dictionary<string, NotificationChannel> m_channels = new Dictionary<string, NotificationChannel>();
+        private readonly Dictionary<string, NotificationChannel> m_deletedChannels = new Dictionary<string, NotificationChannel>();
         private readonly Dictionary<int, Notification> m_posted = new Dictionary<int, Notification>();
 
         internal NotificationManager()
@@ -459,14 +460,19 @@ namespace Android.App
         {
             lock (m_channels)
             {
-                // As on Android, an existing channel keeps its settings.
-                if (!m_channels.ContainsKey(channel.Id)) m_channels[channel.Id] = channel;
+                // As on Android, an existing channel keeps its settings, and a deleted one created
+                // again with the same id gets its old settings back.
+                if (!m_channels.ContainsKey(channel.Id)) m_channels[channel.Id] = m_deletedChannels.TryGetValue(channel.Id, out var old) ? old : channel;
             }
         }
 
         public void DeleteNotificationChannel(string channelId)
         {
-            lock (m_channels) m_channels.Remove(channelId);
+            lock (m_channels)
+            {
+                if (m_channels.TryGetValue(channelId, out var deleted)) m_deletedChannels[channelId] = deleted;
+                m_channels.Remove(channelId);
+            }
         }
 
         public NotificationChannel GetNotificationChannel(string channelId)
