@@ -49,9 +49,10 @@ namespace LANROLIA.MobileClient.Droid {
         // The partial wake lock keeps the CPU running while the device sleeps; it is held until
         // the finally block releases it, whether the run succeeds or fails.
         wakeLock.Acquire();
+        MinimumSettings settings = null;
         try {
           Log.Debug(TagStatic, "Loading minimum settings");
-          MinimumSettings settings = LoadMinimumSettings();
+          settings = LoadMinimumSettings();
           Log.Debug(TagStatic, "Checking inactivity");
           CheckInactivity(settings);
 
@@ -64,21 +65,19 @@ namespace LANROLIA.MobileClient.Droid {
           }
           Log.Info(TagStatic, "Saving minimum settings");
           SaveMinimumSettings(settings);
-
-
+        } catch (Exception ex) {
+          Log.Wtf(TagStatic, "Exception occurred: " + ex);
+        } finally {
           // kick off again in X minutes 
           long now = SystemClock.ElapsedRealtime();
           Intent pendingIntent = new Intent(Android.App.Application.Context, typeof(PeriodicUpdateReceiver));
           var pi = PendingIntent.GetBroadcast(Android.App.Application.Context, 0, pendingIntent, 0);
           var alarmManager = (AlarmManager)Android.App.Application.Context.GetSystemService(Android.App.Application.AlarmService);
-          // The next run is one alarm scheduled at the end of each run, so any exception before
-          // this line leaves no alarm set and the cycle stops until StartService runs again.
-          long newTime = now + (settings.IsUserActive ? c_activeCheckDelay : c_inactiveCheckDelay);
+          // The next run is one alarm scheduled at the end of each run, a failed run included;
+          // settings that could not be loaded count as an active user, their default.
+          long newTime = now + (settings == null || settings.IsUserActive ? c_activeCheckDelay : c_inactiveCheckDelay);
           alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, newTime, pi);
           Log.Info(TagStatic, "Scheduled next update: Current=" + now + ", new=" + newTime);
-        } catch (Exception ex) {
-          Log.Wtf(TagStatic, "Exception occurred: " + ex);
-        } finally {
           wakeLock.Release();
         }
       });

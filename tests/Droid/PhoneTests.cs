@@ -153,6 +153,30 @@ namespace LANROLIA.Tests.Droid
             Assert.Equal("CH", config.CurrentRegisteredAlarmISOCountryCode);
         }
 
+        [Fact]
+        public void ThePeriodicUpdateSchedulesItsNextRunAfterARunThatFailed()
+        {
+            StartAsFirstAider(onDuty: true);
+            var config = Config.Instance;
+            config.LoginAtStartup = true;
+            config.DoHelpAbroad = false;
+            config.CurrentRegisteredAlarmISOCountryCode = string.Empty;
+            // Without a home country the run fails when it compares it with the country it is in.
+            var homeCountry = config.UserInfo.TwoCharISOCodeHomeCountry;
+            config.UserInfo.TwoCharISOCodeHomeCountry = null;
+            config.UserInfo.Persist();
+            var logged = Android.Util.Log.Tail(int.MaxValue).Count;
+
+            Func<bool> scheduled = () => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver));
+            Assert.True(WaitFor(scheduled));
+            m_phone.FireAlarms(true);
+
+            Assert.True(WaitFor(scheduled));
+            Assert.Contains(Android.Util.Log.Tail(int.MaxValue).Skip(logged), l => l.Contains("PeriodicUpdateReceiver: Exception occurred"));
+            config.UserInfo.TwoCharISOCodeHomeCountry = homeCountry;
+            config.UserInfo.Persist();
+        }
+
         private async Task LogIn(string email)
         {
             var userInfo = Config.Instance.UserInfo;
@@ -190,6 +214,8 @@ namespace LANROLIA.Tests.Droid
             config.LoginAtStartup = false;
             config.SetInactivity(0);
             config.DoHelpAsFirstAider = onDuty;
+            // The app asks for it once per process: granted before, as the user did.
+            PhoneState.SetPermission("LocationWhenInUse", Xamarin.Essentials.PermissionStatus.Granted);
             PhoneState.SetGpsPosition(c_siteLatitude + 0.002, c_siteLongitude);
             m_phone.LaunchApp();
             Assert.True(WaitFor(() => PhoneScreen.VisiblePage is DetailPageCallHelp));
