@@ -5,6 +5,7 @@ using Plugin.CurrentActivity;
 using Plugin.SimpleAudioPlayer;
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Uri = Android.Net.Uri;
@@ -16,6 +17,7 @@ namespace LANROLIA.MobileClient.Droid
 		public AudioPlayerControlDroid() { }
 
 		private bool m_alarm = false;
+		private int m_alarmLoop = 0;
 
 		public bool Initialize(ISimpleAudioPlayer player, string filename)
 		{
@@ -33,14 +35,15 @@ namespace LANROLIA.MobileClient.Droid
 
         /// <summary>
         /// The loop vibrates for 500 ms and then waits 500 ms, so vibration runs almost
-        /// continuously until Stopped or Disposed clears the flag.
+        /// continuously until Stopped or Disposed clears the flag, or a later Playing starts its own.
         /// </summary>
         public void Playing()
 		{
 			m_alarm = true;
+			var l_loop = Interlocked.Increment(ref m_alarmLoop);
 			Task.Factory.StartNew(async () =>
 			{
-				while (m_alarm)
+				while (m_alarm && l_loop == m_alarmLoop)
 				{
 					Vibration.Vibrate(TimeSpan.FromMilliseconds(500));
 					await Task.Delay(500);

@@ -58,11 +58,11 @@ namespace LANROLIA.MobileClient.Droid
             // CallState comes from the 2000 ms poll, so it can lag the real phone state.
             if (TelephonyControl.Instance.CallState != TelephonyControl.ECallState.Idle)
             {
-                ClassLog.Error("Phone already busy. Cn NOT call phone number {PhoneNumber]", phoneNumber);
+                ClassLog.Error("Phone already busy. Cn NOT call phone number {PhoneNumber}", phoneNumber);
                 return;
             }
 
-            ClassLog.Information("Calling phone number {PhoneNumber]", phoneNumber);
+            ClassLog.Information("Calling phone number {PhoneNumber}", phoneNumber);
             var uri = Android.Net.Uri.Parse($"tel:{phoneNumber}");
             var intent = new Intent(Intent.ActionCall, uri);
             // ActionCall dials straight away, with no dialer confirmation, and is started from the
@@ -96,7 +96,7 @@ namespace LANROLIA.MobileClient.Droid
                 intent.PutExtra("sms_body", message);
                 intent.SetFlags(ActivityFlags.ClearTop);
                 // Starting an activity from the application context requires NewTask.
-                intent.SetFlags(ActivityFlags.NewTask);
+                intent.AddFlags(ActivityFlags.NewTask);
                 Application.Context.StartActivity(intent);
             }
             catch (Exception x)
@@ -182,13 +182,15 @@ namespace LANROLIA.MobileClient.Droid
             public void StartListening()
             {
                 // This guard keeps a second call from starting another polling loop while one is
-                // running.
+                // running. A loop runs on only while it is the last one started, so one left over
+                // from a stop and start within its interval ends.
                 if (m_listen)
                 {
                     return;
                 }
 
                 m_listen = true;
+                var l_loop = Interlocked.Increment(ref m_listenLoop);
 
                 Task.Factory.StartNew(async () =>
                 {
@@ -198,7 +200,7 @@ namespace LANROLIA.MobileClient.Droid
                     // The first gather already ran with the counter at 0 and left it at 1. The
                     // reset makes the first loop pass refresh the country again.
                     _countryUpdateCounter = 0;
-                    while (m_listen)
+                    while (m_listen && l_loop == m_listenLoop)
                     {
                         await Task.Delay(c_busyListeningInterval);
                         await UpdateStates();
@@ -379,6 +381,7 @@ namespace LANROLIA.MobileClient.Droid
             #region private Members
 
             private bool m_listen;
+            private int m_listenLoop;
 
             private const string m_cTag = "StateListener";
             private const string m_cCountryMapName = "countries.offmap";
