@@ -109,6 +109,24 @@ namespace LANROLIA.Tests.Droid
         }
 
         [Fact]
+        public void AlarmPushedInTheBackgroundRingsWithTheAlarmSoundSelectedLast()
+        {
+            StartAsFirstAider(onDuty: true);
+            m_phone.PressHome();
+            Assert.True(WaitFor(() => !Config.Instance.ApplicationIsInForeground));
+
+            foreach (var sound in new[] { 1, 2 })
+            {
+                Config.Instance.SelectedAlarmSoundIdx = sound;
+                m_phone.DeliverPush(AlarmMessage()).Wait();
+
+                var expected = $"raw/{Config.Instance.AvailableAlarmSounds[sound].Item2} for notification 100, repeating";
+                Assert.True(WaitFor(() => PhoneState.Requests.Any(r => r.Kind == PhoneRequest.Sound && r.Detail == expected)));
+                m_phone.MainLooper.Invoke(() => CrossNotifications.Notification().Remove());
+            }
+        }
+
+        [Fact]
         public async Task LoggingInToABackendThatWantsANewerVersionPostsTheOutOfDateNotice()
         {
             using var server = new ServerFixture("--MinimumClientVersion", "9.0.0");
@@ -144,6 +162,30 @@ namespace LANROLIA.Tests.Droid
             config.DoHelpAbroad = true;
             Assert.Equal("CH", await AlarmRegionsAfterPeriodicUpdate(regions, "CH"));
             Assert.Equal("CH", config.CurrentRegisteredAlarmISOCountryCode);
+        }
+
+        [Fact]
+        public void ThePeriodicUpdateSchedulesItsNextRunAfterARunThatFailed()
+        {
+            StartAsFirstAider(onDuty: true);
+            var config = Config.Instance;
+            config.LoginAtStartup = true;
+            config.DoHelpAbroad = false;
+            config.CurrentRegisteredAlarmISOCountryCode = string.Empty;
+            // Without a home country the run fails when it compares it with the country it is in.
+            var homeCountry = config.UserInfo.TwoCharISOCodeHomeCountry;
+            config.UserInfo.TwoCharISOCodeHomeCountry = null;
+            config.UserInfo.Persist();
+            var logged = Android.Util.Log.Tail(int.MaxValue).Count;
+
+            Func<bool> scheduled = () => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver));
+            Assert.True(WaitFor(scheduled));
+            m_phone.FireAlarms(true);
+
+            Assert.True(WaitFor(scheduled));
+            Assert.Contains(Android.Util.Log.Tail(int.MaxValue).Skip(logged), l => l.Contains("PeriodicUpdateReceiver: Exception occurred"));
+            config.UserInfo.TwoCharISOCodeHomeCountry = homeCountry;
+            config.UserInfo.Persist();
         }
 
         private async Task LogIn(string email)
@@ -183,6 +225,8 @@ namespace LANROLIA.Tests.Droid
             config.LoginAtStartup = false;
             config.SetInactivity(0);
             config.DoHelpAsFirstAider = onDuty;
+            // The app asks for it once per process: granted before, as the user did.
+            PhoneState.SetPermission("LocationWhenInUse", Xamarin.Essentials.PermissionStatus.Granted);
             PhoneState.SetGpsPosition(c_siteLatitude + 0.002, c_siteLongitude);
             m_phone.LaunchApp();
             Assert.True(WaitFor(() => PhoneScreen.VisiblePage is DetailPageCallHelp));
