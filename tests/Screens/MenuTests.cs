@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.Droid;
 using LANROLIA.MobileClient.Views;
+using PhoneStandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -55,6 +58,25 @@ namespace LANROLIA.Tests.Screens
             Assert.True(PhoneStandIn.PhoneScreen.PressBack());
             Assert.IsType<DetailPageCallHelp>(Screen.Visible);
             Assert.True(menu.MenuList[MasterDetailPageMenuItem.HOME].IsSelected);
+        }
+
+        [Fact]
+        public void TheAlarmSoundPreviewStopsWhenTheAdvancedSettingsClose()
+        {
+            Screen.StartApp(m_server);
+            if (DependencyService.Get<IAudioPlayerControlDeviceSpecific>() == null)
+                DependencyService.Register<IAudioPlayerControlDeviceSpecific, AudioPlayerControlDroid>();
+            App.MenuPage.SelectDetailPage((int)App.EDetailNavigationPage.eSettings);
+            Screen.Tap("Advanced settings");
+            Assert.IsType<AdvancedSettingsPage>(Screen.Visible);
+            string LastSound() => PhoneState.Requests.Last(r => r.Kind == PhoneRequest.Sound).Detail;
+
+            Screen.Find<LANROLIA.MobileClient.Helpers.SelectableButton>().TapCommand.Execute(null);
+            Assert.StartsWith("plays", LastSound());
+
+            Assert.True(PhoneScreen.PressBack());
+            Assert.IsType<DetailPageSettings>(Screen.Visible);
+            Assert.Equal("stops", LastSound());
         }
     }
 }

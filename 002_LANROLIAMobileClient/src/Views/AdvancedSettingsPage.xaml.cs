@@ -93,6 +93,11 @@ namespace LANROLIA.MobileClient.Views
         private async void OnBack()
         {
             ClassLog.Information("advanced settings closed");
+            // A sound preview still playing stops with the page.
+            if (m_player != null)
+            {
+                OnPlayBtnClicked();
+            }
             // The edited address is written back only here, so edits are applied only when the
             // page closes through OnBack.
             if (ConfigManager.ServerBaseAddress != NewServerAddress)
