@@ -97,6 +97,38 @@ namespace LANROLIA.Tests.Screens
         }
 
         [Fact]
+        public async Task WithTheServerGoneTheAccountViewKeepsThePhoneNumberToSaveAndTheAccount()
+        {
+            var email = $"screens.offline.{Guid.NewGuid():N}@example.org";
+            var userInfo = Config.Instance.UserInfo;
+            using (var server = new ServerFixture())
+            {
+                await server.RegisterConfirmedUserAsync(email, c_password, "ScreensOffline", "DE", "+49 89 123456");
+                Screen.StartApp(server);
+                userInfo.EMail = email;
+                userInfo.Password = c_password;
+                userInfo.IsValid = true;
+                Assert.True(await ServerCommunicationManager.Instance.LoginAndUpdateUserInfo());
+                App.MenuPage.SelectDetailPage((int)App.EDetailNavigationPage.ePersonalInfo);
+            }
+            var devicePhoneNumber = Config.Instance.DevicePhoneNumber;
+            var save = Screen.Find<SelectableButton>(b => b.Text == "Save");
+            int Failures() => PhoneState.Toasts.Count(t => t == "Saving failed.");
+
+            Screen.Type("+41 79 123 45 67", "+49 89 654321");
+            Screen.Tap("Save");
+            await Screen.WaitUntil(() => Failures() == 1, "the failed save is shown");
+            Assert.Equal("+49 89 123456", userInfo.PhoneNumber);
+            Assert.Equal(devicePhoneNumber, Config.Instance.DevicePhoneNumber);
+            Assert.True(save.IsEnabled);
+
+            Screen.Tap("Delete account");
+            await Screen.AnswerDialog("Yes");
+            await Screen.WaitUntil(() => Failures() == 2 || Config.Instance.LogingState != Config.ELoginState.eLoggedIn, "the deletion is answered");
+            Assert.Equal(Config.ELoginState.eLoggedIn, Config.Instance.LogingState);
+        }
+
+        [Fact]
         public async Task TheRegisterPageCreatesAnAccountThatCanBeConfirmed()
         {
             var email = $"screens.register.{Guid.NewGuid():N}@example.org";

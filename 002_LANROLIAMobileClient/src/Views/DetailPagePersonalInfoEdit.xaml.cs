@@ -312,12 +312,6 @@ namespace LANROLIA.MobileClient.Views
             }
             if (PhoneNumber != UserInfo.PhoneNumber)
             {
-                // The phone number is written to the configuration, telephony control and UserInfo
-                // before the server call. Nickname and country are written only after Update
-                // succeeds.
-                ConfigMgr.DevicePhoneNumber = PhoneNumber;
-                TelephonyControl.Instance.PhoneNumber = PhoneNumber;
-                UserInfo.PhoneNumber = PhoneNumber;
                 upateInfo.PhoneNumber = PhoneNumber;
                 changed = true;
             }
@@ -328,6 +322,14 @@ namespace LANROLIA.MobileClient.Views
                 {
                     UserInfo.Nickname = NewNickname;
                     UserInfo.TwoCharISOCodeHomeCountry = NewHomeCountry;
+                    // Like nickname and country, the phone number is written to the configuration,
+                    // telephony control and UserInfo only once the server has it.
+                    if (upateInfo.PhoneNumber != null)
+                    {
+                        ConfigMgr.DevicePhoneNumber = upateInfo.PhoneNumber;
+                        TelephonyControl.Instance.PhoneNumber = upateInfo.PhoneNumber;
+                        UserInfo.PhoneNumber = upateInfo.PhoneNumber;
+                    }
                     // A successful update marks the stored user as valid, which stops the
                     // constructor from overriding the home country with the network's code next
                     // time.
@@ -381,10 +383,15 @@ namespace LANROLIA.MobileClient.Views
             }).ConfigureAwait(true))
             {
                 var dis = new UserIdBindingModelProxy() { UserId = UserInfo.LoggedInUserID };
-                // The result of Disable is not checked, and the logout follows in every case once
-                // the user has confirmed.
-                await ServerCommunicationManager.Instance.AccountService.Disable(dis);
-                ServerCommunicationManager.Instance.Logout();
+                // The logout follows only once the server has disabled the account.
+                if (await ServerCommunicationManager.Instance.AccountService.Disable(dis))
+                {
+                    ServerCommunicationManager.Instance.Logout();
+                }
+                else
+                {
+                    UserDialogs.Instance.Toast(AppResources.PersonalInfoEdit_SaveFailed, TimeSpan.FromSeconds(3));
+                }
             }
         }
 
