@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Generated;
@@ -7,6 +9,7 @@ using LANROLIA.MobileClient.ServerCommunication;
 using LANROLIA.MobileClient.Views;
 using MasterDetails.Controls;
 using PhoneStandIn;
+using Xamarin.Forms;
 using Xunit;
 using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
 
@@ -89,6 +92,39 @@ namespace LANROLIA.Tests.Screens
 
             await Screen.WaitUntil(() => !(Screen.Visible is AskForHelpPage), "the question closed");
             Assert.Equal(Config.EFirstAiderState.None, m_config.FirstAiderState);
+        }
+
+        [Fact]
+        public async Task TheListOfFirstAidersStopsUpdatingWhenClosed()
+        {
+            var page = new FirstAiderDetails();
+            await App.FlyoutPage.Navigation.PushModalAsync(new NavigationPage(page));
+            await Screen.WaitUntil(() => Screen.Visible == page, "the list is shown");
+            // A slow listener keeps busy the update round in which a first aider turns up.
+            var roundBusy = new SemaphoreSlim(0);
+            page.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == FirstAiderDetails.NumberOfFirstAidersPropertyName && page.NumberOfFirstAiders == "1")
+                {
+                    roundBusy.Release();
+                    Thread.Sleep(500);
+                }
+            };
+            var aider = new RescueManagerFirstAiderInfo { FirstAiderName = "Near", Distance = 300 };
+            AppControl.Instance.RescueManager.FirstAiderInfos.Add(aider);
+            try
+            {
+                Assert.True(await roundBusy.WaitAsync(TimeSpan.FromSeconds(5)));
+                Screen.Tap("Back");
+                var shown = page.Info1.HasFirstAider;
+
+                await Task.Delay(1000);
+                Assert.Equal(shown, page.Info1.HasFirstAider);
+            }
+            finally
+            {
+                AppControl.Instance.RescueManager.FirstAiderInfos.Remove(aider);
+            }
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace LANROLIA.MobileClient.Views
                 m_page = page;
                 m_cancelSource = new CancellationTokenSource();
                 m_cancelToken = m_cancelSource.Token;
-                m_task = Task.Factory.StartNew(() => UpdateFirstAiderInfo());
+                m_task = Task.Run(() => UpdateFirstAiderInfo());
             }
             
             public void Dispose()
@@ -98,31 +98,38 @@ namespace LANROLIA.MobileClient.Views
                 m_cancelSource.Dispose();
             }
 
-            private async void UpdateFirstAiderInfo()
+            private async Task UpdateFirstAiderInfo()
             {
                 // The token is checked only once per round, and the delay below is not cancelled,
                 // so a stop can wait up to one second.
                 while (!m_cancelToken.IsCancellationRequested)
                 {
-                    // Takes a snapshot so sorting and indexing never touch the manager's own
-                    // collection.
-                    List<RescueManagerFirstAiderInfo> list = m_page.AppControl.RescueManager.FirstAiderInfos.ToList();
-
-                    // Counts every helper, not just the three shown.
-                    m_page.NumberOfFirstAiders = list.Count.ToString();
-
-                    // Nearest first. List.Sort is not stable, so helpers at equal distance may
-                    // swap slots between rounds.
-                    list.Sort((RescueManagerFirstAiderInfo a, RescueManagerFirstAiderInfo b) =>
+                    try
                     {
-                        if (a.Distance == b.Distance) return 0;
-                        return a.Distance < b.Distance ? -1 : 1;
-                    });
+                        // Takes a snapshot so sorting and indexing never touch the manager's own
+                        // collection.
+                        List<RescueManagerFirstAiderInfo> list = m_page.AppControl.RescueManager.FirstAiderInfos.ToList();
 
-                    ProcessFAI(m_page.Info1, list, 0);
-                    ProcessFAI(m_page.Info2, list, 1);
-                    ProcessFAI(m_page.Info3, list, 2);
-                    
+                        // Counts every helper, not just the three shown.
+                        m_page.NumberOfFirstAiders = list.Count.ToString();
+
+                        // Nearest first. List.Sort is not stable, so helpers at equal distance may
+                        // swap slots between rounds.
+                        list.Sort((RescueManagerFirstAiderInfo a, RescueManagerFirstAiderInfo b) =>
+                        {
+                            if (a.Distance == b.Distance) return 0;
+                            return a.Distance < b.Distance ? -1 : 1;
+                        });
+
+                        ProcessFAI(m_page.Info1, list, 0);
+                        ProcessFAI(m_page.Info2, list, 1);
+                        ProcessFAI(m_page.Info3, list, 2);
+                    }
+                    catch (Exception ex)
+                    {
+                        ClassLog.Error(ex, "Updating the first aider info failed");
+                    }
+
                     await Task.Delay(1000);
                 }
             }

@@ -263,7 +263,7 @@ namespace LANROLIA.MobileClient.Views
                 m_page = page;
                 m_cancelSource = new CancellationTokenSource();
                 m_cancelToken = m_cancelSource.Token;
-                m_task = Task.Factory.StartNew(UpdateNextFirstAiderInfo);
+                m_task = Task.Run(UpdateNextFirstAiderInfo);
             }
 
             /// <summary>
@@ -277,42 +277,49 @@ namespace LANROLIA.MobileClient.Views
                 m_cancelSource.Dispose();
             }
 
-            private async void UpdateNextFirstAiderInfo()
+            private async Task UpdateNextFirstAiderInfo()
             {
                 ClassLog.Information("Starting first aider update loop");
                 
                 while(!m_cancelToken.IsCancellationRequested)
                 {
-                    RescueManagerFirstAiderInfo closestAider = null;
+                    try
+                    {
+                        RescueManagerFirstAiderInfo closestAider = null;
 
-                    // Picks the entry to show. A candidate in the Helping state is always replaced
-                    // by the next entry, whatever its distance. Any other candidate is replaced
-                    // only by a strictly shorter distance, so the first of equal distances wins.
-                    foreach (var firstAiderInfo in m_page.AppControl.RescueManager.FirstAiderInfos)
-                    {
-                        if (closestAider == null ||
-                            closestAider.State == RescueManagerFirstAiderInfo.EFirstAiderState.Helping ||
-                            closestAider.Distance > firstAiderInfo.Distance)
-                            closestAider = firstAiderInfo;
-                    }
+                        // Picks the entry to show. A candidate in the Helping state is always replaced
+                        // by the next entry, whatever its distance. Any other candidate is replaced
+                        // only by a strictly shorter distance, so the first of equal distances wins.
+                        foreach (var firstAiderInfo in m_page.AppControl.RescueManager.FirstAiderInfos)
+                        {
+                            if (closestAider == null ||
+                                closestAider.State == RescueManagerFirstAiderInfo.EFirstAiderState.Helping ||
+                                closestAider.Distance > firstAiderInfo.Distance)
+                                closestAider = firstAiderInfo;
+                        }
                     
-                    // Null here means the FirstAiderInfos list was empty on this pass.
-                    if (closestAider == null)
-                    {
-                        m_page.NextFirstAider = AppResources.HelpRequest_NoFirstAiders;
-                        ClassLog.Debug("No First-Aider close enough");
+                        // Null here means the FirstAiderInfos list was empty on this pass.
+                        if (closestAider == null)
+                        {
+                            m_page.NextFirstAider = AppResources.HelpRequest_NoFirstAiders;
+                            ClassLog.Debug("No First-Aider close enough");
+                        }
+                        else if (closestAider.State == RescueManagerFirstAiderInfo.EFirstAiderState.Helping)
+                        {
+                            m_page.NextFirstAider = AppResources.HelpRequest_FirstAiderHelping;
+                            ClassLog.Debug("First-Aider info updated. Closest aider in helping");
+                        }
+                        else
+                        {
+                            // Distance is shown rounded to whole metres, e.g. 1234.6 becomes "1235m".
+                            // The time is rounded to whole minutes.
+                            m_page.NextFirstAider = $"{closestAider.Distance:0}m / {LocationUtils.GetAverageTimeFromDistance(closestAider.Distance, true):0}min";
+                            ClassLog.Debug("First-Aider info updated. Closest aider in {Distance}", closestAider.Distance);
+                        }
                     }
-                    else if (closestAider.State == RescueManagerFirstAiderInfo.EFirstAiderState.Helping)
+                    catch (System.Exception ex)
                     {
-                        m_page.NextFirstAider = AppResources.HelpRequest_FirstAiderHelping;
-                        ClassLog.Debug("First-Aider info updated. Closest aider in helping");
-                    }
-                    else
-                    {
-                        // Distance is shown rounded to whole metres, e.g. 1234.6 becomes "1235m".
-                        // The time is rounded to whole minutes.
-                        m_page.NextFirstAider = $"{closestAider.Distance:0}m / {LocationUtils.GetAverageTimeFromDistance(closestAider.Distance, true):0}min";
-                        ClassLog.Debug("First-Aider info updated. Closest aider in {Distance}", closestAider.Distance);
+                        ClassLog.Error(ex, "Updating the nearest first aider failed");
                     }
 
                     // Refreshes about once per second. NextFirstAider ignores values equal to the
