@@ -9,6 +9,7 @@ using LANROLIA.MobileClient.ServerCommunication;
 using LANROLIA.MobileClient.Views;
 using MasterDetails.Controls;
 using PhoneStandIn;
+using TK.CustomMap;
 using Xamarin.Forms;
 using Xunit;
 using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
@@ -92,6 +93,30 @@ namespace LANROLIA.Tests.Screens
 
             await Screen.WaitUntil(() => !(Screen.Visible is AskForHelpPage), "the question closed");
             Assert.Equal(Config.EFirstAiderState.None, m_config.FirstAiderState);
+        }
+
+        [Fact]
+        public async Task TheHelpersPageShowsTheTimeAndItsMapRoutesOnceThePositionIsKnown()
+        {
+            await AskForHelp();
+            Screen.SlideRight(Screen.Find<SliderControl>());
+            await Screen.WaitUntil(() => Screen.Visible is FirstAiderDoHelp, "the helper's page is shown");
+            // About 220 m on foot.
+            Assert.True(Screen.Shows("about 3 min"));
+
+            // The phone has no fix yet (as just after a restart) when the map opens; then one comes.
+            LocationProvider.Instance.CurrentPosition.Location.IsValid = false;
+            Screen.Tap("Map");
+            await Screen.WaitUntil(() => Screen.Visible is FirstAiderFullMapPage, "the map is shown");
+            var map = Screen.Find<TKCustomMap>();
+            Assert.Empty(map.Routes);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            await Screen.WaitUntil(() => map.Routes.Any(), "the route to the site is drawn");
+
+            var page = (ContentPage)Screen.Visible;
+            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "close_small.png")).Activate();
+            AppControl.Instance.DeclineHelp();
+            await Screen.WaitUntil(() => !(Screen.Visible is FirstAiderDoHelp), "the helper's page closed");
         }
 
         [Fact]

@@ -80,6 +80,10 @@ namespace LANROLIA.MobileClient.Views
 			// having disappeared, so each change is handled once.
 			FirstAiderInfo.PropertyChanged -= OnFirstAiderInfoChanged;
 			FirstAiderInfo.PropertyChanged += OnFirstAiderInfoChanged;
+			// Distance and message may be set already (also the travel mode, changed on the map
+			// page), so both texts are taken from them now.
+			OnFirstAiderInfoChanged(this, new PropertyChangedEventArgs(nameof(FirstAiderInfo.SiteDistance)));
+			OnFirstAiderInfoChanged(this, new PropertyChangedEventArgs(nameof(FirstAiderInfo.SiteMessage)));
 		}
 
 		protected override void OnDisappearing()
@@ -96,7 +100,7 @@ namespace LANROLIA.MobileClient.Views
 			{
 				case nameof(FirstAiderInfo.SiteDistance):
 					// The time text depends on HelpByFeet too, but it is refreshed only when
-					// SiteDistance changes.
+					// SiteDistance changes or the page appears.
 					TimeToSite = string.Format(AppResources.FirstAiderDoHelp_ApproxTime, LocationUtils.GetAverageTimeFromDistance(FirstAiderInfo.SiteDistance, FirstAiderInfo.HelpByFeet));
 					break;
 

@@ -488,6 +488,13 @@ namespace LANROLIA.MobileClient.Views
             // listen to site location properties so we can figure out when the site and our position are set and call the route recalculation then
             FirstAiderInfo.SiteLocation.PropertyChanged -= OnSiteOrCurrentLocationChanged;
             FirstAiderInfo.SiteLocation.PropertyChanged += OnSiteOrCurrentLocationChanged;
+            // Our position is listened to only while it has no fix yet; the handler detaches it
+            // once both points are valid.
+            if (!LocationProvider.Instance.CurrentPosition.Location.IsValid)
+            {
+                LocationProvider.Instance.CurrentPosition.Location.PropertyChanged -= OnSiteOrCurrentLocationChanged;
+                LocationProvider.Instance.CurrentPosition.Location.PropertyChanged += OnSiteOrCurrentLocationChanged;
+            }
             FirstAiderInfo.PropertyChanged -= OnFirstAiderInfoChanged;
             FirstAiderInfo.PropertyChanged += OnFirstAiderInfoChanged;
             // Only resets when neither route nor defibrillator pins exist, so returning from a
@@ -559,6 +566,7 @@ namespace LANROLIA.MobileClient.Views
             ClassLog.Debug("View closed");
             FirstAiderInfo.PropertyChanged -= OnFirstAiderInfoChanged;
             FirstAiderInfo.SiteLocation.PropertyChanged -= OnSiteOrCurrentLocationChanged;
+            LocationProvider.Instance.CurrentPosition.Location.PropertyChanged -= OnSiteOrCurrentLocationChanged;
             TelephonyControl.Instance.NetworkState.PropertyChanged -= OnInternetConnectionChanged;
         }
     }
