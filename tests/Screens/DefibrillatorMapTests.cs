@@ -41,5 +41,37 @@ namespace LANROLIA.Tests.Screens
             await Screen.WaitUntil(() => Screen.Visible is DefibrillatorInfoPage, "the info page is shown");
             Assert.Equal("Hauptbahnhof", ((DefibrillatorInfoPage)Screen.Visible).DefibrillatorInfo.DefibrillatorInfo.Name);
         }
+
+        [Fact]
+        public async Task ClosingTheMapAfterADefibrillatorsPageRestoresTheHomeState()
+        {
+            Screen.StartApp(m_server);
+            await DBSynchronisationManager.Instance.DoSync();
+            PhoneState.SetGpsPosition(48.5212, 9.0575);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            // The home page asks everyone for help (an earlier test may have left another state).
+            AppControl.Instance.ChangeCurrentDisplayedMainPage(AppControl.MainPageState.RequestHelp);
+
+            Screen.Tap("Defibrillator map");
+            var map = Screen.Find<TKCustomMap>();
+            await Screen.WaitUntil(() => map.Pins.Any(p => p.Title == "Rathaus"), "the defibrillators are pins");
+            map.TapCallout(map.Pins.Single(p => p.Title == "Rathaus"));
+            await Screen.WaitUntil(() => Screen.Visible is DefibrillatorInfoPage, "the info page is shown");
+            CloseTopPage();
+            Assert.IsType<FirstAiderFullMapPage>(Screen.Visible);
+            CloseTopPage();
+
+            Assert.IsType<DetailPageCallHelp>(Screen.Visible);
+            Assert.Equal(AppControl.MainPageState.RequestHelp, AppControl.Instance.CurrentMainPageState);
+        }
+
+        /// <summary>
+        /// Taps the close button of the page on top.
+        /// </summary>
+        private static void CloseTopPage()
+        {
+            var page = (ContentPage)Screen.Visible;
+            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "close_small.png")).Activate();
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace LANROLIA.MobileClient.Views
 		/// <summary>
 		/// Main page in core application the user was on before opening the Get Aid page
 		/// </summary>
-		private AppControl.AppControl.MainPageState _previousMainPageState;
+		private AppControl.AppControl.MainPageState? _previousMainPageState;
 
 		#region Constructors
 		/// <summary>
@@ -101,7 +101,9 @@ namespace LANROLIA.MobileClient.Views
 			base.OnAppearing();
 
 			// Change main page state: Download and upload must be banned
-			_previousMainPageState = AppControl.AppControl.Instance.CurrentMainPageState;
+			// Only the first appearance captures the state: when the page appears again (after a
+			// defibrillator info page) the current state is the map's own.
+			_previousMainPageState ??= AppControl.AppControl.Instance.CurrentMainPageState;
 			// The state captured just above is what OnClose restores, so the capture must happen
 			// before this change.
 			AppControl.AppControl.Instance.ChangeCurrentDisplayedMainPage(AppControl.AppControl.MainPageState.DisplayDefibrillatorMap);
@@ -172,7 +174,7 @@ namespace LANROLIA.MobileClient.Views
 		private async void OnClose(object sender, EventArgs e)
 		{
 			// Restore main page state
-			AppControl.AppControl.Instance.ChangeCurrentDisplayedMainPage(_previousMainPageState);
+			AppControl.AppControl.Instance.ChangeCurrentDisplayedMainPage(_previousMainPageState.Value);
 
 			// The state is restored before popping so the core app is back in its normal mode by
 			// the time its page shows again.
