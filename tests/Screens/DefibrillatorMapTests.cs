@@ -65,13 +65,30 @@ namespace LANROLIA.Tests.Screens
             Assert.Equal(AppControl.MainPageState.RequestHelp, AppControl.Instance.CurrentMainPageState);
         }
 
+        [Fact]
+        public async Task TheDefibrillatorButtonDoesNothingWhereNoneIsAround()
+        {
+            Screen.StartApp(m_server);
+            // Zurich: the seeded defibrillators lie in Tuebingen.
+            PhoneState.SetGpsPosition(47.3769, 8.5417);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            Screen.Tap("Defibrillator map");
+
+            TapToolbarItem("BtnLANROLIA");
+
+            Assert.IsType<FirstAiderFullMapPage>(Screen.Visible);
+            Assert.DoesNotContain(PhoneState.Requests, r => r.Kind == PhoneRequest.Map);
+        }
+
         /// <summary>
         /// Taps the close button of the page on top.
         /// </summary>
-        private static void CloseTopPage()
+        private static void CloseTopPage() => TapToolbarItem("close_small.png");
+
+        private static void TapToolbarItem(string icon)
         {
             var page = (ContentPage)Screen.Visible;
-            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "close_small.png")).Activate();
+            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == icon)).Activate();
         }
     }
 }

@@ -168,8 +168,12 @@ namespace LANROLIA.MobileClient.Views
 
         public DefibrillatorVM GetSelectedDefibrillator()
         {
-            // Requires a completed refresh and a selected pin; with either still null this lookup
-            // throws.
+            // Without a completed refresh that found defibrillators no pin is selected, so there is
+            // none to give.
+            if (_currentDefis == null || _currentSelectedPin == null)
+            {
+                return null;
+            }
             var selectedDefi = _currentDefis.FirstOrDefault(d => d.DefibrillatorInfo.DefibrillatorId.ToString() == _currentSelectedPin.ID);
             if (selectedDefi == null)
             {
