@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Generated;
@@ -8,6 +9,7 @@ using LANROLIA.MobileClient.ServerCommunication;
 using LANROLIA.MobileClient.Views;
 using MasterDetails.Controls;
 using PhoneStandIn;
+using TK.CustomMap;
 using Xamarin.Forms;
 using Xunit;
 using Config = LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager;
@@ -120,6 +122,63 @@ namespace LANROLIA.Tests.Screens
 
             await Screen.WaitUntil(() => !(Screen.Visible is AskForHelpPage), "the question closed");
             Assert.Equal(Config.EFirstAiderState.None, m_config.FirstAiderState);
+        }
+
+        [Fact]
+        public async Task TheHelpersPageShowsTheTimeAndItsMapRoutesOnceThePositionIsKnown()
+        {
+            await AskForHelp();
+            Screen.SlideRight(Screen.Find<SliderControl>());
+            await Screen.WaitUntil(() => Screen.Visible is FirstAiderDoHelp, "the helper's page is shown");
+            // About 220 m on foot.
+            Assert.True(Screen.Shows("about 3 min"));
+
+            // The phone has no fix yet (as just after a restart) when the map opens; then one comes.
+            LocationProvider.Instance.CurrentPosition.Location.IsValid = false;
+            Screen.Tap("Map");
+            await Screen.WaitUntil(() => Screen.Visible is FirstAiderFullMapPage, "the map is shown");
+            var map = Screen.Find<TKCustomMap>();
+            Assert.Empty(map.Routes);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            await Screen.WaitUntil(() => map.Routes.Any(), "the route to the site is drawn");
+
+            var page = (ContentPage)Screen.Visible;
+            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "close_small.png")).Activate();
+            AppControl.Instance.DeclineHelp();
+            await Screen.WaitUntil(() => !(Screen.Visible is FirstAiderDoHelp), "the helper's page closed");
+        }
+
+        [Fact]
+        public async Task TheListOfFirstAidersStopsUpdatingWhenClosed()
+        {
+            var page = new FirstAiderDetails();
+            await App.FlyoutPage.Navigation.PushModalAsync(new NavigationPage(page));
+            await Screen.WaitUntil(() => Screen.Visible == page, "the list is shown");
+            // A slow listener keeps busy the update round in which a first aider turns up.
+            var roundBusy = new SemaphoreSlim(0);
+            page.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == FirstAiderDetails.NumberOfFirstAidersPropertyName && page.NumberOfFirstAiders == "1")
+                {
+                    roundBusy.Release();
+                    Thread.Sleep(500);
+                }
+            };
+            var aider = new RescueManagerFirstAiderInfo { FirstAiderName = "Near", Distance = 300 };
+            AppControl.Instance.RescueManager.FirstAiderInfos.Add(aider);
+            try
+            {
+                Assert.True(await roundBusy.WaitAsync(TimeSpan.FromSeconds(5)));
+                Screen.Tap("Back");
+                var shown = page.Info1.HasFirstAider;
+
+                await Task.Delay(1000);
+                Assert.Equal(shown, page.Info1.HasFirstAider);
+            }
+            finally
+            {
+                AppControl.Instance.RescueManager.FirstAiderInfos.Remove(aider);
+            }
         }
 
         /// <summary>

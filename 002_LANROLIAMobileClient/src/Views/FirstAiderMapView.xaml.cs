@@ -168,8 +168,12 @@ namespace LANROLIA.MobileClient.Views
 
         public DefibrillatorVM GetSelectedDefibrillator()
         {
-            // Requires a completed refresh and a selected pin; with either still null this lookup
-            // throws.
+            // Without a completed refresh that found defibrillators no pin is selected, so there is
+            // none to give.
+            if (_currentDefis == null || _currentSelectedPin == null)
+            {
+                return null;
+            }
             var selectedDefi = _currentDefis.FirstOrDefault(d => d.DefibrillatorInfo.DefibrillatorId.ToString() == _currentSelectedPin.ID);
             if (selectedDefi == null)
             {
@@ -488,6 +492,13 @@ namespace LANROLIA.MobileClient.Views
             // listen to site location properties so we can figure out when the site and our position are set and call the route recalculation then
             FirstAiderInfo.SiteLocation.PropertyChanged -= OnSiteOrCurrentLocationChanged;
             FirstAiderInfo.SiteLocation.PropertyChanged += OnSiteOrCurrentLocationChanged;
+            // Our position is listened to only while it has no fix yet; the handler detaches it
+            // once both points are valid.
+            if (!LocationProvider.Instance.CurrentPosition.Location.IsValid)
+            {
+                LocationProvider.Instance.CurrentPosition.Location.PropertyChanged -= OnSiteOrCurrentLocationChanged;
+                LocationProvider.Instance.CurrentPosition.Location.PropertyChanged += OnSiteOrCurrentLocationChanged;
+            }
             FirstAiderInfo.PropertyChanged -= OnFirstAiderInfoChanged;
             FirstAiderInfo.PropertyChanged += OnFirstAiderInfoChanged;
             // Only resets when neither route nor defibrillator pins exist, so returning from a
@@ -559,6 +570,7 @@ namespace LANROLIA.MobileClient.Views
             ClassLog.Debug("View closed");
             FirstAiderInfo.PropertyChanged -= OnFirstAiderInfoChanged;
             FirstAiderInfo.SiteLocation.PropertyChanged -= OnSiteOrCurrentLocationChanged;
+            LocationProvider.Instance.CurrentPosition.Location.PropertyChanged -= OnSiteOrCurrentLocationChanged;
             TelephonyControl.Instance.NetworkState.PropertyChanged -= OnInternetConnectionChanged;
         }
     }
