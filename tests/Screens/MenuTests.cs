@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LANROLIA.MobileClient.Controls;
 using LANROLIA.MobileClient.AppControl;
+using LANROLIA.MobileClient.Controls;
 using LANROLIA.MobileClient.Droid;
 using LANROLIA.MobileClient.Views;
 using PhoneStandIn;
