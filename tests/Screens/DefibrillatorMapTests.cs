@@ -23,10 +23,7 @@ namespace LANROLIA.Tests.Screens
         [Fact]
         public async Task TheMapShowsTheDefibrillatorsAroundAndOpensTheSelectedOne()
         {
-            Screen.StartApp(m_server);
-            await DBSynchronisationManager.Instance.DoSync();
-            PhoneState.SetGpsPosition(48.5212, 9.0575);
-            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            await StartAtTheMarketSquare();
 
             Screen.Tap("Defibrillator map");
 
@@ -35,8 +32,7 @@ namespace LANROLIA.Tests.Screens
             Assert.Contains("Rathaus", map.Pins.Select(p => p.Title));
             // The user picks a pin that is not the one the map selected, and asks for its details.
             map.TapPin(map.Pins.Single(p => p.Title == "Hauptbahnhof"));
-            var page = (ContentPage)Screen.Visible;
-            ((IMenuItemController)page.ToolbarItems.First(i => ((FileImageSource)i.IconImageSource).File == "BtnLANROLIA")).Activate();
+            TapToolbarItem("BtnLANROLIA");
 
             await Screen.WaitUntil(() => Screen.Visible is DefibrillatorInfoPage, "the info page is shown");
             Assert.Equal("Hauptbahnhof", ((DefibrillatorInfoPage)Screen.Visible).DefibrillatorInfo.DefibrillatorInfo.Name);
@@ -45,10 +41,7 @@ namespace LANROLIA.Tests.Screens
         [Fact]
         public async Task ClosingTheMapAfterADefibrillatorsPageRestoresTheHomeState()
         {
-            Screen.StartApp(m_server);
-            await DBSynchronisationManager.Instance.DoSync();
-            PhoneState.SetGpsPosition(48.5212, 9.0575);
-            Assert.True(await LocationProvider.Instance.UpdatePosition());
+            await StartAtTheMarketSquare();
             // The home page asks everyone for help (an earlier test may have left another state).
             AppControl.Instance.ChangeCurrentDisplayedMainPage(AppControl.MainPageState.RequestHelp);
 
@@ -78,6 +71,17 @@ namespace LANROLIA.Tests.Screens
 
             Assert.IsType<FirstAiderFullMapPage>(Screen.Visible);
             Assert.DoesNotContain(PhoneState.Requests, r => r.Kind == PhoneRequest.Map);
+        }
+
+        /// <summary>
+        /// The app started with the defibrillators synchronised and a GPS fix at Tuebingen's market square.
+        /// </summary>
+        private async Task StartAtTheMarketSquare()
+        {
+            Screen.StartApp(m_server);
+            await DBSynchronisationManager.Instance.DoSync();
+            PhoneState.SetGpsPosition(48.5212, 9.0575);
+            Assert.True(await LocationProvider.Instance.UpdatePosition());
         }
 
         /// <summary>
