@@ -42,6 +42,8 @@ namespace LANROLIA.Tests.Droid
             m_phone = AndroidPhone.Boot(typeof(MainActivity).Assembly);
             m_phone.CloseApp();
 
+            // Each test logs in itself, if at all: a login an earlier test left ends.
+            ServerCommunicationManager.Instance.Logout();
             var config = Config.Instance;
             config.ServerBaseAddress = server.BaseAddress;
             config.SetupWizardCompleted = true;
@@ -56,7 +58,7 @@ namespace LANROLIA.Tests.Droid
                 m_phone.MainLooper.Invoke(() => AppControl.Instance.DeclineHelp());
             }
             m_phone.CloseApp();
-            // The other tests run the headless platform as it is (main-thread work at once).
+            // The other tests run the headless platform as it is (main-thread work on the calling thread).
             Device.PlatformServices = m_headlessPlatform;
         }
 
@@ -146,6 +148,9 @@ namespace LANROLIA.Tests.Droid
             var regions = new AlarmRegionSubscriptionsProxyService(await m_server.LoginClientAsync("droid.abroad@example.org", c_password));
             StartAsFirstAider(onDuty: true);
             var config = Config.Instance;
+            // Nobody logged in last time: with login at startup on, the app would log in the account
+            // stored last by itself when it gets its push token, which may come after the start.
+            config.LastTimeUserWasLoggedIn = false;
             config.LoginAtStartup = true;
             config.DoHelpAbroad = false;
             PhoneState.SetGpsPosition(48.137, 11.575);
@@ -169,6 +174,8 @@ namespace LANROLIA.Tests.Droid
         {
             StartAsFirstAider(onDuty: true);
             var config = Config.Instance;
+            // As above: the user info stays the test's.
+            config.LastTimeUserWasLoggedIn = false;
             config.LoginAtStartup = true;
             config.DoHelpAbroad = false;
             config.CurrentRegisteredAlarmISOCountryCode = string.Empty;
@@ -176,14 +183,11 @@ namespace LANROLIA.Tests.Droid
             var homeCountry = config.UserInfo.TwoCharISOCodeHomeCountry;
             config.UserInfo.TwoCharISOCodeHomeCountry = null;
             config.UserInfo.Persist();
-            var logged = Android.Util.Log.Tail(int.MaxValue).Count;
 
-            Func<bool> scheduled = () => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver));
-            Assert.True(WaitFor(scheduled));
-            m_phone.FireAlarms(true);
+            var logged = RunPeriodicUpdate();
 
-            Assert.True(WaitFor(scheduled));
-            Assert.Contains(Android.Util.Log.Tail(int.MaxValue).Skip(logged), l => l.Contains("PeriodicUpdateReceiver: Exception occurred"));
+            Assert.Contains(m_phone.Alarms.Alarms, a => a.Target == nameof(PeriodicUpdateReceiver));
+            Assert.Contains(logged, l => l.Contains("PeriodicUpdateReceiver: Exception occurred"));
             config.UserInfo.TwoCharISOCodeHomeCountry = homeCountry;
             config.UserInfo.Persist();
         }
@@ -199,16 +203,27 @@ namespace LANROLIA.Tests.Droid
         }
 
         /// <summary>
-        /// Fires the periodic update the app scheduled, waits until it has run (it schedules itself
-        /// again) and returns the user's alarm regions on the backend once they are as expected, or
-        /// after 5 s (an unsubscription is sent without waiting for it).
+        /// Fires the periodic update the app scheduled and waits until that run has ended: its last
+        /// line tells that it scheduled the next run. Returns the lines logged meanwhile.
+        /// </summary>
+        private IReadOnlyList<string> RunPeriodicUpdate()
+        {
+            Assert.True(WaitFor(() => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver))));
+            var before = Android.Util.Log.Tail(int.MaxValue).Count;
+            m_phone.FireAlarms(true);
+            IReadOnlyList<string> logged = null;
+            Assert.True(WaitFor(() => (logged = Android.Util.Log.Tail(int.MaxValue).Skip(before).ToList())
+                .Any(l => l.Contains("PeriodicUpdateReceiver: Scheduled next update"))));
+            return logged;
+        }
+
+        /// <summary>
+        /// Runs the periodic update and returns the user's alarm regions on the backend once they are
+        /// as expected, or after 5 s (an unsubscription is sent without waiting for it).
         /// </summary>
         private async Task<string> AlarmRegionsAfterPeriodicUpdate(AlarmRegionSubscriptionsProxyService regionsOnServer, string expected)
         {
-            Func<bool> scheduled = () => m_phone.Alarms.Alarms.Any(a => a.Target == nameof(PeriodicUpdateReceiver));
-            Assert.True(WaitFor(scheduled));
-            m_phone.FireAlarms(true);
-            Assert.True(WaitFor(scheduled));
+            RunPeriodicUpdate();
             var regions = "";
             for (var deadline = DateTime.UtcNow.AddSeconds(5); DateTime.UtcNow < deadline; await Task.Delay(100))
             {

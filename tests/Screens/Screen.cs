@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using LANROLIA.MobileClient.AppControl;
 using LANROLIA.MobileClient.Droid;
@@ -48,6 +49,9 @@ namespace LANROLIA.Tests.Screens
 
             var app = new App();
             PhoneScreen.Attach(app);
+            // The app selects its first menu entry again 10 ms after it is built (FixFirstMenuElement):
+            // the user's first tap comes after that.
+            Assert.True(SpinWait.SpinUntil(() => App.MenuPage.MenuList[0].IsSelected, TimeSpan.FromSeconds(5)));
             return app;
         }
 
@@ -77,30 +81,34 @@ namespace LANROLIA.Tests.Screens
         public static bool Shows(string text) => Find<Label>(l => l.Text == text) != null;
 
         /// <summary>
-        /// Taps the shown link, button or labelled control with this text.
+        /// Taps the shown link, button or labelled control with this text (main-thread work, as the
+        /// phone's touch events).
         /// </summary>
         public static void Tap(string text)
         {
             var element = Descendants(Visible).Where(IsShown).FirstOrDefault(e => TextOf(e) == text);
             Assert.True(element != null, $"Nothing shows '{text}' on {Visible?.GetType().Name}, only: " +
                 string.Join(" | ", Descendants(Visible).Where(IsShown).Select(TextOf).Where(t => t != null)));
-            switch (element)
+            HeadlessSynchronizationContext.Invoke(() =>
             {
-                case LinkLabel link:
-                    link.OnTapped(null);
-                    break;
-                case LANROLIA.MobileClient.Helpers.SelectableButton button:
-                    button.TapCommand.Execute(null);
-                    break;
-                case Button button:
-                    ((IButtonController)button).SendClicked();
-                    break;
-                default:
-                    var view = (View)element;
-                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
-                        tap.SendTapped(view);
-                    break;
-            }
+                switch (element)
+                {
+                    case LinkLabel link:
+                        link.OnTapped(null);
+                        break;
+                    case LANROLIA.MobileClient.Helpers.SelectableButton button:
+                        button.TapCommand.Execute(null);
+                        break;
+                    case Button button:
+                        ((IButtonController)button).SendClicked();
+                        break;
+                    default:
+                        var view = (View)element;
+                        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                            tap.SendTapped(view);
+                        break;
+                }
+            });
         }
 
         /// <summary>
@@ -110,7 +118,7 @@ namespace LANROLIA.Tests.Screens
         {
             var entry = Find<Entry>(e => e.Placeholder == placeholder);
             Assert.True(entry != null, $"No entry '{placeholder}' on {Visible?.GetType().Name}");
-            entry.Text = text;
+            HeadlessSynchronizationContext.Invoke(() => entry.Text = text);
         }
 
         /// <summary>
@@ -120,9 +128,12 @@ namespace LANROLIA.Tests.Screens
         {
             var listener = Descendants(slider).OfType<View>().First(v => v.GestureRecognizers.OfType<PanGestureRecognizer>().Any());
             var pan = listener.GestureRecognizers.OfType<PanGestureRecognizer>().First();
-            pan.SendPanStarted(listener, 1);
-            pan.SendPan(listener, slider.Width, 0, 1);
-            pan.SendPanCompleted(listener, 1);
+            HeadlessSynchronizationContext.Invoke(() =>
+            {
+                pan.SendPanStarted(listener, 1);
+                pan.SendPan(listener, slider.Width, 0, 1);
+                pan.SendPanCompleted(listener, 1);
+            });
         }
 
         /// <summary>
@@ -134,10 +145,21 @@ namespace LANROLIA.Tests.Screens
             Assert.True(dialog.Answer(button), $"No button '{button}' in {dialog}");
         }
 
+        /// <summary>
+        /// Waits until the condition holds, checked as main-thread work, so never halfway through the
+        /// app's.
+        /// </summary>
         public static async Task WaitUntil(Func<bool> condition, string what)
         {
+            bool Holds()
+            {
+                var holds = false;
+                HeadlessSynchronizationContext.Invoke(() => holds = condition());
+                return holds;
+            }
+
             var deadline = DateTime.UtcNow.AddSeconds(15);
-            while (!condition())
+            while (!Holds())
             {
                 Assert.True(DateTime.UtcNow < deadline, "Timed out waiting until " + what);
                 await Task.Delay(50);

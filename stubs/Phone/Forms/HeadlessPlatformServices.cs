@@ -1,6 +1,7 @@
 // Stand-in for the platform services a Xamarin.Forms platform provides (IPlatformServices), for a phone
-// without a screen: main-thread work runs at once on the calling thread (see HeadlessSynchronizationContext),
-// timers and the animation ticker run on the thread pool, sizes of text are estimated from the font size.
+// without a screen: main-thread work runs on the calling thread, one piece at a time (see
+// HeadlessSynchronizationContext), timers and the animation ticker call back as main-thread work from the
+// thread pool, sizes of text are estimated from the font size.
 using System;
 using System.IO;
 using System.Linq;
@@ -35,7 +36,7 @@ namespace PhoneStandIn
 
         private static readonly Lazy<HttpClient> s_httpClient = new Lazy<HttpClient>(() => new HttpClient());
 
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => !HeadlessSynchronizationContext.IsMainThread;
 
         public string RuntimePlatform => Device.Android;
 
@@ -129,7 +130,7 @@ namespace PhoneStandIn
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => HeadlessSynchronizationContext.Run(() =>
             {
                 if (callback())
                 {
@@ -139,7 +140,7 @@ namespace PhoneStandIn
                 {
                     timer.Dispose();
                 }
-            });
+            }));
             timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 

@@ -1,6 +1,6 @@
-// Stand-in for a Xamarin.Forms platform's animation ticker: ticks about 60 times a second on the thread
-// pool while animations run; its timeouts are guarded by a lock because the ticks do not come on the
-// thread that starts the animations.
+// Stand-in for a Xamarin.Forms platform's animation ticker: ticks about 60 times a second while animations
+// run, as main-thread work from the thread pool; its timeouts are guarded by a lock because animations
+// are also started and stopped off the main thread.
 using System.Threading;
 using Xamarin.Forms.Internals;
 
@@ -51,13 +51,16 @@ namespace PhoneStandIn
 
         private void Tick()
         {
-            lock (m_lock)
+            HeadlessSynchronizationContext.Run(() =>
             {
-                if (m_timer != null)
+                lock (m_lock)
                 {
-                    SendSignals();
+                    if (m_timer != null)
+                    {
+                        SendSignals();
+                    }
                 }
-            }
+            });
         }
     }
 }

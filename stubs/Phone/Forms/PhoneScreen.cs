@@ -195,7 +195,7 @@ namespace PhoneStandIn
                 return false;
             }
             var handled = false;
-            HeadlessSynchronizationContext.Run(() => handled = top.SendBackButtonPressed());
+            HeadlessSynchronizationContext.Invoke(() => handled = top.SendBackButtonPressed());
             if (handled)
             {
                 return true;
