@@ -18,14 +18,14 @@ namespace LANROLIA.MobileClient.Droid
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
 	public class FirstAiderMessagingService : FirebaseMessagingService
 	{
-		const string m_cTag = "FirstAiderMessagingService";
+		const string c_tag = "FirstAiderMessagingService";
 
 		// The token refresh is reported to the server on a background task, so this callback does
 		// not block.
 		public override void OnNewToken(string token)
 		{
 			base.OnNewToken(token);
-			Log.Info(m_cTag, "Refreshed token");
+			Log.Info(c_tag, "Refreshed token");
 			Task.Factory.StartNew(() => ServerCommunicationManager.Instance.NotificationTokenChanged());
 		}
 
@@ -36,7 +36,7 @@ namespace LANROLIA.MobileClient.Droid
 				// This runs in a service that may start without the app UI, so crash handling is
 				// set up here on every message.
 				App.InitCrashHandling();
-				Log.Info(m_cTag, "Received message from server->parse it");
+				Log.Info(c_tag, "Received message from server->parse it");
 
 				// Each check below drops the message and returns early. Only a logged-in, active
 				// user who is willing to help and has no pending alarm goes on to parsing.
@@ -46,7 +46,7 @@ namespace LANROLIA.MobileClient.Droid
 				{
 					var clstring = "Received message but user was not logged in last time -> discard message";
 					LogMessage(clstring);
-					Log.Info(m_cTag, clstring);
+					Log.Info(c_tag, clstring);
 					return;
 				}
 
@@ -54,7 +54,7 @@ namespace LANROLIA.MobileClient.Droid
 				{
 					var cl2string = "Received message but user is not active -> discard message";
 					LogMessage(cl2string);
-					Log.Info(m_cTag, cl2string);
+					Log.Info(c_tag, cl2string);
 					return;
 				}
 
@@ -62,7 +62,7 @@ namespace LANROLIA.MobileClient.Droid
 				{
 					var cl3string = "Received message but user does not want to act as first aider -> discard message";
 					LogMessage(cl3string);
-					Log.Info(m_cTag, cl3string);
+					Log.Info(c_tag, cl3string);
 					return;
 				}
 
@@ -70,7 +70,7 @@ namespace LANROLIA.MobileClient.Droid
 				{
 					var cl4string = "Received message but first aider is dealing with a pending alarm-> discard message";
 					LogMessage(cl4string);
-					Log.Info(m_cTag, cl4string);
+					Log.Info(c_tag, cl4string);
 					return;
 				}
 
@@ -81,7 +81,7 @@ namespace LANROLIA.MobileClient.Droid
 				{
 					var clNot = "Received message parsed successfully but should not handle this alarm";
 					LogMessage(clNot);
-					Log.Info(m_cTag, clNot);
+					Log.Info(c_tag, clNot);
 					return;
 				}
 
@@ -89,7 +89,7 @@ namespace LANROLIA.MobileClient.Droid
 
 				var clstring76 = "Received message parsed successfully->pass it to the application as intent extra data";
 				LogMessage(clstring76);
-				Log.Info(m_cTag, clstring76);
+				Log.Info(c_tag, clstring76);
 
 				// In the foreground the app gets the payload directly through an intent. Otherwise
 				// a lock-screen alarm notification carries the same data.
@@ -112,7 +112,7 @@ namespace LANROLIA.MobileClient.Droid
             {
 				// Exceptions are logged and the message is handed to the base handler instead of
 				// crashing the service.
-				Log.Info(m_cTag, "Exception during message retrieval: " + e);
+				Log.Info(c_tag, "Exception during message retrieval: " + e);
 				base.OnMessageReceived(msg);
 			}
 		}
@@ -134,18 +134,18 @@ namespace LANROLIA.MobileClient.Droid
 					// Add throws on a duplicate key. That entry is logged and skipped, and the
 					// first value is kept.
 					m.Add(item.Key, item.Value);
-					Log.Debug(m_cTag, $"Received message property: Key={item.Key} value={item.Value}");
+					Log.Debug(c_tag, $"Received message property: Key={item.Key} value={item.Value}");
 				}
 				catch (System.Exception e)
 				{
-					Log.Debug(m_cTag, $"Exception during parsing properties: {e}");
+					Log.Debug(c_tag, $"Exception during parsing properties: {e}");
 				}
 			}
 
 			var payload = new AppControl.FirstAiderPayload();
 			if (!ModelHelpers.FromMessage(payload, m))
 			{
-				Log.Error(m_cTag, "Received message could not being parsed->discard the message");
+				Log.Error(c_tag, "Received message could not being parsed->discard the message");
 				return payload;
 			}
 

@@ -311,7 +311,7 @@ namespace LANROLIA.MobileClient.Droid
                     {
                         if (_countryDb == null)
                         {
-                            _countryDb = new CountryDBReader(() => AppControlImpl.GetAssetAsStream(m_cCountryMapName), m_cCountryMapName);
+                            _countryDb = new CountryDBReader(() => AppControlImpl.GetAssetAsStream(c_countryMapName), c_countryMapName);
                             _countryDb.ReadDB();
                         }
 
@@ -326,7 +326,7 @@ namespace LANROLIA.MobileClient.Droid
                 }
                 catch (Exception x)
                 {
-                    Android.Util.Log.Error(m_cTag, "Exception during GetCurrentCountryInfo", x);
+                    Android.Util.Log.Error(c_tag, "Exception during GetCurrentCountryInfo", x);
                     // This fallback is returned on any failure: no permission, no position in
                     // time, or no country for the position.
                     return new CountryInfo { IsoCode = "DEF", RescueNumber = "112" };
@@ -383,8 +383,8 @@ namespace LANROLIA.MobileClient.Droid
             private bool m_listen;
             private int m_listenLoop;
 
-            private const string m_cTag = "StateListener";
-            private const string m_cCountryMapName = "countries.offmap";
+            private const string c_tag = "StateListener";
+            private const string c_countryMapName = "countries.offmap";
 
             #endregion
 
