@@ -44,33 +44,33 @@ namespace LANROLIA.MobileClient.Droid
 
 				if (!mins.m_lastTimeUserWasLoggedIn)
 				{
-					var clstring = "Received message but user was not logged in last time -> discard message";
-					LogMessage(clstring);
-					Log.Info(c_tag, clstring);
+					var message = "Received message but user was not logged in last time -> discard message";
+					LogMessage(message);
+					Log.Info(c_tag, message);
 					return;
 				}
 
 				if (!mins.IsUserActive)
 				{
-					var cl2string = "Received message but user is not active -> discard message";
-					LogMessage(cl2string);
-					Log.Info(c_tag, cl2string);
+					var message = "Received message but user is not active -> discard message";
+					LogMessage(message);
+					Log.Info(c_tag, message);
 					return;
 				}
 
 				if (!mins.DoHelpAsFirstAider)
 				{
-					var cl3string = "Received message but user does not want to act as first aider -> discard message";
-					LogMessage(cl3string);
-					Log.Info(c_tag, cl3string);
+					var message = "Received message but user does not want to act as first aider -> discard message";
+					LogMessage(message);
+					Log.Info(c_tag, message);
 					return;
 				}
 
 				if (mins.FirstAiderState != ConfigurationManager.ConfigurationManager.EFirstAiderState.None)
 				{
-					var cl4string = "Received message but first aider is dealing with a pending alarm-> discard message";
-					LogMessage(cl4string);
-					Log.Info(c_tag, cl4string);
+					var message = "Received message but first aider is dealing with a pending alarm-> discard message";
+					LogMessage(message);
+					Log.Info(c_tag, message);
 					return;
 				}
 
@@ -79,17 +79,17 @@ namespace LANROLIA.MobileClient.Droid
 				var ok = await AppControl.FirstAiderManager.ShouldHandleAlarmPayload(payload);
 				if (!ok)
 				{
-					var clNot = "Received message parsed successfully but should not handle this alarm";
-					LogMessage(clNot);
-					Log.Info(c_tag, clNot);
+					var message = "Received message parsed successfully but should not handle this alarm";
+					LogMessage(message);
+					Log.Info(c_tag, message);
 					return;
 				}
 
 				byte[] binData = ModelHelpers.SerializableObjectToByteArray(payload);
 
-				var clstring76 = "Received message parsed successfully->pass it to the application as intent extra data";
-				LogMessage(clstring76);
-				Log.Info(c_tag, clstring76);
+				var forwardMessage = "Received message parsed successfully->pass it to the application as intent extra data";
+				LogMessage(forwardMessage);
+				Log.Info(c_tag, forwardMessage);
 
 				// In the foreground the app gets the payload directly through an intent. Otherwise
 				// a lock-screen alarm notification carries the same data.
@@ -126,14 +126,14 @@ namespace LANROLIA.MobileClient.Droid
 		private AppControl.FirstAiderPayload GetPayloadFromMessage(RemoteMessage msg)
 		{
 			var data = msg.Data;
-			var m = new Dictionary<string, string>();
+			var properties = new Dictionary<string, string>();
 			foreach (var item in data)
 			{
 				try
 				{
 					// Add throws on a duplicate key. That entry is logged and skipped, and the
 					// first value is kept.
-					m.Add(item.Key, item.Value);
+					properties.Add(item.Key, item.Value);
 					Log.Debug(c_tag, $"Received message property: Key={item.Key} value={item.Value}");
 				}
 				catch (System.Exception e)
@@ -143,7 +143,7 @@ namespace LANROLIA.MobileClient.Droid
 			}
 
 			var payload = new AppControl.FirstAiderPayload();
-			if (!ModelHelpers.FromMessage(payload, m))
+			if (!ModelHelpers.FromMessage(payload, properties))
 			{
 				Log.Error(c_tag, "Received message could not being parsed->discard the message");
 				return payload;
