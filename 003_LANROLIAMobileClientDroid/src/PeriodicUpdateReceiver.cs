@@ -70,8 +70,8 @@ namespace LANROLIA.MobileClient.Droid {
         } finally {
           // kick off again in X minutes 
           long now = SystemClock.ElapsedRealtime();
-          Intent pendingIntent = new Intent(Android.App.Application.Context, typeof(PeriodicUpdateReceiver));
-          var pi = PendingIntent.GetBroadcast(Android.App.Application.Context, 0, pendingIntent, 0);
+          Intent alarmIntent = new Intent(Android.App.Application.Context, typeof(PeriodicUpdateReceiver));
+          var pi = PendingIntent.GetBroadcast(Android.App.Application.Context, 0, alarmIntent, 0);
           var alarmManager = (AlarmManager)Android.App.Application.Context.GetSystemService(Android.App.Application.AlarmService);
           // The next run is one alarm scheduled at the end of each run, a failed run included;
           // settings that could not be loaded count as an active user, their default.
