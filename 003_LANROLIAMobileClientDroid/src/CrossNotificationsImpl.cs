@@ -46,10 +46,10 @@ namespace LANROLIA.MobileClient.Droid
 
 			CreateNotificationChannel();
 			var alarmType = ModelHelpers.GetClientAlarmType(payload.Type);
-			var alarmTypeString = new AlarmType2TextConverter();
+			var alarmTypeConverter = new AlarmType2TextConverter();
 			var text = string.Format(
 					AppResources.NotificationMessage_Alarm_Text,
-					payload.IsDirectMessage ? AppResources.AlarmType_FirstResponder : (string)alarmTypeString.Convert(alarmType, typeof(string), null, CultureInfo.CurrentCulture),
+					payload.IsDirectMessage ? AppResources.AlarmType_FirstResponder : (string)alarmTypeConverter.Convert(alarmType, typeof(string), null, CultureInfo.CurrentCulture),
 					payload.SiteDistance,
 					payload.SiteAddress
 				);
