@@ -108,7 +108,7 @@ namespace LANROLIA.MobileClient.Droid
 
 			var notificationManager = NotificationManager.FromContext(Application.Context);
 			// Notification channels exist only from API 26 on; creating an existing one changes nothing.
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 				notificationManager.CreateNotificationChannel(new NotificationChannel(c_channelId, new Java.Lang.String(c_channelId), NotificationImportance.Default));
 			// Uses the fixed id 2, so a repeated out-of-date notice replaces the earlier one.
 			notificationManager.Notify(2, builder.Build());
@@ -131,7 +131,7 @@ namespace LANROLIA.MobileClient.Droid
 		private static void CreateNotificationChannel()
 		{
 			// Notification channels exist only from API 26 on.
-			if ((int)Build.VERSION.SdkInt < 26) return;
+			if (Build.VERSION.SdkInt < BuildVersionCodes.O) return;
 
 			var configurationManager = ConfigurationManager.ConfigurationManager.Instance;
 			// The channel sound is the alarm sound selected now. A channel's sound cannot be changed
