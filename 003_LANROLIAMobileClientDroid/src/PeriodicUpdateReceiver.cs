@@ -13,7 +13,7 @@ using CountryInfo = LANROLIA.Common.Framework.CountryDB.CountryInfo;
 namespace LANROLIA.MobileClient.Droid {
   [BroadcastReceiver, IntentFilter(new[] { Intent.ActionBootCompleted }, Categories = new[] { Intent.CategoryDefault })]
   public class PeriodicUpdateReceiver : BroadcastReceiver {
-    private const string TagStatic = "PeriodicUpdateReceiver";
+    private const string c_tag = "PeriodicUpdateReceiver";
     private const int c_startupCheckDelay = 20 * 1000;
     private const int c_activeCheckDelay = 10 * 60 * 1000;
     private const int c_inactiveCheckDelay = 60 * 60 * 1000;
@@ -37,36 +37,36 @@ namespace LANROLIA.MobileClient.Droid {
     }
 
     public override void OnReceive(Context context, Intent intent) {
-      Log.Info(TagStatic, "Update request received");
+      Log.Info(c_tag, "Update request received");
 
 #pragma warning disable 4014
       // Work runs off the broadcast thread, so OnReceive returns at once; the task is not awaited,
       // and its completion is not tracked.
       Task.Factory.StartNew(async () => {
-        Log.Debug(TagStatic, "Locking power manager");
+        Log.Debug(c_tag, "Locking power manager");
         var powerManager = (PowerManager)context.GetSystemService(Context.PowerService);
-        PowerManager.WakeLock wakeLock = powerManager.NewWakeLock(WakeLockFlags.Partial, TagStatic);
+        PowerManager.WakeLock wakeLock = powerManager.NewWakeLock(WakeLockFlags.Partial, c_tag);
         // The partial wake lock keeps the CPU running while the device sleeps; it is held until
         // the finally block releases it, whether the run succeeds or fails.
         wakeLock.Acquire();
         MinimumSettings settings = null;
         try {
-          Log.Debug(TagStatic, "Loading minimum settings");
+          Log.Debug(c_tag, "Loading minimum settings");
           settings = LoadMinimumSettings();
-          Log.Debug(TagStatic, "Checking inactivity");
+          Log.Debug(c_tag, "Checking inactivity");
           CheckInactivity(settings);
 
           if (IsAlarmRegistrationNeeded(settings)) {
-            Log.Debug(TagStatic, "Update ISO country code");
+            Log.Debug(c_tag, "Update ISO country code");
             CountryInfo country = await TelephonyControlImpl.StateListener.GetCurrentCountryInfo();
             string isoCountryCode = country.IsoCode;
-            Log.Debug(TagStatic, "Handle possible ISO country code change for country=" + isoCountryCode);
+            Log.Debug(c_tag, "Handle possible ISO country code change for country=" + isoCountryCode);
             HandlePossibleISOCountryCodeChange(isoCountryCode, settings);
           }
-          Log.Info(TagStatic, "Saving minimum settings");
+          Log.Info(c_tag, "Saving minimum settings");
           SaveMinimumSettings(settings);
         } catch (Exception ex) {
-          Log.Wtf(TagStatic, "Exception occurred: " + ex);
+          Log.Wtf(c_tag, "Exception occurred: " + ex);
         } finally {
           // kick off again in X minutes 
           long now = SystemClock.ElapsedRealtime();
@@ -77,7 +77,7 @@ namespace LANROLIA.MobileClient.Droid {
           // settings that could not be loaded count as an active user, their default.
           long newTime = now + (settings == null || settings.IsUserActive ? c_activeCheckDelay : c_inactiveCheckDelay);
           alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, newTime, pi);
-          Log.Info(TagStatic, "Scheduled next update: Current=" + now + ", new=" + newTime);
+          Log.Info(c_tag, "Scheduled next update: Current=" + now + ", new=" + newTime);
           wakeLock.Release();
         }
       });
@@ -88,7 +88,7 @@ namespace LANROLIA.MobileClient.Droid {
       // The postfix is appended before comparing, so the stored registered code includes it.
       countryCode += RegionPostfix;
       if (countryCode == settings.CurrentRegisteredAlarmISOCountryCode) {
-        Log.Info(TagStatic, "Iso country code still is '" + countryCode + "'. Nothing changed->Have a sleep again");
+        Log.Info(c_tag, "Iso country code still is '" + countryCode + "'. Nothing changed->Have a sleep again");
         return;
       }
       // If help abroad is off, a country other than the upper-cased home code removes the
@@ -99,7 +99,7 @@ namespace LANROLIA.MobileClient.Droid {
       }
 
       RegisterAlarmToNewRegion(settings, countryCode);
-      Log.Info(TagStatic, "Registered alarm to new region '" + countryCode + "'.");
+      Log.Info(c_tag, "Registered alarm to new region '" + countryCode + "'.");
     }
   }
 }
