@@ -219,7 +219,7 @@ namespace LANROLIA.MobileClient.Views
 
         string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>

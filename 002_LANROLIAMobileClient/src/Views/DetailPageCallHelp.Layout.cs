@@ -290,7 +290,7 @@ namespace LANROLIA.MobileClient.Views
         {
             // The translation extension is called directly with no service provider, so this works
             // outside XAML.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

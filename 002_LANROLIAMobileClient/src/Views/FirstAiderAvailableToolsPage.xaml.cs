@@ -40,7 +40,7 @@ namespace LANROLIA.MobileClient.Views
             // Assumes this page is shown inside a NavigationPage that is the top of the modal
             // stack; if it was pushed any other way, the cast yields null and the colour
             // assignments throw.
-            NavigationPage modalPage = ((NavigableElement)App.FlyoutPage).Navigation.ModalStack.Last() as NavigationPage;
+            NavigationPage modalPage = App.FlyoutPage.Navigation.ModalStack.Last() as NavigationPage;
             modalPage.BarBackgroundColor = (Color) Xamarin.Forms.Application.Current.Resources["Color_Green_Dark"];
             modalPage.BarTextColor = (Color) Xamarin.Forms.Application.Current.Resources["Color_Text_OnGreen"];
         }

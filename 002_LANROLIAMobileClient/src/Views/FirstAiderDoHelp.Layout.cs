@@ -308,7 +308,7 @@ namespace LANROLIA.MobileClient.Views
 
 		private static string Translate(string key)
 		{
-			return (string)new TranslateExtension { Text = key }.ProvideValue(null);
+			return new TranslateExtension { Text = key }.ProvideValue(null);
 		}
     }
 }

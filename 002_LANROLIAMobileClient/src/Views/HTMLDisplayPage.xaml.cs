@@ -60,7 +60,7 @@ namespace LANROLIA.MobileClient.Views
             if ( m_useInDialogMode )
                 return false;
             
-            App.MenuPage.SelectDetailPage(( int )MasterDetailPageMenuItem.HOME);
+            App.MenuPage.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             return true;
         }
 

@@ -189,7 +189,7 @@ namespace LANROLIA.MobileClient.Views
 		private static string TranslateKey(string key)
 		{
 			var extension = new TranslateExtension { Text = key };
-			return (string)((IMarkupExtension)extension).ProvideValue(null);
+			return extension.ProvideValue(null);
 		}
 	}
 }
