@@ -40,7 +40,7 @@ namespace LANROLIA.MobileClient.Views
             // App.MenuPage reads FlyoutPage.Flyout.
             FlyoutPage = new FlyoutPage { Flyout = menu };
             menu.Initialize();
-            menu.SelectDetailPage(0);
+            menu.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             MainPage = FlyoutPage;
 
             FixFirstMenuElement(menu);

@@ -334,7 +334,7 @@ namespace LANROLIA.MobileClient.Views
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            App.MenuPage.SelectDetailPage(0);
+            App.MenuPage.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             return true;
         }
         

@@ -45,7 +45,7 @@ namespace LANROLIA.MobileClient.Views
 
         protected override bool OnBackButtonPressed()
         {
-            App.MenuPage.SelectDetailPage(0);
+            App.MenuPage.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             // Returning true consumes the back press, so the platform does not pop this page or
             // leave the app; the menu switches to detail page 0 instead.
             return true;

@@ -111,7 +111,7 @@ namespace LANROLIA.MobileClient.Views
         {
             // Back always returns to the first detail page. Returning true stops the platform's
             // default back handling.
-            App.MenuPage.SelectDetailPage(0);
+            App.MenuPage.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             return true;
         }
     }

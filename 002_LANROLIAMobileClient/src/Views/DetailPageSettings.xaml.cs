@@ -48,7 +48,7 @@ namespace LANROLIA.MobileClient.Views
 
         protected override bool OnBackButtonPressed()
         {
-            App.MenuPage.SelectDetailPage(0);
+            App.MenuPage.SelectDetailPage(MasterDetailPageMenuItem.HOME);
             // Returning true consumes the press, so this page is not popped; detail page 0 is
             // shown instead.
             return true;
