@@ -186,9 +186,7 @@ namespace LANROLIA.MobileClient.Views
 
                 // The switch is only turned on if background location permission is granted. A
                 // refusal leaves it off even after the user confirmed.
-                var aAreBackgroundPermissionsSet = await LocationProvider.Instance.AskForBackgroundLocationPermissions();
-
-                ConfigMgr.DoHelpAsFirstAider = aAreBackgroundPermissionsSet;
+                ConfigMgr.DoHelpAsFirstAider = await LocationProvider.Instance.AskForBackgroundLocationPermissions();
             }
             else
             {

@@ -139,10 +139,9 @@ namespace LANROLIA.MobileClient.Views
                 // With two helpers, idx 2 fails this test, so Info3 is cleared and hidden.
                 if (list.Count >= (idx + 1))
                 {
-                    RescueManagerFirstAiderInfo fai = list[idx];
                     // Copies into the existing FAI instead of replacing it, so the handler
                     // attached in ActivateSubElementChangeReactions stays on the same object.
-                    info.FAI.CopyFrom(fai);
+                    info.FAI.CopyFrom(list[idx]);
                     info.HasFirstAider = true;
                 }
                 else

@@ -39,8 +39,7 @@ namespace LANROLIA.MobileClient.Views
             // A dialog sits in the top modal NavigationPage, so that bar is coloured first;
             // otherwise the flyout's detail bar is used. If neither is a NavigationPage, nothing
             // is coloured.
-            Page lastModelPage = App.FlyoutPage.Navigation.ModalStack.LastOrDefault();
-            NavigationPage navigationPage = lastModelPage as NavigationPage;
+            NavigationPage navigationPage = App.FlyoutPage.Navigation.ModalStack.LastOrDefault() as NavigationPage;
             if ( navigationPage == null )
                 navigationPage = App.FlyoutPage.Detail as NavigationPage;
 

@@ -188,8 +188,7 @@ namespace LANROLIA.MobileClient.Views
 		/// </summary>
 		private static string TranslateKey(string key)
 		{
-			var extension = new TranslateExtension { Text = key };
-			return extension.ProvideValue(null);
+			return new TranslateExtension { Text = key }.ProvideValue(null);
 		}
 	}
 }

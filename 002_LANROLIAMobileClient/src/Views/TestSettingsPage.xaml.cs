@@ -154,15 +154,13 @@ namespace LANROLIA.MobileClient.Views
         private async void OnRegistrations()
         {
             ClassLog.Information("show registrations");
-            var registrationsPage = new TestSettingsGroupRegistrations();
-            await Navigation.PushAsync(registrationsPage);
+            await Navigation.PushAsync(new TestSettingsGroupRegistrations());
         }
 
         private async void OnMembers()
         {
             ClassLog.Information("show registrations");
-            var membersPage = new TestSettingsGroupMembers();
-            await Navigation.PushAsync(membersPage);
+            await Navigation.PushAsync(new TestSettingsGroupMembers());
         }
 
 
