@@ -222,17 +222,17 @@ namespace LANROLIA.MobileClient.Views
             if (FirstAiderInfo.SiteLocation.IsValid)
             {
                 // Calculate by distance to site
-                var vertdist = LocationUtils.CalculateDistance(
+                var eastWestDist = LocationUtils.CalculateDistance(
                         curPos.Latitude,
                         curPos.Longitude,
                         curPos.Latitude,
                         FirstAiderInfo.SiteLocation.Longitude) * 1000.0 * 1.2;
-                var horzdist = LocationUtils.CalculateDistance(
+                var northSouthDist = LocationUtils.CalculateDistance(
                         curPos.Latitude,
                         curPos.Longitude,
                         FirstAiderInfo.SiteLocation.Latitude,
                         curPos.Longitude) * 1000 * 1.2;
-                dist = Math.Max(vertdist, horzdist);
+                dist = Math.Max(eastWestDist, northSouthDist);
             }
             else
             {
@@ -240,17 +240,17 @@ namespace LANROLIA.MobileClient.Views
                 var closest = await App.Database.DefibrillatorInformation.GetClosestDefibrillators(curPos.Latitude, curPos.Longitude, curPos.Latitude, curPos.Longitude, 1, 10000);
                 if ((closest != null) && (closest.Any()))
                 {
-                    var vertdist = LocationUtils.CalculateDistance(
+                    var eastWestDist = LocationUtils.CalculateDistance(
                         curPos.Latitude,
                         curPos.Longitude,
                         curPos.Latitude,
                         closest[0].DefibrillatorInfo.Longitude) * 1000.0 * 1.2;
-                    var horzdist = LocationUtils.CalculateDistance(
+                    var northSouthDist = LocationUtils.CalculateDistance(
                             curPos.Latitude,
                             curPos.Longitude,
                             closest[0].DefibrillatorInfo.Latitude,
                             curPos.Longitude) * 1000 * 1.2;
-                    dist = Math.Max(vertdist, horzdist);
+                    dist = Math.Max(eastWestDist, northSouthDist);
                 }
             }
             // Very small spans are widened to the default so the view is never zoomed in too
