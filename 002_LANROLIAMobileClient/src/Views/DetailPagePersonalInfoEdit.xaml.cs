@@ -279,12 +279,12 @@ namespace LANROLIA.MobileClient.Views
             // failure here shows a toast but does not stop the remaining fields from being sent.
             if (!string.IsNullOrEmpty(NewPWD))
             {
-                var pwdChanged = new ChangePasswordBindingModelProxy()
+                var passwordChange = new ChangePasswordBindingModelProxy()
                 {
                      OldPassword = UserInfo.Password,
                       NewPassword = NewPWD
                 };
-                var success = await ServerCommunicationManager.Instance.AccountService.ChangePassword(pwdChanged);
+                var success = await ServerCommunicationManager.Instance.AccountService.ChangePassword(passwordChange);
                 if (success)
                 {
                     UserInfo.Password = NewPWD;
@@ -382,9 +382,9 @@ namespace LANROLIA.MobileClient.Views
                 Message = AppResources.PersonalInfoEdit_DeleteQuestion_Text
             }).ConfigureAwait(true))
             {
-                var dis = new UserIdBindingModelProxy() { UserId = UserInfo.LoggedInUserID };
+                var disableRequest = new UserIdBindingModelProxy() { UserId = UserInfo.LoggedInUserID };
                 // The logout follows only once the server has disabled the account.
-                if (await ServerCommunicationManager.Instance.AccountService.Disable(dis))
+                if (await ServerCommunicationManager.Instance.AccountService.Disable(disableRequest))
                 {
                     ServerCommunicationManager.Instance.Logout();
                 }
