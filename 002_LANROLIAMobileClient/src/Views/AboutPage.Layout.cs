@@ -83,11 +83,11 @@ namespace LANROLIA.MobileClient.Views
                 BindingContext = this,
             };
             appUrlLabel.SetBinding(Label.TextProperty, "AppInfo.AppURL");
-            var linklistener = new UnderlineEffect();
-            var tappedGesture = new TapGestureRecognizer();
-            tappedGesture.Tapped+= OnAppURLTapped;
-            appUrlLabel.Effects.Add(linklistener);
-            appUrlLabel.GestureRecognizers.Add(tappedGesture);
+            var appUrlUnderline = new UnderlineEffect();
+            var appUrlTap = new TapGestureRecognizer();
+            appUrlTap.Tapped+= OnAppURLTapped;
+            appUrlLabel.Effects.Add(appUrlUnderline);
+            appUrlLabel.GestureRecognizers.Add(appUrlTap);
             grid.Children.Add(appUrlLabel, 1, 1);
 
             grid.Children.Add(new Label()
@@ -119,11 +119,11 @@ namespace LANROLIA.MobileClient.Views
 
             };
             companyUrlLabel.SetBinding(Label.TextProperty, "AppInfo.CompanyURL");
-            var linklistener2 = new UnderlineEffect();
-            var tappedGesture2 = new TapGestureRecognizer();
-            tappedGesture2.Tapped+= OnCompanyURLTapped;
-            companyUrlLabel.Effects.Add(linklistener2);
-            companyUrlLabel.GestureRecognizers.Add(tappedGesture2);
+            var companyUrlUnderline = new UnderlineEffect();
+            var companyUrlTap = new TapGestureRecognizer();
+            companyUrlTap.Tapped+= OnCompanyURLTapped;
+            companyUrlLabel.Effects.Add(companyUrlUnderline);
+            companyUrlLabel.GestureRecognizers.Add(companyUrlTap);
             grid.Children.Add(companyUrlLabel, 1, 3);
 
 
@@ -140,11 +140,11 @@ namespace LANROLIA.MobileClient.Views
                 FontSize = textSize
             };
 
-            var linklistener3 = new UnderlineEffect();
-            var tappedGesture3 = new TapGestureRecognizer();
-            tappedGesture3.Tapped+= OnSupportedURLTapped;
-            supportedUrlLabel.Effects.Add(linklistener3);
-            supportedUrlLabel.GestureRecognizers.Add(tappedGesture3);
+            var supportedUrlUnderline = new UnderlineEffect();
+            var supportedUrlTap = new TapGestureRecognizer();
+            supportedUrlTap.Tapped+= OnSupportedURLTapped;
+            supportedUrlLabel.Effects.Add(supportedUrlUnderline);
+            supportedUrlLabel.GestureRecognizers.Add(supportedUrlTap);
             grid.Children.Add(supportedUrlLabel, 1, 4);
 
             grid.Children.Add(new Label()
@@ -159,11 +159,11 @@ namespace LANROLIA.MobileClient.Views
                 TextColor = linkColor,
                 FontSize = textSize
             };
-            var linklistener5 = new UnderlineEffect();
-            var tappedGesture5 = new TapGestureRecognizer();
-            tappedGesture5.Tapped+= OnManagementURLTapped;
-            managementUrlLabel.Effects.Add(linklistener5);
-            managementUrlLabel.GestureRecognizers.Add(tappedGesture5);
+            var managementUrlUnderline = new UnderlineEffect();
+            var managementUrlTap = new TapGestureRecognizer();
+            managementUrlTap.Tapped+= OnManagementURLTapped;
+            managementUrlLabel.Effects.Add(managementUrlUnderline);
+            managementUrlLabel.GestureRecognizers.Add(managementUrlTap);
             grid.Children.Add(managementUrlLabel, 1, 5);
 
             grid.Children.Add(new Label()
