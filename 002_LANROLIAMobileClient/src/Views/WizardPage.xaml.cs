@@ -257,7 +257,7 @@ namespace LANROLIA.MobileClient.Views
             // selected.
             if (DesignMode.IsDesignModeEnabled)
             {
-                CV.Children.Add(new WizardShowPicture("WizardRequestHelp_1", true));
+                ContentGrid.Children.Add(new WizardShowPicture("WizardRequestHelp_1", true));
             }
         }
 
@@ -351,8 +351,8 @@ namespace LANROLIA.MobileClient.Views
             // The outgoing step is told it is leaving before its view is removed. m_selectedEntry
             // still holds the old entry at this point.
             m_selectedEntry?.PageControl?.WizardPageDeactivated();
-            (CV.Children.FirstOrDefault() as IManagedContentView)?.OnViewDisappeared();
-            CV.Children.Clear();
+            (ContentGrid.Children.FirstOrDefault() as IManagedContentView)?.OnViewDisappeared();
+            ContentGrid.Children.Clear();
 
             View newView = null;
             if (m_selectedEntryIdx > -1)
@@ -371,7 +371,7 @@ namespace LANROLIA.MobileClient.Views
                 m_selectedEntry = m_entries[m_selectedEntryIdx];
                 ViewMargin = m_selectedEntry.Margin;
                 newView = m_selectedEntry.ViewFactoryFunc();
-                CV.Children.Add(newView);
+                ContentGrid.Children.Add(newView);
                 (newView as IManagedContentView)?.OnViewAppeared();
 
                 bool shouldDisplayEntry = false;
@@ -429,7 +429,7 @@ namespace LANROLIA.MobileClient.Views
         //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
         protected override void OnDisappearing()
         {
-            (CV.Children.FirstOrDefault() as IManagedContentView)?.OnViewDisappeared();
+            (ContentGrid.Children.FirstOrDefault() as IManagedContentView)?.OnViewDisappeared();
             base.OnDisappearing();
         }
 
