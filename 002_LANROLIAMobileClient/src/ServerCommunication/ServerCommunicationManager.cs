@@ -132,7 +132,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
             }
         }
 
-        private Generated.AccountProxyService m_accountSevice = null;
+        private Generated.AccountProxyService m_accountService = null;
         private Generated.NotificationTokenProxyService m_notificationTokenService = null;
         private Generated.LoginProxy m_loginService = null;
         private Generated.AlarmEngagementProxyService m_alarmEngagementService = null;
@@ -143,7 +143,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
         private Generated.TestGroupSubscriptionsProxyService m_testGroupSubscriptionService = null;
         private Generated.AreasProxyService m_areasService = null;
         private Generated.AlarmRegionSubscriptionsProxyService m_regionSubscriptionService = null;
-        private Generated.DefibrillatorsProxyService m_defibrillatorServbice = null;
+        private Generated.DefibrillatorsProxyService m_defibrillatorService = null;
         private HttpClient m_client;
 
         private readonly ServerLoginManager m_loginManager;
@@ -164,7 +164,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
 
         public Generated.AccountProxyService AccountService
         {
-            get { return GetOrInstantiateCommunicationService(ref m_accountSevice, () => new Generated.AccountProxyService(m_client)); }
+            get { return GetOrInstantiateCommunicationService(ref m_accountService, () => new Generated.AccountProxyService(m_client)); }
         }
 
         public Generated.NotificationTokenProxyService NotificationTokenService
@@ -214,7 +214,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
 
         public Generated.DefibrillatorsProxyService DefibrillatorService
         {
-            get { return GetOrInstantiateCommunicationService(ref m_defibrillatorServbice, () => new Generated.DefibrillatorsProxyService(m_client)); }
+            get { return GetOrInstantiateCommunicationService(ref m_defibrillatorService, () => new Generated.DefibrillatorsProxyService(m_client)); }
         }
 
         public void ResetCommunicationParameters()
@@ -590,7 +590,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
         /// </summary>
         private void ResetAllServices()
         {
-            m_accountSevice = null;
+            m_accountService = null;
             m_notificationTokenService = null;
             m_loginService = null;
             m_alarmEngagementService = null;
@@ -601,7 +601,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
             m_testGroupSubscriptionService = null;
             m_areasService = null;
             m_regionSubscriptionService = null;
-            m_defibrillatorServbice = null;
+            m_defibrillatorService = null;
             UnregisterAlarmFromCurrentRegion();
         }
 
