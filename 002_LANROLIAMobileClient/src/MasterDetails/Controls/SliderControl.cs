@@ -124,14 +124,14 @@ namespace MasterDetails.Controls
 		}
 
 
-		public static readonly BindableProperty SlideRigthImageSourceProperty =
+		public static readonly BindableProperty SlideRightImageSourceProperty =
 			BindableProperty.Create("SlideRightImageSource", typeof(Xamarin.Forms.ImageSource), typeof(SliderControl), default(Xamarin.Forms.ImageSource), propertyChanged: HandleSliderPropertyChanged);
 
 		[TypeConverterAttribute(typeof(ImageSourceConverter))]
 		public Xamarin.Forms.ImageSource SlideRightImageSource
 		{
-			get { return (Xamarin.Forms.ImageSource)GetValue( SlideRigthImageSourceProperty ); }
-			set { SetValue( SlideRigthImageSourceProperty, value ); }
+			get { return (Xamarin.Forms.ImageSource)GetValue( SlideRightImageSourceProperty ); }
+			set { SetValue( SlideRightImageSourceProperty, value ); }
 		}
 
 
