@@ -498,17 +498,17 @@ namespace LANROLIA.MobileClient.AppControl
 
             UpdateSiteAddressIfNecessary();
         }
-        private void UpdateSiteInfoFromAlarmPayload(AlarmProxy payload)
+        private void UpdateSiteInfoFromAlarmPayload(AlarmProxy alarmInfo)
         {
             Info.SiteLocation.IsValid = false;
-            Info.SiteLocation.Latitude = payload.Position.Latitude;
-            Info.SiteLocation.Longitude = payload.Position.Longitude;
-            Info.SiteAddress = payload.SiteAddress;
+            Info.SiteLocation.Latitude = alarmInfo.Position.Latitude;
+            Info.SiteLocation.Longitude = alarmInfo.Position.Longitude;
+            Info.SiteAddress = alarmInfo.SiteAddress;
             Info.SiteLocation.IsValid = true;
 
             // Only the server alarm carries a message; the AlarmPayload overload leaves
             // SiteMessage unchanged.
-            Info.SiteMessage = payload.AlarmMessage;
+            Info.SiteMessage = alarmInfo.AlarmMessage;
 
             UpdateSiteAddressIfNecessary();
         }
@@ -572,29 +572,29 @@ namespace LANROLIA.MobileClient.AppControl
             CrossGeolocator.Current.GetAddressesForPositionAsync(new Position(Info.SiteLocation.Latitude, 
                 Info.SiteLocation.Longitude), apiKeyForGeolocator).ContinueWith(t =>
             {
-                var result = t.Result;
-                if (result == null)
+                var addresses = t.Result;
+                if (addresses == null)
                 {
                     return;
                 }
 
                 // Only the first address found is used.
-                var position = result.FirstOrDefault();
-                if (position == null)
+                var firstAddress = addresses.FirstOrDefault();
+                if (firstAddress == null)
                 {
                     return;
                 }
 
                 var address = new LocationAddress
                 {
-                    CountryName = position.CountryName,
-                    Postalcode = position.PostalCode,
-                    Sublocality = position.SubLocality,
-                    Street = position.Thoroughfare,
-                    Street2 = position.SubThoroughfare,
-                    City = position.Locality,
-                    AdminArea = position.AdminArea,
-                    SubAdminArea = position.SubAdminArea,
+                    CountryName = firstAddress.CountryName,
+                    Postalcode = firstAddress.PostalCode,
+                    Sublocality = firstAddress.SubLocality,
+                    Street = firstAddress.Thoroughfare,
+                    Street2 = firstAddress.SubThoroughfare,
+                    City = firstAddress.Locality,
+                    AdminArea = firstAddress.AdminArea,
+                    SubAdminArea = firstAddress.SubAdminArea,
                     IsValid = true,
                 };
 
