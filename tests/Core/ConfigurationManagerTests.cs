@@ -17,7 +17,7 @@ namespace LANROLIA.Tests.Core
             var config = Config.Instance;
             var number = "+49170" + Environment.TickCount % 1000000;
             config.DevicePhoneNumber = number;
-            config.CurrentRegisteredAlarmRegionSubscrioptionId = 4711;
+            config.CurrentRegisteredAlarmRegionSubscriptionId = 4711;
             config.LastTimeUserWasLoggedIn = true;
 
             var restarted = new Config();

@@ -79,7 +79,7 @@ namespace LANROLIA.MobileClient.ConfigurationManager
             public string CurrentRegisteredAlarmISOCountryCode { get; set; }
 
             /// <summary>
-            /// Same stored value as ConfigurationManager.CurrentRegisteredAlarmRegionSubscrioptionId.
+            /// Same stored value as ConfigurationManager.CurrentRegisteredAlarmRegionSubscriptionId.
             /// </summary>
             public int CurrentRegisteredAlarmRegionSubscriptionId { get; set; }
         }
@@ -336,10 +336,10 @@ namespace LANROLIA.MobileClient.ConfigurationManager
             set { SetStored(nameof(CurrentRegisteredAlarmISOCountryCode), value); }
         }
 
-        public int CurrentRegisteredAlarmRegionSubscrioptionId
+        public int CurrentRegisteredAlarmRegionSubscriptionId
         {
             get { return m_store.Get(nameof(MinimumSettings.CurrentRegisteredAlarmRegionSubscriptionId), 0); }
-            set { SetStored(nameof(MinimumSettings.CurrentRegisteredAlarmRegionSubscriptionId), value, nameof(CurrentRegisteredAlarmRegionSubscrioptionId)); }
+            set { SetStored(nameof(MinimumSettings.CurrentRegisteredAlarmRegionSubscriptionId), value); }
         }
 
         public EFirstAiderState FirstAiderState
@@ -486,7 +486,7 @@ namespace LANROLIA.MobileClient.ConfigurationManager
                 instance.OnPropertyChanged(nameof(RemainingInactivationDuration));
             }
             instance.CurrentRegisteredAlarmISOCountryCode = settings.CurrentRegisteredAlarmISOCountryCode;
-            instance.CurrentRegisteredAlarmRegionSubscrioptionId = settings.CurrentRegisteredAlarmRegionSubscriptionId;
+            instance.CurrentRegisteredAlarmRegionSubscriptionId = settings.CurrentRegisteredAlarmRegionSubscriptionId;
         }
 
         /// <summary>
@@ -505,17 +505,17 @@ namespace LANROLIA.MobileClient.ConfigurationManager
         #endregion
 
         /// <summary>
-        /// Stores the value and raises PropertyChanged (under the given name, else the key) when it
+        /// Stores the value and raises PropertyChanged (under the key) when it
         /// changed. Returns whether it changed.
         /// </summary>
-        private bool SetStored<T>(string key, T value, string propertyName = null)
+        private bool SetStored<T>(string key, T value)
         {
             if (EqualityComparer<T>.Default.Equals(m_store.Get(key, default(T)), value) && m_store.Contains(key))
             {
                 return false;
             }
             m_store.Set(key, value);
-            OnPropertyChanged(propertyName ?? key);
+            OnPropertyChanged(key);
             return true;
         }
 

@@ -399,13 +399,13 @@ namespace LANROLIA.MobileClient.ServerCommunication
             try
             {
                 var result = await DoRegisterAlarmToCurrentRegion(m_client, ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmISOCountryCode,
-                    ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId, TelephonyControl.Instance.CellularISOCountryCode, forceRegistration);
+                    ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscriptionId, TelephonyControl.Instance.CellularISOCountryCode, forceRegistration);
 
                 if (result == null)
                     return false;
 
                 ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmISOCountryCode = result.AlarmRegion;
-                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId = result.Id;
+                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscriptionId = result.Id;
 
                 return true;
             }
@@ -503,9 +503,9 @@ namespace LANROLIA.MobileClient.ServerCommunication
         {
             try
             {
-                DoUnregisterAlarmFromCurrentRegion(m_client, ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId);
+                DoUnregisterAlarmFromCurrentRegion(m_client, ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscriptionId);
                 ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmISOCountryCode = string.Empty;
-                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscrioptionId = 0;
+                ConfigurationManager.ConfigurationManager.Instance.CurrentRegisteredAlarmRegionSubscriptionId = 0;
             }
             catch (Exception ex)
             {
