@@ -42,7 +42,7 @@ namespace LANROLIA.MobileClient.Droid
 				// user who is willing to help and has no pending alarm goes on to parsing.
 				var mins = ConfigurationManager.ConfigurationManager.LoadMinimumSettings();
 
-				if (!mins.m_lastTimeUserWasLoggedIn)
+				if (!mins.LastTimeUserWasLoggedIn)
 				{
 					var message = "Received message but user was not logged in last time -> discard message";
 					LogMessage(message);

@@ -25,7 +25,7 @@ namespace LANROLIA.Tests.Core
 
             Assert.Equal(number, restarted.DevicePhoneNumber);
             Assert.Equal(4711, background.CurrentRegisteredAlarmRegionSubscriptionId);
-            Assert.True(background.m_lastTimeUserWasLoggedIn);
+            Assert.True(background.LastTimeUserWasLoggedIn);
         }
 
         [Fact]

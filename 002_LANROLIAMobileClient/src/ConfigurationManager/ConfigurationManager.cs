@@ -57,7 +57,7 @@ namespace LANROLIA.MobileClient.ConfigurationManager
             /// <summary>
             /// Same value as ConfigurationManager.LastTimeUserWasLoggedIn.
             /// </summary>
-            public bool m_lastTimeUserWasLoggedIn;
+            public bool LastTimeUserWasLoggedIn;
 
             public bool IsUserActive { get; set; }
 
@@ -448,7 +448,7 @@ namespace LANROLIA.MobileClient.ConfigurationManager
             var store = s_instance?.m_store ?? new SettingsStore(SettingsFilePath);
             var settings = new MinimumSettings
             {
-                m_lastTimeUserWasLoggedIn = store.Get(nameof(LastTimeUserWasLoggedIn), false),
+                LastTimeUserWasLoggedIn = store.Get(nameof(LastTimeUserWasLoggedIn), false),
                 InactiveUntilTicks = store.Get(nameof(MinimumSettings.InactiveUntilTicks), 0L),
                 DoHelpAsFirstAider = store.Get(nameof(DoHelpAsFirstAider), false),
                 DoHelpAbroad = store.Get(nameof(DoHelpAbroad), false),
