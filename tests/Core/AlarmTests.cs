@@ -200,7 +200,7 @@ namespace LANROLIA.Tests.Core
                 s_helperRegistered = true;
             }
             var userInfo = m_config.UserInfo;
-            if (m_config.LogingState == Config.ELoginState.eLoggedIn && userInfo.EMail == c_helperEmail)
+            if (m_config.LoginState == Config.ELoginState.eLoggedIn && userInfo.EMail == c_helperEmail)
             {
                 return;
             }

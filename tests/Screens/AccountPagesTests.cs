@@ -50,7 +50,7 @@ namespace LANROLIA.Tests.Screens
             Assert.DoesNotContain("Login failed.", PhoneState.Toasts);
             Assert.True(Screen.Shows("Enter a valid e-mail address"));
             Assert.IsType<LoginPage>(Screen.Visible);
-            Assert.Equal(Config.ELoginState.eLoggedOut, Config.Instance.LogingState);
+            Assert.Equal(Config.ELoginState.eLoggedOut, Config.Instance.LoginState);
         }
 
         [Fact]
@@ -65,7 +65,7 @@ namespace LANROLIA.Tests.Screens
             Screen.Tap("Log in");
 
             await Screen.WaitUntil(() => Screen.Visible is DetailPagePersonalInfo, "the login page closed");
-            Assert.Equal(Config.ELoginState.eLoggedIn, Config.Instance.LogingState);
+            Assert.Equal(Config.ELoginState.eLoggedIn, Config.Instance.LoginState);
             Assert.Equal("ScreensLogin", Config.Instance.UserInfo.Nickname);
             Assert.Contains("You are logged in.", PhoneState.Toasts);
             await Screen.WaitUntil(() => Screen.Shows("Your account") && Screen.Shows(email), "the account is shown");
@@ -124,8 +124,8 @@ namespace LANROLIA.Tests.Screens
 
             Screen.Tap("Delete account");
             await Screen.AnswerDialog("Yes");
-            await Screen.WaitUntil(() => Failures() == 2 || Config.Instance.LogingState != Config.ELoginState.eLoggedIn, "the deletion is answered");
-            Assert.Equal(Config.ELoginState.eLoggedIn, Config.Instance.LogingState);
+            await Screen.WaitUntil(() => Failures() == 2 || Config.Instance.LoginState != Config.ELoginState.eLoggedIn, "the deletion is answered");
+            Assert.Equal(Config.ELoginState.eLoggedIn, Config.Instance.LoginState);
         }
 
         [Fact]

@@ -702,7 +702,7 @@ namespace LANROLIA.MobileClient.AppControl
                 case nameof(ConfigurationManager.ConfigurationManager.DoHelpAsFirstAider):
                 case nameof(ConfigurationManager.ConfigurationManager.DoHelpAbroad):
                 case nameof(ConfigurationManager.ConfigurationManager.IsUserActive):
-                    if (configMgr.LogingState == ELoginState.eLoggedIn)
+                    if (configMgr.LoginState == ELoginState.eLoggedIn)
                     {
                         UpdateAlarmRegistration();
                     }

@@ -118,7 +118,7 @@ namespace LANROLIA.MobileClient.AppControl
                 return;
             }
 
-            if (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut)
+            if (configMgr.LoginState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut)
             {
                 ClassLog.Error("This user was helping someone else at last app usage but now the user is marked as not logging in->" +
                     "Inconsistency detected->Correct state");
@@ -135,7 +135,7 @@ namespace LANROLIA.MobileClient.AppControl
                     configMgr.IsPendingAlarmATest,
                     configMgr.PendingAlarmID);
 
-                ClassLog.Debug("CheckIfHelpStillIsNeeded: check on server in state {LoginState}", configMgr.LogingState);
+                ClassLog.Debug("CheckIfHelpStillIsNeeded: check on server in state {LoginState}", configMgr.LoginState);
 
                 var alarmInfo = configMgr.IsPendingAlarmATest ? 
                     await ServerCommunicationManager.Instance.TestAlarmService.Get(configMgr.PendingAlarmID) :

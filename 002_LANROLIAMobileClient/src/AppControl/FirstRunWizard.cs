@@ -17,7 +17,7 @@ namespace LANROLIA.MobileClient.AppControl
         public static List<WizardPage.WizardEntry> CreateEntries(IAppControlImpl platform)
         {
             var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-            var loggedIn = new System.Func<bool>(() => configMgr.LogingState == ELoginState.eLoggedIn);
+            var loggedIn = new System.Func<bool>(() => configMgr.LoginState == ELoginState.eLoggedIn);
 
             return new List<WizardPage.WizardEntry>
             {
@@ -112,7 +112,7 @@ namespace LANROLIA.MobileClient.AppControl
             private void OnConfigurationChanged(object sender, PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == "LoginState" &&
-                    ConfigurationManager.ConfigurationManager.Instance.LogingState == ELoginState.eLoggedIn)
+                    ConfigurationManager.ConfigurationManager.Instance.LoginState == ELoginState.eLoggedIn)
                 {
                     m_wizard?.ReEvaluateContent();
                 }

@@ -185,7 +185,7 @@ namespace LANROLIA.MobileClient.AppControl
                 var type = ToServerAlarmType(alarmType);
                 var siteAddress = SiteAddress.IsValid ? SiteAddress.FullAddress : null;
                 var sitePosition = new PositionProxy { Latitude = SiteLocation.Latitude, Longitude = SiteLocation.Longitude };
-                var loggedIn = configMgr.LogingState == ELoginState.eLoggedIn;
+                var loggedIn = configMgr.LoginState == ELoginState.eLoggedIn;
                 int alarmId;
                 var validationKey = string.Empty;
 

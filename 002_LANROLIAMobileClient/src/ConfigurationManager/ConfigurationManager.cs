@@ -148,7 +148,7 @@ namespace LANROLIA.MobileClient.ConfigurationManager
         /// Not persisted: ServerCommunicationManager.Startup decides it at every start. Listeners
         /// compare against "LoginState", so that is the name raised.
         /// </summary>
-        public ELoginState LogingState
+        public ELoginState LoginState
         {
             get { return m_loginState; }
             set

@@ -85,11 +85,11 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 // out and no login is attempted.
                 if (!configMgr.LastTimeUserWasLoggedIn || !ConfigurationManager.ConfigurationManager.Instance.LoginAtStartup)
                 {
-                    configMgr.LogingState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut;
+                    configMgr.LoginState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut;
                     return;
                 }
 
-                configMgr.LogingState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggingIn;
+                configMgr.LoginState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggingIn;
                 m_loginManager.AutoLogin();
                 m_startedUpInFullMode = true;
             }
@@ -243,7 +243,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 Startup();
 
                 var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-                var loggedIn = (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
+                var loggedIn = (configMgr.LoginState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn);
 
                 if (loggedIn)
                 {
@@ -287,7 +287,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
 
             lock (LoginService)
             {
-                if (m_loginPending || (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn))
+                if (m_loginPending || (configMgr.LoginState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn))
                 {
                     ClassLog.Information("Login is already pending->Additional login will not continue");
                     return true;
@@ -325,7 +325,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 var success = !string.IsNullOrEmpty(authToken.AccessToken);
                 if (success)
                 {
-                    configMgr.LogingState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn;
+                    configMgr.LoginState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn;
                     configMgr.LastTimeUserWasLoggedIn = true;
 
                     await RegisterAlarmToCurrentRegion();
@@ -348,11 +348,11 @@ namespace LANROLIA.MobileClient.ServerCommunication
             var configMgr = ConfigurationManager.ConfigurationManager.Instance;
             lock (LoginService)
             {
-                if (configMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut)
+                if (configMgr.LoginState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut)
                 {
                     return;
                 }
-                configMgr.LogingState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut;
+                configMgr.LoginState = ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut;
                 m_client.DefaultRequestHeaders.Authorization = null;
             }
             UnregisterAlarmFromCurrentRegion();
@@ -372,7 +372,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
             {
                 var configMgr = ConfigurationManager.ConfigurationManager.Instance;
                 loginAtStartup = configMgr.LoginAtStartup;
-                loginState = configMgr.LogingState;
+                loginState = configMgr.LoginState;
                 userActive = configMgr.IsUserActive;
                 doHelpAsFirstAider = configMgr.DoHelpAsFirstAider;
             }

@@ -114,7 +114,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 return;
             }
             var configMgr = ConfigurationManager.ConfigurationManager.Instance;
-            if (configMgr.LogingState != ELoginState.eLoggedIn)
+            if (configMgr.LoginState != ELoginState.eLoggedIn)
             {
                 ClassLog.Error("Checking server connection is not possible in not logged in state");
                 return;
@@ -155,7 +155,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                         ClassLog.Debug("Checking connection: Connection lost");
                         // Login lost; try to login again
                         if (TelephonyControl.Instance.NetworkState.HasDataConnection)
-                            configMgr.LogingState = ELoginState.eLoggingIn;
+                            configMgr.LoginState = ELoginState.eLoggingIn;
                     }
                 }
                 catch (Exception e)
@@ -165,7 +165,7 @@ namespace LANROLIA.MobileClient.ServerCommunication
                 // Runs after the try block so that a lost connection, detected either here or by
                 // another handler setting eLoggingIn, always falls back to the retrying login
                 // loop.
-                if (configMgr.LogingState == ELoginState.eLoggingIn)
+                if (configMgr.LoginState == ELoginState.eLoggingIn)
                     AutoLogin();
                 _checkPending = false;
             });
@@ -194,9 +194,9 @@ namespace LANROLIA.MobileClient.ServerCommunication
             else if (e.PropertyName == "LoginState")
             {
                 var config = ConfigurationManager.ConfigurationManager.Instance;
-                if (config.LogingState == ELoginState.eLoggedOut)
+                if (config.LoginState == ELoginState.eLoggedOut)
                     StopLoginOrConnectionChecking();
-                else if (config.LogingState == ELoginState.eLoggedIn)
+                else if (config.LoginState == ELoginState.eLoggedIn)
                     CheckServerConnection();
             }
         }
@@ -222,10 +222,10 @@ namespace LANROLIA.MobileClient.ServerCommunication
         private void RestartLoginOrConnectionChecking()
         {
             var config = ConfigurationManager.ConfigurationManager.Instance;
-            if (config.LogingState == ELoginState.eLoggedOut)
+            if (config.LoginState == ELoginState.eLoggedOut)
                 return;
  
-            if (config.LogingState != ELoginState.eLoggedIn)
+            if (config.LoginState != ELoginState.eLoggedIn)
             {
                 ClassLog.Information("RestartLoginOrConnectionChecking: Starting autologin");
                 AutoLogin();               

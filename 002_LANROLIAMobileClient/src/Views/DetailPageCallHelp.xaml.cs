@@ -369,7 +369,7 @@ namespace LANROLIA.MobileClient.Views
 		{
 			// Outside debug builds, alerting first aiders requires a logged-in state; otherwise
 			// the user sees an alert and nothing else happens.
-			if (!CommonHelpers.IsDebugMode() && (ConfigurationManager.ConfigurationManager.Instance.LogingState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn))
+			if (!CommonHelpers.IsDebugMode() && (ConfigurationManager.ConfigurationManager.Instance.LoginState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn))
 			{
 				await UserDialogs.Instance.AlertAsync(
 					new AlertConfig()

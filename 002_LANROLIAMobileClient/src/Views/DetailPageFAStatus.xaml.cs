@@ -72,7 +72,7 @@ namespace LANROLIA.MobileClient.Views
 			{
 				// Login state is checked first, so a logged-out user sees the not-logged-in text
 				// even if the switch is on.
-				if (ConfigMgr.LogingState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn)
+				if (ConfigMgr.LoginState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn)
 				{     
 					return AppResources.FirstAiderStatus_HelpAsFirstAider_NoNotLoggedIn;
 				}
@@ -242,8 +242,8 @@ namespace LANROLIA.MobileClient.Views
         
         private void OnConfigMgrPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // LoginState is matched as a literal string, while the property read elsewhere is
-            // named LogingState, so a rename would not be caught by the compiler.
+            // LoginState is matched as a literal string, so a rename of the property would not
+            // be caught by the compiler.
             if(e.PropertyName == "LoginState" ||
                e.PropertyName == nameof(ConfigMgr.IsUserActive) ||
                e.PropertyName == nameof(ConfigMgr.RemainingInactivationDuration))
@@ -260,7 +260,7 @@ namespace LANROLIA.MobileClient.Views
         /// </summary>
         void HandleStateChanges()
         {
-            CanActAsFirstAider = (ConfigMgr.LogingState == LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn ||
+            CanActAsFirstAider = (ConfigMgr.LoginState == LANROLIA.MobileClient.ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn ||
                                   ConfigMgr.LastTimeUserWasLoggedIn);
             ReadyToReceiveAlarms = TelephonyManagement.TelephonyControl.Instance.NetworkState.HasDataConnection &&
                                    ConfigMgr.LastTimeUserWasLoggedIn;

@@ -83,7 +83,7 @@ namespace LANROLIA.MobileClient.Views
                     CurrentPersonalInfo.Children.RemoveAt(0);
                 }
 
-                switch (ConfigurationManager.ConfigurationManager.Instance.LogingState)
+                switch (ConfigurationManager.ConfigurationManager.Instance.LoginState)
                 {
                     case ConfigurationManager.ConfigurationManager.ELoginState.eLoggedOut:
                         CurrentPersonalInfo.Children.Add(new DetailPagePersonalInfoLoginRegister(true));

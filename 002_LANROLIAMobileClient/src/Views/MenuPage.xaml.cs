@@ -110,7 +110,7 @@ namespace LANROLIA.MobileClient.Views
         }
 
         private string PersonalInfoEntryTitle =>
-            ConfigMgr.LogingState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn
+            ConfigMgr.LoginState == ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn
                 ? AppResources.MenuPage_Entry_UserInfo
                 : AppResources.MenuPage_Entry_Login;
 

@@ -38,7 +38,7 @@ namespace LANROLIA.MobileClient.Views
 		async Task RefreshSubscriptionList()
 		{
 			// we need to be logged in to load the test group
-			if ( ConfigurationManager.ConfigurationManager.Instance.LogingState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn )
+			if ( ConfigurationManager.ConfigurationManager.Instance.LoginState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn )
 			{
 				return;
 			}

@@ -36,7 +36,7 @@ namespace LANROLIA.MobileClient.Views
         {
             // Any state other than logged in returns before Clear, so the list keeps whatever it
             // held from the last load.
-            if (ConfigurationManager.ConfigurationManager.Instance.LogingState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn)
+            if (ConfigurationManager.ConfigurationManager.Instance.LoginState != ConfigurationManager.ConfigurationManager.ELoginState.eLoggedIn)
             {
                 return;
             }
