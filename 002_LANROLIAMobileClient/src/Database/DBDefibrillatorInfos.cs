@@ -282,7 +282,7 @@ namespace LANROLIA.MobileClient.Database
                                  entry.Longitude <= maxLong)
                     .ToListAsync();
 
-            var defiVMModelList = defiList.Select(
+            return defiList.Select(
                 e =>
                 {
                     return new DefibrillatorVM()
@@ -292,8 +292,6 @@ namespace LANROLIA.MobileClient.Database
                             e.Latitude, e.Longitude)
                     };
                 }).OrderBy(d => d.Distance).Take(maxNoOfEntries).ToList();
-
-            return defiVMModelList;
         }
 
         public async Task<List<DBDefibrillatorNoteEntry>> GetDefibrillatorNotes(DBDefibrillatorEntry defi)
