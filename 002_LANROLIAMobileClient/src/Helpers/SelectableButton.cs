@@ -175,14 +175,14 @@ namespace LANROLIA.MobileClient.Helpers
             Content = m_frame;
 
             TapCommand = new Command(OnTapped);
-            var gr = new TapGestureRecognizer()
+            var tapGesture = new TapGestureRecognizer()
             {
                 BindingContext = this
             };
             // Bound against this button rather than the inherited binding context, as LinkLabel
             // does, so a page's own context does not take the command away.
-            gr.SetBinding(TapGestureRecognizer.CommandProperty, nameof(TapCommand));
-            GestureRecognizers.Add(gr);
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, nameof(TapCommand));
+            GestureRecognizers.Add(tapGesture);
 
             UpdateLook();
         }

@@ -15,15 +15,15 @@ namespace MasterDetails.Helpers
         {
             Effects.Add(new UnderlineEffect());
             TapCommand = new Command(OnTapped);
-            var gr = new TapGestureRecognizer()
+            var tapGesture = new TapGestureRecognizer()
             {
                 BindingContext = this
             };
             // Binding against this label rather than the inherited binding context keeps taps
             // routed to TapCommand even when the page sets its own context.
-            gr.SetBinding(TapGestureRecognizer.CommandProperty, nameof(TapCommand));
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, nameof(TapCommand));
 
-            GestureRecognizers.Add(gr);
+            GestureRecognizers.Add(tapGesture);
 
             HorizontalTextAlignment = TextAlignment.Center;
             FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
