@@ -56,7 +56,7 @@ namespace LANROLIA.MobileClient.TelephonyManagement
         /// </summary>
         public async Task<bool> EnsurePermissions()
         {
-            var ret = true;
+            var granted = true;
             try
             {
                 if (!await CheckPermissions())
@@ -66,19 +66,19 @@ namespace LANROLIA.MobileClient.TelephonyManagement
                         return false;
 
                     var phonePermission = await AskForPhonePermissions();
-                    ret = phonePermission;
+                    granted = phonePermission;
 
                     var smsPermission = await AskForSMSPermissions();
-                    ret = phonePermission && smsPermission;
+                    granted = phonePermission && smsPermission;
                 }
             }
             catch (Exception ex)
             {
                 ClassLog.Error(ex, "Failed to request phone permission");
-                ret = false;
+                granted = false;
             }
 
-            return ret;
+            return granted;
         }
 
         private static async Task<bool> AskForPhonePermissions()
