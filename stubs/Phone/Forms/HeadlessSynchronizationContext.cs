@@ -34,11 +34,7 @@ namespace PhoneStandIn
         /// </summary>
         public static void Run(Action action)
         {
-            if (IsMainThread)
-            {
-                RunAsMain(action);
-            }
-            else if (!Thread.CurrentThread.IsThreadPoolThread || Current != null)
+            if (IsMainThread || !Thread.CurrentThread.IsThreadPoolThread || Current != null)
             {
                 Invoke(action);
             }
