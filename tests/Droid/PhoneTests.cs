@@ -146,13 +146,7 @@ namespace LANROLIA.Tests.Droid
         {
             await m_server.RegisterConfirmedUserAsync("droid.abroad@example.org", c_password, "DroidAbroad", "DE");
             var regions = new AlarmRegionSubscriptionsProxyService(await m_server.LoginClientAsync("droid.abroad@example.org", c_password));
-            StartAsFirstAider(onDuty: true);
-            var config = Config.Instance;
-            // Nobody logged in last time: with login at startup on, the app would log in the account
-            // stored last by itself when it gets its push token, which may come after the start.
-            config.LastTimeUserWasLoggedIn = false;
-            config.LoginAtStartup = true;
-            config.DoHelpAbroad = false;
+            var config = StartForPeriodicUpdates();
             PhoneState.SetGpsPosition(48.137, 11.575);
             await LogIn("droid.abroad@example.org");
             Assert.Equal("DE", await AlarmRegionsAfterPeriodicUpdate(regions, "DE"));
@@ -172,12 +166,7 @@ namespace LANROLIA.Tests.Droid
         [Fact]
         public void ThePeriodicUpdateSchedulesItsNextRunAfterARunThatFailed()
         {
-            StartAsFirstAider(onDuty: true);
-            var config = Config.Instance;
-            // As above: the user info stays the test's.
-            config.LastTimeUserWasLoggedIn = false;
-            config.LoginAtStartup = true;
-            config.DoHelpAbroad = false;
+            var config = StartForPeriodicUpdates();
             config.CurrentRegisteredAlarmISOCountryCode = string.Empty;
             // Without a home country the run fails when it compares it with the country it is in.
             var homeCountry = config.UserInfo.TwoCharISOCodeHomeCountry;
@@ -245,6 +234,22 @@ namespace LANROLIA.Tests.Droid
             PhoneState.SetGpsPosition(c_siteLatitude + 0.002, c_siteLongitude);
             m_phone.LaunchApp();
             Assert.True(WaitFor(() => PhoneScreen.VisiblePage is DetailPageCallHelp));
+        }
+
+        /// <summary>
+        /// Starts the app as a first aider on duty whose periodic updates log in by themselves and
+        /// help at home only. Nobody logged in last time: with login at startup on, the app would log
+        /// in the account stored last by itself when it gets its push token, which may come after the
+        /// start, so the user info stays the test's.
+        /// </summary>
+        private Config StartForPeriodicUpdates()
+        {
+            StartAsFirstAider(onDuty: true);
+            var config = Config.Instance;
+            config.LastTimeUserWasLoggedIn = false;
+            config.LoginAtStartup = true;
+            config.DoHelpAbroad = false;
+            return config;
         }
 
         /// <summary>A real (no test) emergency 220 m away, within the 1000 m the server asks for.</summary>
